@@ -1,0 +1,9 @@
+using System;
+
+namespace GARRADEX.NeoCrossCutter
+{
+    public interface IDelegateReference
+    {
+        Delegate Target { get; }
+    }
+}

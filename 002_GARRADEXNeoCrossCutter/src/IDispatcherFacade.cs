@@ -1,0 +1,9 @@
+using System;
+
+namespace GARRADEX.NeoCrossCutter
+{
+    public interface IDispatcherFacade
+    {
+        void BeginInvoke(Delegate method, object arg);
+    }
+}

@@ -1,0 +1,7 @@
+namespace GARRADEX.NeoCrossCutter
+{
+    public interface IEventAggregator
+    {
+        T GetEvent<T>() where T : EventBase, new();
+    }
+}

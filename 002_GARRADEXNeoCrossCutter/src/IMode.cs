@@ -1,0 +1,13 @@
+using System.ComponentModel;
+
+namespace GARRADEX.NeoCrossCutter
+{
+    public interface IMode
+    {
+        bool IsNormalMode { get; }
+        bool IsSessionPersistenceEnabled { get; }
+        bool IsMobilityPersistenceEnabled { get; set; }
+
+        event PropertyChangedEventHandler PropertyChanged;
+    }
+}

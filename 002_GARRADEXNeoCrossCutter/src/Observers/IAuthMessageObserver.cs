@@ -1,0 +1,11 @@
+namespace GARRADEX.NeoCrossCutter.Observers
+{
+    public interface IAuthMessageObserver
+    {
+        void Start();
+        void OnOKClicked();
+        void OnYesClicked();
+        void OnNoClicked();
+        void Logout();
+    }
+}

@@ -1,0 +1,9 @@
+namespace GARRADEX.NeoCrossCutter.Observers
+{
+    public interface ICardRemovedObserver : IObserver2
+    {
+        void CheckOnSecondDesktop();
+        void OnOptionSelected();
+        void Logout();
+    }
+}

@@ -1,0 +1,9 @@
+namespace GARRADEX.NeoCrossCutter.Observers
+{
+    public interface ICurtainObserver : IObserver
+    {
+        void ExitTheApplication();
+        void ShowCurtain();
+        void HideCurtain();
+    }
+}

@@ -1,0 +1,10 @@
+namespace GARRADEX.NeoCrossCutter.Observers
+{
+    public interface INotificationObserver : IObserver
+    {
+        void UserWantsToLogOff();
+        void UserWantsToExitTheApplication();
+        void UserWantsToViewStatus();
+        void UserWantsToViewSettings();
+    }
+}

@@ -1,0 +1,7 @@
+namespace GARRADEX.NeoCrossCutter.Observers
+{
+    public interface IObserver2
+    {
+        void Start();
+    }
+}

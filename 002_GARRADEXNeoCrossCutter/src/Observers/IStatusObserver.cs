@@ -1,0 +1,7 @@
+namespace GARRADEX.NeoCrossCutter.Observers
+{
+    public interface IStatusObserver : IObserver
+    {
+        void Close();
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace GARRADEX.NeoCrossCutter.Threading
+{
+    public interface IScheduler : IDisposable
+    {
+        void Start();
+        void Stop();
+        void OnTrigger(Action action);
+    }
+}

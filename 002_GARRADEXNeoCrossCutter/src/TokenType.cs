@@ -1,0 +1,7 @@
+namespace GARRADEX.NeoCrossCutter
+{
+    public enum TokenType : uint
+    {
+        PIN = 0,
+    }
+}

@@ -1,0 +1,8 @@
+namespace GARRADEX.NeoIdentityAgent
+{
+    internal enum SecureScreenOption
+    {
+        Lock = 0,
+        Logout = 1
+    }
+}

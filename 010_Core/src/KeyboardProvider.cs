@@ -1,0 +1,53 @@
+using NLog;
+
+namespace Core
+{
+    public class KeyboardProvider : IKeyboardProvider
+    {
+        private string touchKeyboardPathForSecondDesktop;
+
+        public KeyboardProvider()
+        {
+            touchKeyboardPathForSecondDesktop = System.Environment.ExpandEnvironmentVariables("C:\\Windows\\System32\\osk.exe");
+        }
+
+        public void ShowKeyboard()
+        {
+            if (!IsTabletPC())
+            {
+                return;
+            }
+
+            if (System.IO.File.Exists(touchKeyboardPathForSecondDesktop))
+            {
+                NativeMethods.ShellExecute(System.IntPtr.Zero, $"open", touchKeyboardPathForSecondDesktop, "", "", NativeMethods.ShowCommands.SW_SHOWNOACTIVATE);
+            }
+        }
+
+        public void HideKeyboard()
+        {
+            if (!IsTabletPC())
+            {
+                return;
+            }
+            
+            System.IntPtr zero = (System.IntPtr)0;
+
+            System.IntPtr wPARAM = (System.IntPtr)61536;
+
+            System.IntPtr intPtr = NativeMethods.FindWindow("OSKMainClass", null);
+            
+            if (intPtr != zero)
+            {
+                NativeMethods.SendMessage(intPtr, 274u, wPARAM, zero);
+            }
+        }
+
+        public bool IsTabletPC()
+        {
+			return System.Windows.SystemParameters.IsTabletPC;
+        }
+        
+        private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+    }
+}

@@ -1,0 +1,8 @@
+using GARRADEX.NeoCrossCutter;
+
+namespace GARRADEX.TicketAPI.Events
+{
+    public class OnLogoffEvent : ThreadAwareEvent<object>
+    {
+    }
+}

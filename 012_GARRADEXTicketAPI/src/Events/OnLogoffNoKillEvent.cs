@@ -1,0 +1,6 @@
+using GARRADEX.NeoCrossCutter;
+
+namespace GARRADEX.TicketAPI.Events
+{
+    public class OnLogoffNoKillEvent : ThreadAwareEvent<object> { }
+}

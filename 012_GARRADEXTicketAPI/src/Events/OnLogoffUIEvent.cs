@@ -1,0 +1,8 @@
+using GARRADEX.NeoCrossCutter;
+
+namespace GARRADEX.TicketAPI.Events
+{
+    public class OnLogoffUIEvent : ThreadAwareEvent<object>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace GARRADEX.TicketAPI
+{
+    public interface IManualResetEventWrapper
+    {
+        void Set();
+        void Reset();
+        void WaitOne();
+        void Close();
+
+    }
+}

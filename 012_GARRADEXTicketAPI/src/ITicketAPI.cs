@@ -1,0 +1,9 @@
+namespace GARRADEX.TicketAPI
+{
+    public interface ITicketAPI
+    {
+        void RestartListening();
+        void StartListening();
+        void StopListening();
+    }
+}

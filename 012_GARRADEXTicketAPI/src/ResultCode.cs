@@ -1,0 +1,40 @@
+namespace GARRADEX.TicketAPI
+{
+    public enum ResultCode : uint
+        {
+            Success = 0x00000000,
+            ErrorInternal = 0x80100001,
+            ErrorNotInitialized = 0x80100002,
+            ErrorInvalidParameter = 0x80100003,
+            ErrorBufferTooSmall = 0x80100004,
+            ErrorInvalidInstanceHandle = 0x80100005,
+            ErrorServerBusy = 0x80100006,
+            ErrorServerCommFailed = 0x80100007,
+            ErrorResourceAllocationFailed = 0x80100008,
+            ErrorTicketNotAvailable = 0x80100009,
+            ErrorInternalError = 0x8010000A,
+            ErrorNotImplemented = 0x8010000B,
+            ErrorCfgVersionConflict = 0x80800001,
+            ErrorCfgNotInstalled = 0x80800002,
+            ErrorCfgNoServerFound = 0x80800003,
+            ErrorCfgLoadResFailed = 0x80800004,
+            ErrorCfgAuthMethodNotAvailable = 0x80800005,
+            ErrorCfgAuthMethodNotPossible = 0x80800006,
+            ErrorCfgResourceNotAvailable = 0x80800007,
+            ErrorDevSmartcardNotSupported = 0x80200001,
+            ErrorDevReaderNotAvailable = 0x80200002,
+            ErrorDevSmartcardNotValid = 0x80200003,
+            ErrorDevPinBlocked = 0x80200004,
+            ErrorDevCardTransactionFailed = 0x80200005,
+            ErrorDevNoCertFound = 0x80200006,
+            ErrorDevNoKeyFound = 0x80200007,
+            ErrorAuthUserAbort = 0x80400001,
+            ErrorAuthAuthenticationFailed = 0x80400002,
+            ErrorAuthAuthenticationNotPossible = 0x80400003,
+            ErrorAuthUserNotValid = 0x80400004,
+            ErrorAuthAuthServerNotAvailable = 0x80400005,
+            ErrorAuthAuthDataSyntaxError = 0x80400006,
+            ErrorAuthAuthNotValid = 0x80400007,
+            ErrorAuthAuthMethodNotSupported = 0x80400008
+        }
+}

@@ -1,0 +1,12 @@
+namespace GARRADEX.TicketAPI
+{
+    public enum TicketRequestEventType
+    {
+        GetTicket,
+        GetNewTicket,
+        GetTicketNoAuth,
+        GetLastError,
+        GetLastErrorMessage,
+        GetVersion,
+    }
+}
