@@ -1,0 +1,8 @@
+using GARRADEX.NeoCrossCutter;
+
+namespace Core.Events
+{
+    public class OnCertificateMatchEvent : ThreadAwareEvent<object>
+    {
+    }
+}
