@@ -1,0 +1,11 @@
+using System.Runtime.InteropServices;
+
+namespace Core
+{
+    [StructLayout(LayoutKind.Sequential)]
+    public struct LASTINPUTINFO
+    {
+        public uint CbSize;
+        public uint DwTime;
+    }
+}
