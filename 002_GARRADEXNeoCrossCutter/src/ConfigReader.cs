@@ -147,6 +147,7 @@ namespace GARRADEX.NeoCrossCutter
         /// </summary>
         public string GetString(ConfigurationKeys configurationKey)
         {
+            configurationKey = configurationKey.Canonical();
             object outResult = GetRegistryValue(configurationKey.ToString());
 
             if (outResult != null)
@@ -217,6 +218,7 @@ namespace GARRADEX.NeoCrossCutter
 
         public void Set(ConfigurationKeys configurationKey, object value)
         {
+            configurationKey = configurationKey.Canonical();
             // Dispatches on the runtime type name. A null value throws NullReferenceException,
             // because GetType is called on it.
             switch (value.GetType().ToString().ToLower())

@@ -66,6 +66,41 @@ namespace GARRADEX.NeoCrossCutter
         SmartCardServiceUnavailableRetryCount,
         DropSignCertForFAService,
 
-        SkipSupportedReaderHardwareChecks
+        SkipSupportedReaderHardwareChecks,
+
+        // Names read by other parts. Those listed in ConfigurationKeyAliases read the setting above
+        // that they stand for; the rest are settings of their own.
+        SecondsAllowedScreenLockBeforeLogoff,
+        SecondsAllowedIdleBeforeLogoff,
+        ReverificationApplicationIdleTimeLimit,
+        ReverificationMaximumPeriodBeforeOneFactor,
+        ReverificationMaximumPeriodBeforeTwoFactor,
+        ReverificationAdvanceNotifyTimeIdleReverification,
+        ReverificationAdvanceNotifyTimeOneFactorReverification,
+        ReverificationAdvanceNotifyTimeTwoFactorReverification,
+        ReverificationTimeWhenTwoFactorIsDueToConvertOneFactor,
+        ReverificationTimeToShowOneFactorReverification,
+        ReverificationTimeToShowTwoFactorReverification,
+        NotificationBubbleTimeout,
+        EUATermsUrl,
+        LastTermsVisitDatePropertiesSettingsKey,
+        PinBlockedUrl,
+        SmartcardAreaBrowserUrl,
+        SessionLockTimeoutInSeconds,
+        EnableSmartCardDialogHook,
+        RicfGacVersion,
+        SigningIssuerNameList,
+        SigningKeyUsageFilter,
+        SigningForceUseEncipherKey,
+        BrokenSpringPollTime,
+        BrokenSpringPollMilliseconds,
+        SCardSvcUnavailableRetryCount,
+        DeniedSmartCardReaders,
+        DisableSmartCardReaderDeviceDescriptionChecks,
+        IsEnableRepairCards,
+        GemHealKey,
+        GemHealKeyX64,
+        GemHealValue,
+        GemHealPath
     }
 }

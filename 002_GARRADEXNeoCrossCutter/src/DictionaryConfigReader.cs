@@ -61,6 +61,7 @@ namespace GARRADEX.NeoCrossCutter
         /// </summary>
         public void Set(ConfigurationKeys configurationKey, object value)
         {
+            configurationKey = configurationKey.Canonical();
             if (settings.ContainsKey(configurationKey.ToString()))
             {
                 settings[configurationKey.ToString()] = System.Convert.ToString(value);
@@ -73,6 +74,7 @@ namespace GARRADEX.NeoCrossCutter
 
         private string GetSetting(ConfigurationKeys configurationKey)
         {
+            configurationKey = configurationKey.Canonical();
             string outValue = string.Empty;
             if (settings.ContainsKey(configurationKey.ToString()))
             {

@@ -14,6 +14,8 @@ namespace GARRADEX.TicketAPI
             ErrorTicketNotAvailable = 0x80100009,
             ErrorInternalError = 0x8010000A,
             ErrorNotImplemented = 0x8010000B,
+            ErrorGaNotRunning = 0x8010000C,
+            ErrorSmartCardInserted = 0x8010000D,
             ErrorCfgVersionConflict = 0x80800001,
             ErrorCfgNotInstalled = 0x80800002,
             ErrorCfgNoServerFound = 0x80800003,
