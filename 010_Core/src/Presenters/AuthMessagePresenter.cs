@@ -3,6 +3,7 @@ namespace Core.Presenters
     using System;
     using System.Security.Cryptography.X509Certificates;
     using Core.Certificates;
+    using Core.Extensions;
     using Core.Presentables;
     using GARRADEX.ICardServiceProvider.Events;
     using GARRADEX.NeoCrossCutter;

@@ -1,0 +1,13 @@
+namespace Core.CertificateHandlers
+{
+    /// <summary>
+    /// How many times CertificateLoader tries to read the card's certificate: a quick read of the
+    /// contact certificate, or the longer wait before signing for Spine. The callers also pass the
+    /// numbers themselves.
+    /// </summary>
+    public static class LoadCertificateType
+    {
+        public const int Contact = 15;
+        public const int Spine = 45;
+    }
+}
