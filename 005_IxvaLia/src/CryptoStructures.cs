@@ -471,6 +471,10 @@ namespace IxvaLia
         public uint cbData;
         public IntPtr pbData;
     }
+    public enum CRYPT_PARAM : uint
+    {
+        PP_KEYEXCHANGE_PIN = 32,
+    }
     public enum CRYPT_PROVIDER_TYPES : uint
     {
         PROV_RSA_FULL = 1,
@@ -513,6 +517,21 @@ namespace IxvaLia
 
         // Contains the certificate store handle. 
         public IntPtr hCertStore;
+    }
+    public struct CSCERT_INFO
+    {
+        public uint dwVersion;
+        public CRYPT_INTEGER_BLOB SerialNumber;
+        public CRYPT_ALGORITHM_IDENTIFIER SignatureAlgorithm;
+        public CERT_NAME_BLOB Issuer;
+        public FILETIME NotBefore;
+        public FILETIME NotAfter;
+        public CERT_NAME_BLOB Subject;
+        public CERT_PUBLIC_KEY_INFO SubjectPublicKeyInfo;
+        public CRYPT_BIT_BLOB IssuerUniqueId;
+        public CRYPT_BIT_BLOB SubjectUniqueId;
+        public uint cExtension;
+        public CERT_EXTENSION[] rgExtension;
     }
 
 

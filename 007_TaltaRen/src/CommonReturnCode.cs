@@ -193,6 +193,26 @@ namespace TaltaRen
         [StringValue("Return code retrieval failed")]
         RET_CODE_RETRIEVAL_FAILED,
         [StringValue("")]
-        RETURN_CODE_NOT_SET
+        RETURN_CODE_NOT_SET,
+        [StringValue("Cancelled by the user")]
+        CANCELLED,
+        [StringValue("Conversion failed")]
+        CONVERSION_FAILURE,
+        [StringValue("Size mismatch")]
+        MISMATCH_SZ_ERR,
+        [StringValue("Invalid length")]
+        INVALID_LEN,
+        [StringValue("Invalid size")]
+        INVALID_SIZE,
+        [StringValue("Count greater than size")]
+        COUNT_GREATER_THAN_SIZE,
+        [StringValue("Offset and count overrun the container")]
+        CONTAINMENT_OVERRUN,
+        [StringValue("Internal error")]
+        INTERNAL_ERR,
+        [StringValue("Not enough allocated memory")]
+        NOT_ENOUGH_ALLOCD_MEM,
+        [StringValue("Invalid memory")]
+        INVALID_MEM
     }
 }

@@ -74,7 +74,7 @@ namespace TaltaRen
                     retCode = (CommonReturnCode)Math.Abs((int)retCode);
                 }
 
-                if (((int)retCode) <= 57)
+                if (Enum.IsDefined(typeof(CommonReturnCode), retCode))
                 {
                     str += "Common Error Code: (0x" + ((int)retCode).ToString("X8") + ") " + ((CommonReturnCode)retCode).ToStringValue() + ".";
                 }
