@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading;
 using NLog;
+using TaltaRen;
 
 namespace GARRADEX.CardCAPICSP
 {

@@ -6,6 +6,8 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
+using TaltaRen;
+using WindowsVersion = TaltaRen.HSWindowsVersion;
 
 namespace GARRADEX.CardCAPICSP
 {
@@ -388,7 +390,7 @@ namespace GARRADEX.CardCAPICSP
                             }
 
                             // Get Device properties for the supplied device instance ID
-                            if (HSSetupAPI.GetPnPDevicePropertiesByDeviceID(devInstIDStr, out properties) == NativeSetupAPIReturnCodes.ERROR_SUCCESS)
+                            if (HSSetupAPI.GetPnPDevicePropertiesByDeviceID(devInstIDStr, out properties) == CommonReturnCode.SUCCESS)
                             {
                                 if (properties.ContainsKey(HSSetupDiGetDeviceRegistryPropertyEnum.SPDRP_DEVICEDESC))
                                 {

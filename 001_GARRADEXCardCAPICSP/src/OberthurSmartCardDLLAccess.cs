@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Runtime.InteropServices;
+using TaltaRen;
 
 
 
@@ -132,7 +133,7 @@ namespace GARRADEX.CardCAPICSP
                 {
                     CommonReturnCode c = Utilities.freeLibrary(_hModule);
 
-                    if (c != CommonReturnCode.OK)
+                    if (c != CommonReturnCode.SUCCESS)
                     {
                         retVal = (int)c;
 
@@ -166,42 +167,42 @@ namespace GARRADEX.CardCAPICSP
             {
                 CommonReturnCode c = Utilities.mapDLLFuncPtrToDelegate<ValidateSmartCardPINPtr>(hModule, "ValidateSmartCardPIN", ref _ValidateSmartCardPINDelegate);
 
-                if (c != CommonReturnCode.OK)
+                if (c != CommonReturnCode.SUCCESS)
                 {
                     throw new Exception("Could not successfully map the 'ValidateSmartCardPIN' method.");
                 }
 
                 c = Utilities.mapDLLFuncPtrToDelegate<GetATRMiddlewareDetectionPtr>(hModule, "GetATRMiddlewareDetection", ref _GetATRMiddlewareDetectionDelegate);
 
-                if (c != CommonReturnCode.OK)
+                if (c != CommonReturnCode.SUCCESS)
                 {
                     throw new Exception("Could not successfully map the 'GetATRMiddlewareDetection' method.");
                 }
 
                 c = Utilities.mapDLLFuncPtrToDelegate<sCardGetSerialNumberPtr>(hModule, "sCardGetSerialNumber", ref _sCardGetSerialNumberDelegate);
 
-                if (c != CommonReturnCode.OK)
+                if (c != CommonReturnCode.SUCCESS)
                 {
                     throw new Exception("Could not successfully map the 'sCardGetSerialNumber' method.");
                 }
 
                 c = Utilities.mapDLLFuncPtrToDelegate<GetEnrollmentModePtr>(hModule, "GetEnrollmentMode", ref _GetEnrollmentModeDelegate);
 
-                if (c != CommonReturnCode.OK)
+                if (c != CommonReturnCode.SUCCESS)
                 {
                     throw new Exception("Could not successfully map the 'GetEnrollmentMode' method.");
                 }
 
                 c = Utilities.mapDLLFuncPtrToDelegate<SwitchEnrollmentModePtr>(hModule, "SwitchEnrollmentMode", ref _SwitchEnrollmentModeDelegate);
 
-                if (c != CommonReturnCode.OK)
+                if (c != CommonReturnCode.SUCCESS)
                 {
                     throw new Exception("Could not successfully map the 'SwitchEnrollmentMode' method.");
                 }
 
                 c = Utilities.mapDLLFuncPtrToDelegate<SetATRMiddlewareDetectionPtr>(hModule, "SetATRMiddlewareDetection", ref _SetATRMiddlewareDetectionDelegate);
 
-                if (c != CommonReturnCode.OK)
+                if (c != CommonReturnCode.SUCCESS)
                 {
                     throw new Exception("Could not successfully map the 'SetATRMiddlewareDetection' method.");
                 }
@@ -209,77 +210,77 @@ namespace GARRADEX.CardCAPICSP
 
                 c = Utilities.mapDLLFuncPtrToDelegate<OTMiddlewareDetectionPtr>(hModule, "OTMiddlewareDetection", ref _OTMiddlewareDetectionDelegate);
 
-                if (c != CommonReturnCode.OK)
+                if (c != CommonReturnCode.SUCCESS)
                 {
                     throw new Exception("Could not successfully map the 'OTMiddlewareDetection' method.");
                 }
 
                 c = Utilities.mapDLLFuncPtrToDelegate<OTJSONMiddlewareDetectionPtr>(hModule, "OTJSONMiddlewareDetection", ref _OTJSONMiddlewareDetectionDelegate);
 
-                if (c != CommonReturnCode.OK)
+                if (c != CommonReturnCode.SUCCESS)
                 {
                     throw new Exception("Could not successfully map the 'OTJSONMiddlewareDetection' method.");
                 }
 
                 c = Utilities.mapDLLFuncPtrToDelegate<GetSCardATRPtr>(hModule, "GetSCardATR", ref _GetSCardATRDelegate);
 
-                if (c != CommonReturnCode.OK)
+                if (c != CommonReturnCode.SUCCESS)
                 {
                     throw new Exception("Could not successfully map the 'GetSCardATR' method.");
                 }
 
                 c = Utilities.mapDLLFuncPtrToDelegate<EnumerateKeyContainersPtr>(hModule, "EnumerateKeyContainers", ref _EnumerateKeyContainersDelegate);
 
-                if (c != CommonReturnCode.OK)
+                if (c != CommonReturnCode.SUCCESS)
                 {
                     throw new Exception("Could not successfully map the 'EnumerateKeyContainers' method.");
                 }
 
                 c = Utilities.mapDLLFuncPtrToDelegate<DeleteByContainerPtr>(hModule, "DeleteByContainer", ref _DeleteByContainerDelegate);
 
-                if (c != CommonReturnCode.OK)
+                if (c != CommonReturnCode.SUCCESS)
                 {
                     throw new Exception("Could not successfully map the 'DeleteByContainer' method.");
                 }
 
                 c = Utilities.mapDLLFuncPtrToDelegate<DeleteAllPtr>(hModule, "DeleteAll", ref _DeleteAllDelegate);
 
-                if (c != CommonReturnCode.OK)
+                if (c != CommonReturnCode.SUCCESS)
                 {
                     throw new Exception("Could not successfully map the 'DeleteAll' method.");
                 }
 
                 c = Utilities.mapDLLFuncPtrToDelegate<GetCertificateByContainerPtr>(hModule, "GetCertificateByContainer", ref _GetCertificateByContainerDelegate);
 
-                if (c != CommonReturnCode.OK)
+                if (c != CommonReturnCode.SUCCESS)
                 {
                     throw new Exception("Could not successfully map the 'GetCertificateByContainer' method.");
                 }
 
                 c = Utilities.mapDLLFuncPtrToDelegate<CreateKeyPairPtr>(hModule, "CreateKeyPair", ref _CreateKeyPairDelegate);
 
-                if (c != CommonReturnCode.OK)
+                if (c != CommonReturnCode.SUCCESS)
                 {
                     throw new Exception("Could not successfully map the 'CreateKeyPair' method.");
                 }
 
                 c = Utilities.mapDLLFuncPtrToDelegate<sCardImportCertificatePtr>(hModule, "sCardImportCertificate", ref _sCardImportCertificateDelegate);
 
-                if (c != CommonReturnCode.OK)
+                if (c != CommonReturnCode.SUCCESS)
                 {
                     throw new Exception("Could not successfully map the 'sCardImportCertificate' method.");
                 }
 
                 c = Utilities.mapDLLFuncPtrToDelegate<OTCheckCardContentValidityPtr>(hModule, "OTCheckCardContentValidity", ref _OTCheckCardContentValidityDelegate);
 
-                if (c != CommonReturnCode.OK)
+                if (c != CommonReturnCode.SUCCESS)
                 {
                     throw new Exception("Could not successfully map the 'OTCheckCardContentValidity' method.");
                 }
 
                 c = Utilities.mapDLLFuncPtrToDelegate<OTCheckCardContentAndCacheClearPtr>(hModule, "OTCheckCardContentAndCacheClear", ref _OTCheckCardContentAndCacheClearDelegate);
 
-                if (c != CommonReturnCode.OK)
+                if (c != CommonReturnCode.SUCCESS)
                 {
                     throw new Exception("Could not successfully map the 'OTCheckCardContentAndCacheClear' method.");
                 }

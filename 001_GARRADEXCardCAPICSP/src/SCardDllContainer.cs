@@ -2,6 +2,7 @@ namespace GARRADEX.CardCAPICSP
 {
     using System;
     using System.Collections.Generic;
+    using TaltaRen;
 
 
     public abstract class SCardDllContainer

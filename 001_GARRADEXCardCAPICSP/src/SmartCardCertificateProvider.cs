@@ -8,6 +8,8 @@ using GARRADEX.NeoCrossCutter;
 using GARRADEX.NeoCrossCutter.Events;
 using GARRADEX.NeoCrossCutter.Threading;
 using NLog;
+using TaltaRen;
+using AuthenticationWorker = GARRADEX.NeoCrossCutter.Threading.IDelegateWorker;
 
 namespace GARRADEX.CardCAPICSP
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Linq.Expressions;
 using System.Reflection;
+using TaltaRen;
 
 namespace GARRADEX.CardCAPICSP.HardwareProfiling {
     class AttributeUtilities {

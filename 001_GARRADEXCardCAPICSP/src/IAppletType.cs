@@ -1,0 +1,7 @@
+namespace GARRADEX.CardCAPICSP
+{
+    public interface IAppletType
+    {
+        int AppletID { get; set; }
+    }
+}
