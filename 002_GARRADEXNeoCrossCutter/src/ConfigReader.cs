@@ -276,7 +276,7 @@ namespace GARRADEX.NeoCrossCutter
             RegistryKey openSubKeyResult = null;
             try
             {
-                openRemoteBaseKeyResult = RegistryKey.OpenRemoteBaseKey(hive, Environment.MachineName);
+                openRemoteBaseKeyResult = RegistryKey.OpenBaseKey(hive, RegistryView.Default);
 
                 if (openRemoteBaseKeyResult != null)
                 {
