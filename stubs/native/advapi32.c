@@ -1,6 +1,7 @@
 /*
  * Stand-in for advapi32.dll's CryptoAPI, answering for the card in the winscard stand-in's reader
- * ("Security Stand-in Reader 0", in while $SECURITY_CARD_STATE or /tmp/security-card holds "in")
+ * ($SECURITY_CARD_READER or "Security Stand-in Reader 0"; the card is in while $SECURITY_CARD_STATE,
+ * or /tmp/security-card, holds "in")
  * as the "Microsoft Base Smart Card Crypto Provider" would: a context on "\\.\<reader>\" while the
  * card is in, the card's GUID, and the card's user certificate store (an empty store handle that
  * crypt32's CertCloseStore closes). Errors go to errno, where Mono reads the last Win32 error.
@@ -28,7 +29,6 @@ typedef int32_t BOOL;
 #define STORE_MAGIC           0x53544F52
 
 static const char PROVIDER[] = "Microsoft Base Smart Card Crypto Provider";
-static const char CONTAINER[] = "\\\\.\\Security Stand-in Reader 0\\";
 static const unsigned char CARD_GUID[16] = { 0x5e, 0xc0, 0x12, 0x17, 0x00, 0x00, 0x40, 0x00, 0x80, 0x00, 0x53, 0x54, 0x41, 0x4e, 0x44, 0x31 };
 
 typedef struct { DWORD magic; } STORE;
@@ -51,10 +51,14 @@ static int card_in(void)
 
 BOOL CryptAcquireContext(uintptr_t *prov, const char *container, const char *provider, DWORD type, DWORD flags)
 {
+    const char *reader = getenv("SECURITY_CARD_READER");
+    char expected[300];
+    if (!reader || !*reader) reader = "Security Stand-in Reader 0";
     if (!prov) return fail(ERROR_INVALID_PARAMETER);
     if (!provider || strcmp(provider, PROVIDER) != 0) return fail(NTE_PROV_TYPE_NOT_DEF);
     if (type != PROV_RSA_FULL) return fail(NTE_BAD_TYPE);
-    if (!container || strcmp(container, CONTAINER) != 0) return fail(NTE_KEYSET_NOT_DEF);
+    snprintf(expected, sizeof expected, "\\\\.\\%s\\", reader); /* the card's container: \\.\<reader>\ */
+    if (!container || strcmp(container, expected) != 0) return fail(NTE_KEYSET_NOT_DEF);
     if (!card_in()) return fail(SCARD_E_NO_SMARTCARD);
     *prov = (uintptr_t)malloc(1);
     return 1;

@@ -1,6 +1,7 @@
 /*
  * Stand-in for winscard.dll (the Windows smart-card resource manager) and the card reader behind it.
- * One reader, "Security Stand-in Reader 0". Its card is in while the state file holds "in" and out
+ * One reader, named by $SECURITY_CARD_READER or else "Security Stand-in Reader 0". Its card is in
+ * while the state file holds "in" and out
  * otherwise (no file, "out", anything else). The state file is $SECURITY_CARD_STATE, or
  * /tmp/security-card when that is unset:  echo in > /tmp/security-card  /  echo out > /tmp/security-card
  * The card's ATR is in no vendor table of the agent. Windows ABI: DWORD/LONG 32-bit, handles
@@ -34,8 +35,6 @@ typedef uintptr_t HANDLE_T;
 #define SCARD_PROTOCOL_T1           2
 #define SCARD_ATTR_ATR_STRING       0x00090303
 
-static const char READER[] = "Security Stand-in Reader 0";
-static const char READERS[] = "Security Stand-in Reader 0\0"; /* the list: name, its NUL, the end NUL */
 static const char PNP_READER[] = "\\\\?PnP?\\Notification";
 static const unsigned char ATR[] = { 0x3B, 0x02, 0x53, 0x54 };
 
@@ -47,6 +46,12 @@ typedef struct {
     DWORD cbAtr;
     unsigned char rgbAtr[36];
 } SCARD_READERSTATEA;
+
+static const char *reader_name(void)
+{
+    const char *name = getenv("SECURITY_CARD_READER");
+    return name && *name ? name : "Security Stand-in Reader 0";
+}
 
 /* Returns an id of the current insertion (the state file's change time), or 0 when no card is in. */
 static long long card_inserted(void)
@@ -123,8 +128,10 @@ LONG SCardIsValidContext(HANDLE_T ctx)
 
 LONG SCardListReaders(HANDLE_T ctx, const char *groups, char *readers, DWORD *len)
 {
+    char list[256] = { 0 }; /* the reader's name, its NUL and the list's closing NUL */
     if (!is_context(ctx)) return (LONG)SCARD_E_INVALID_HANDLE;
-    return give(READERS, sizeof READERS, readers, len);
+    strncpy(list, reader_name(), sizeof list - 2);
+    return give(list, strlen(list) + 2, readers, len);
 }
 LONG SCardListReadersA(HANDLE_T ctx, const char *groups, char *readers, DWORD *len) { return SCardListReaders(ctx, groups, readers, len); }
 
@@ -138,7 +145,7 @@ LONG SCardConnect(HANDLE_T ctx, const char *reader, DWORD share, DWORD protocols
 {
     long long inserted;
     if (!is_context(ctx)) return (LONG)SCARD_E_INVALID_HANDLE;
-    if (!reader || !card || strcmp(reader, READER) != 0) return (LONG)SCARD_E_UNKNOWN_READER;
+    if (!reader || !card || strcmp(reader, reader_name()) != 0) return (LONG)SCARD_E_UNKNOWN_READER;
     if (!(inserted = card_inserted())) return (LONG)SCARD_W_REMOVED_CARD;
     *card = new_handle(inserted);
     if (protocol) *protocol = SCARD_PROTOCOL_T1;
@@ -156,10 +163,11 @@ LONG SCardDisconnect(HANDLE_T card, DWORD disposition)
 LONG SCardStatus(HANDLE_T card, char *name, DWORD *nameLen, DWORD *state, DWORD *protocol, unsigned char *atr, DWORD *atrLen)
 {
     LONG res = check_card(card);
+    DWORD size = strlen(reader_name()) + 2;
     if (res != SCARD_S_SUCCESS) return res;
-    if (nameLen) {
-        if (name && *nameLen >= sizeof READERS) memcpy(name, READERS, sizeof READERS);
-        *nameLen = sizeof READERS;
+    if (nameLen) { /* a buffer too small gets no name, only the length it needs */
+        if (name && *nameLen >= size) { memcpy(name, reader_name(), size - 1); name[size - 1] = 0; }
+        *nameLen = size;
     }
     if (state) *state = SCARD_SPECIFIC;
     if (protocol) *protocol = SCARD_PROTOCOL_T1;
@@ -203,7 +211,7 @@ LONG SCardGetStatusChange(HANDLE_T ctx, DWORD timeout, SCARD_READERSTATEA *state
                 else s->dwEventState = s->dwCurrentState;
                 continue;
             }
-            if (!s->szReader || strcmp(s->szReader, READER) != 0) {
+            if (!s->szReader || strcmp(s->szReader, reader_name()) != 0) {
                 s->dwEventState = SCARD_STATE_UNKNOWN | SCARD_STATE_CHANGED;
                 return (LONG)SCARD_E_UNKNOWN_READER;
             }
