@@ -17,6 +17,7 @@ namespace Security.Tests.ICardServiceProvider
     /// <summary>
     /// The filters read their settings once; these set them (as command-line settings) first.
     /// </summary>
+    [Collection("ConfigReader")]
     public class CertificateFilterTests
     {
         private static readonly AsymmetricCipherKeyPair KeyPair;
