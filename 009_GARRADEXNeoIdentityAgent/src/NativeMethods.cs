@@ -12,6 +12,8 @@ namespace GARRADEX.NeoIdentityAgent
     internal static class NativeMethods
     {
         internal const int MF_BYPOSITION = 0x400;
+        internal const int OBJIDWINDOW = 0;
+        internal const int CHILDIDSELF = 0;
 
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
         internal static extern IntPtr SendMessage(IntPtr hWnd, uint Msg, IntPtr wParam, string lParam);
