@@ -104,5 +104,16 @@ namespace GARRADEX.NeoIdentityAgent
 
         [DllImport("user32.dll", CharSet = CharSet.Auto, SetLastError = true)]
         internal static extern bool CloseDesktop(IntPtr hDesktop);
+
+        internal const int UOI_NAME = 2;
+
+        [DllImport("user32.dll", SetLastError = true)]
+        internal static extern bool SwitchDesktop(IntPtr hDesktop);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        internal static extern IntPtr OpenInputDesktop(uint dwFlags, bool fInherit, uint dwDesiredAccess);
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        internal static extern bool GetUserObjectInformation(IntPtr hObj, int nIndex, StringBuilder pvInfo, int nLength, out int lpnLengthNeeded);
     }
 }

@@ -43,21 +43,37 @@ static DWORD thread_id(void)
 /* ---- desktops ---------------------------------------------------------------------------- */
 
 #define MAX_DESKTOPS 16
+#define MAX_HANDLES 64
 #define MAX_THREADS 256
 #define DESKTOP_HANDLE(i) ((void *)(uintptr_t)(0xD000 + (i)))
 #define UOI_NAME 2
 
+/* Desktops by name; handles opened on them (handle 0 is the default desktop's, never closed). */
 static char desktop_names[MAX_DESKTOPS][64] = { "Default" };
-static int desktop_open[MAX_DESKTOPS] = { 1 };
+static int desktop_count = 1;
+static int handle_desktops[MAX_HANDLES] = { 0 };
+static int handle_open[MAX_HANDLES] = { 1 };
 static int input_desktop = 0;
 static DWORD thread_ids[MAX_THREADS];
-static int thread_desktops[MAX_THREADS];
+static int thread_handles[MAX_THREADS];
 static int thread_count = 0;
 
-static int desktop_index(void *handle)
+/* The desktop a handle is open on, or -1. */
+static int desktop_of(void *handle)
 {
     uintptr_t i = (uintptr_t)handle - 0xD000;
-    return (i < MAX_DESKTOPS && desktop_open[i]) ? (int)i : -1;
+    return (i < MAX_HANDLES && handle_open[i]) ? handle_desktops[i] : -1;
+}
+
+static void *open_handle(int desktop)
+{
+    for (int i = 1; i < MAX_HANDLES; i++)
+        if (!handle_open[i]) {
+            handle_open[i] = 1;
+            handle_desktops[i] = desktop;
+            return DESKTOP_HANDLE(i);
+        }
+    return NULL;
 }
 
 static int find_thread(DWORD tid)
@@ -70,20 +86,17 @@ static int find_thread(DWORD tid)
 
 static void *create_desktop(const char *name)
 {
-    int i, free_slot = -1;
+    int d;
+    void *handle = NULL;
     pthread_mutex_lock(&lock);
-    for (i = 0; i < MAX_DESKTOPS; i++) {
-        if (desktop_open[i] && strcmp(desktop_names[i], name) == 0)
-            break;
-        if (!desktop_open[i] && free_slot < 0)
-            free_slot = i;
-    }
-    if (i == MAX_DESKTOPS && (i = free_slot) >= 0) {
-        snprintf(desktop_names[i], sizeof desktop_names[i], "%s", name);
-        desktop_open[i] = 1;
-    }
+    for (d = 0; d < desktop_count && strcmp(desktop_names[d], name) != 0; d++)
+        ;
+    if (d == desktop_count && desktop_count < MAX_DESKTOPS)
+        snprintf(desktop_names[desktop_count++], sizeof desktop_names[0], "%s", name);
+    if (d < desktop_count)
+        handle = open_handle(d);
     pthread_mutex_unlock(&lock);
-    return i >= 0 ? DESKTOP_HANDLE(i) : NULL;
+    return handle;
 }
 
 /* HDESK CreateDesktop(LPCTSTR name, LPCTSTR device, DEVMODE *mode, DWORD flags, ACCESS_MASK, SA *):
@@ -118,9 +131,9 @@ void *GetThreadDesktop(DWORD threadId)
 {
     pthread_mutex_lock(&lock);
     int t = find_thread(threadId);
-    int d = t >= 0 ? thread_desktops[t] : 0;
+    int h = t >= 0 ? thread_handles[t] : 0;
     pthread_mutex_unlock(&lock);
-    return DESKTOP_HANDLE(d);
+    return DESKTOP_HANDLE(h);
 }
 
 /* BOOL SetThreadDesktop(HDESK) */
@@ -128,15 +141,14 @@ BOOL SetThreadDesktop(void *desktop)
 {
     BOOL ok = 0;
     pthread_mutex_lock(&lock);
-    int d = desktop_index(desktop);
-    if (d >= 0) {
+    if (desktop_of(desktop) >= 0) {
         int t = find_thread(thread_id());
         if (t < 0 && thread_count < MAX_THREADS) {
             t = thread_count++;
             thread_ids[t] = thread_id();
         }
         if (t >= 0) {
-            thread_desktops[t] = d;
+            thread_handles[t] = (int)((uintptr_t)desktop - 0xD000);
             ok = 1;
         }
     }
@@ -148,30 +160,31 @@ BOOL SetThreadDesktop(void *desktop)
 BOOL SwitchDesktop(void *desktop)
 {
     pthread_mutex_lock(&lock);
-    int d = desktop_index(desktop);
+    int d = desktop_of(desktop);
     if (d >= 0)
         input_desktop = d;
     pthread_mutex_unlock(&lock);
     return d >= 0;
 }
 
-/* HDESK OpenInputDesktop(DWORD flags, BOOL inherit, ACCESS_MASK access) */
+/* HDESK OpenInputDesktop(DWORD flags, BOOL inherit, ACCESS_MASK access): a new handle. */
 void *OpenInputDesktop(DWORD flags, BOOL inherit, DWORD access)
 {
     (void)flags; (void)inherit; (void)access;
     pthread_mutex_lock(&lock);
-    void *handle = DESKTOP_HANDLE(input_desktop);
+    void *handle = open_handle(input_desktop);
     pthread_mutex_unlock(&lock);
     return handle;
 }
 
-/* BOOL CloseDesktop(HDESK): the default desktop stays open. */
+/* BOOL CloseDesktop(HDESK): the default desktop's first handle stays open. */
 BOOL CloseDesktop(void *desktop)
 {
+    uintptr_t i = (uintptr_t)desktop - 0xD000;
     pthread_mutex_lock(&lock);
-    int d = desktop_index(desktop);
-    if (d > 0)
-        desktop_open[d] = 0;
+    int d = desktop_of(desktop);
+    if (d >= 0 && i > 0)
+        handle_open[i] = 0;
     pthread_mutex_unlock(&lock);
     return d >= 0;
 }
@@ -182,7 +195,7 @@ BOOL GetUserObjectInformationA(void *object, int32_t index, void *info, DWORD le
 {
     char name[64];
     pthread_mutex_lock(&lock);
-    int d = desktop_index(object);
+    int d = desktop_of(object);
     if (d >= 0)
         memcpy(name, desktop_names[d], sizeof name);
     pthread_mutex_unlock(&lock);
