@@ -6,14 +6,12 @@ using Unity;
 
 namespace GARRADEX.NeoIdentityAgent
 {
-    internal static class Program
+    public static class Program
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
         /// <summary>
-        ///     Starts the agent: command-line Key=Value settings first, then the two bootstrapper
-        ///     stages on this (the main UI) thread, the listeners, the smart-card dialog hook and the
-        ///     message loop, which runs until the application exits.
+        ///     Starts the agent with the command line's Key=Value settings and ends when it exits.
         /// </summary>
         [STAThread]
         private static void Main(string[] args)
@@ -25,13 +23,27 @@ namespace GARRADEX.NeoIdentityAgent
             Application.SetCompatibleTextRenderingDefault(false);
 
             using (var bootstrapper = new Bootstrapper(new UnityContainer()))
+            {
+                Run(bootstrapper);
+            }
+
+            Logger.Info("Program - ended.");
+        }
+
+        /// <summary>
+        ///     Sets the agent going on the calling thread, which becomes its main UI thread: the
+        ///     two bootstrapper stages, the listeners, the smart-card dialog hook and the message
+        ///     loop, which runs until the application exits.
+        /// </summary>
+        public static void Run(Bootstrapper bootstrapper)
+        {
+            bootstrapper.Configure();
+            bootstrapper.ConfigureViews();
+            bootstrapper.InitialiseViews();
+            bootstrapper.Initialise();
+
             using (var smartCardDialogHook = new SmartCardDialogHook())
             {
-                bootstrapper.Configure();
-                bootstrapper.ConfigureViews();
-                bootstrapper.InitialiseViews();
-                bootstrapper.Initialise();
-
                 foreach (var label in ConfigReader.Instance.GetStringArray(ConfigurationKeys.SmartCardDialogPromptTitles))
                 {
                     smartCardDialogHook.AddWindowLabel(label);
@@ -41,8 +53,6 @@ namespace GARRADEX.NeoIdentityAgent
 
                 Application.Run();
             }
-
-            Logger.Info("Program - ended.");
         }
     }
 }
