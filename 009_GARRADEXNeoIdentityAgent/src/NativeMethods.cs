@@ -12,6 +12,8 @@ namespace GARRADEX.NeoIdentityAgent
     internal static class NativeMethods
     {
         internal const int MF_BYPOSITION = 0x400;
+        internal const int OBJIDWINDOW = 0;
+        internal const int CHILDIDSELF = 0;
 
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
         internal static extern IntPtr SendMessage(IntPtr hWnd, uint Msg, IntPtr wParam, string lParam);
@@ -102,5 +104,16 @@ namespace GARRADEX.NeoIdentityAgent
 
         [DllImport("user32.dll", CharSet = CharSet.Auto, SetLastError = true)]
         internal static extern bool CloseDesktop(IntPtr hDesktop);
+
+        internal const int UOI_NAME = 2;
+
+        [DllImport("user32.dll", SetLastError = true)]
+        internal static extern bool SwitchDesktop(IntPtr hDesktop);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        internal static extern IntPtr OpenInputDesktop(uint dwFlags, bool fInherit, uint dwDesiredAccess);
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        internal static extern bool GetUserObjectInformation(IntPtr hObj, int nIndex, StringBuilder pvInfo, int nLength, out int lpnLengthNeeded);
     }
 }
