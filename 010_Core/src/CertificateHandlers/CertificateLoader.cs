@@ -7,13 +7,13 @@ namespace Core.CertificateHandlers
 {
     /// <summary>
     /// Reads the certificate of one inserted card through its provider. The card may still be
-    /// busy just after insertion, so a read is tried up to the given number of times, a fifth of
+    /// busy just after insertion, so a read is tried up to the given number of times, a tenth of
     /// a second apart. The certificate read is kept; ReloadCertificate reads it again.
     /// </summary>
     public class CertificateLoader
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
-        private const int RetryIntervalInMilliseconds = 200;
+        private const int RetryIntervalInMilliseconds = 100;
         private readonly object _guard = new object();
         private X509Certificate2 _certificate;
 
