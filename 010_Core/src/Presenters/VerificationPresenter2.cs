@@ -301,7 +301,7 @@ public class VerificationPresenter2 : IVerificationObserver2
     #region Presenter Methods
 
     /// <summary>
-    /// Decides the form state from the result. A cancelled run changes nothing; an error or a card
+    /// Decides the form state from the result. A run cancelled otherwise changes nothing; an error or a card
     /// pulled mid-run shows a message and restarts the countdown; success hides the form.
     /// </summary>
     private void OnAuthenticationCompleted(TaskResult<object> result)
@@ -309,9 +309,9 @@ public class VerificationPresenter2 : IVerificationObserver2
         Logger.Trace($"OnAuthenticationCompleted");
         _isAuthenticating = false;
         // _cardPulledDuringAuth stays set on this path; PinChanged clears it before the next run.
-        if (_authenticationWorker.IsCancellationPending)
+        if (_authenticationWorker.IsCancellationPending && !_cardPulledDuringAuth)
         {
-            // do nothing as the card has been removed during authenticating - we have cancelled this task
+            // do nothing as this task was cancelled for a reason other than a pulled card
         }
         else if ((result.Error != null) || _cardPulledDuringAuth)
         {
