@@ -13,7 +13,8 @@ namespace Security.Tests.CardCAPICSP
 {
     /// <summary>
     /// The listener against the stand-in card reader (stubs/native/winscard.c), whose card goes in
-    /// and out through the state file named by SECURITY_CARD_STATE.
+    /// and out through the state file named by SECURITY_CARD_STATE. Tests that use the stand-in
+    /// reader share this collection, so that they do not run at the same time.
     /// </summary>
     [Collection("Stand-in card reader")]
     public class CardReaderListenerTests : IDisposable
@@ -21,6 +22,7 @@ namespace Security.Tests.CardCAPICSP
         private const string DefaultReader = "Security Stand-in Reader 0";
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
+        private readonly string _savedCardState = Environment.GetEnvironmentVariable("SECURITY_CARD_STATE");
         private readonly string _cardState = Path.Combine(Path.GetTempPath(), "security-card-" + Guid.NewGuid().ToString("N"));
         private readonly EventAggregator _eventAggregator = new EventAggregator();
         private readonly BlockingCollection<ICertificateProvider> _identified = new BlockingCollection<ICertificateProvider>();
@@ -38,6 +40,7 @@ namespace Security.Tests.CardCAPICSP
         {
             _listener?.Stop();
             File.Delete(_cardState);
+            Environment.SetEnvironmentVariable("SECURITY_CARD_STATE", _savedCardState);
             Environment.SetEnvironmentVariable("SECURITY_CARD_READER", null);
         }
 
