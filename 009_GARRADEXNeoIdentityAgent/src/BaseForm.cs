@@ -313,8 +313,6 @@ namespace GARRADEX.NeoIdentityAgent
             // 
             // BaseForm
             // 
-            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.BackColor = System.Drawing.SystemColors.Window;
             this.ClientSize = new System.Drawing.Size(734, 436);
             this.Controls.Add(this.iaPanel1);

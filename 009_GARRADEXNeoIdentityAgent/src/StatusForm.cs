@@ -148,8 +148,6 @@ namespace GARRADEX.NeoIdentityAgent
             // StatusForm
             // 
             this.AcceptButton = this.btnClose;
-            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.CancelButton = this.btnClose;
             this.ClientSize = new System.Drawing.Size(534, 294);
             this.Controls.Add(this.lvStatus);

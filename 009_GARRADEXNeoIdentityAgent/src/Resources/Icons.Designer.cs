@@ -17,7 +17,7 @@ namespace GARRADEX.NeoIdentityAgent.Resources
         {
             get
             {
-                if (resourceMan is null)
+                if (resourceMan == null)
                 {
                     resourceMan = new ResourceManager("GARRADEX.NeoIdentityAgent.Resources.Icons", typeof(Icons).Assembly);
                 }
