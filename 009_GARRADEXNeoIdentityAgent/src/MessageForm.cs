@@ -80,7 +80,7 @@ namespace GARRADEX.NeoIdentityAgent
                 var linkLength = link.Length;
 
                 labelDetail.Text += "\n\n" + link;
-                labelDetail.LinkArea = new LinkArea(messageLength, messageLength + linkLength);
+                labelDetail.LinkArea = new LinkArea(messageLength + 2, linkLength);
                 labelDetail.Links[0].LinkData = link;
                 labelDetail.TabStop = false;
             }
@@ -99,10 +99,10 @@ namespace GARRADEX.NeoIdentityAgent
             if (link != null)
             {
                 var message1Length = message1.Length;
-                var linkLength = linkMessage.Length + 2;
+                var linkLength = linkMessage.Length;
 
                 labelDetail.Text += "\n\n" + linkMessage + "\n\n" + message2;
-                labelDetail.LinkArea = new LinkArea(message1Length, linkLength);
+                labelDetail.LinkArea = new LinkArea(message1Length + 2, linkLength);
                 labelDetail.Links[0].LinkData = link;
                 labelDetail.TabStop = false;
             }
