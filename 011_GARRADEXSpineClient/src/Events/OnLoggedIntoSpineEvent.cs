@@ -1,0 +1,8 @@
+namespace GARRADEX.SpineClient.Events
+{
+    using GARRADEX.NeoCrossCutter;
+
+    public class OnLoggedIntoSpineEvent : ThreadAwareEvent<object>
+    {
+    }
+}

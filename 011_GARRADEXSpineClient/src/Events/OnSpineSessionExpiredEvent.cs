@@ -1,0 +1,8 @@
+namespace GARRADEX.SpineClient.Events
+{
+    using GARRADEX.NeoCrossCutter;
+
+    public class OnSpineSessionExpiredEvent : ThreadAwareEvent<object>
+    {
+    }
+}

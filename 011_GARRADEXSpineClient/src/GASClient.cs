@@ -1,0 +1,6 @@
+namespace GARRADEX.SpineClient
+{
+    public class GASClient : IAnalyticsAuthN
+    {
+    }
+}

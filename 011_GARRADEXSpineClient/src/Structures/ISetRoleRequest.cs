@@ -1,0 +1,7 @@
+namespace GARRADEX.SpineClient.Structures
+{
+    public interface ISetRoleRequest
+    {
+        string Request { get; }
+    }
+}
