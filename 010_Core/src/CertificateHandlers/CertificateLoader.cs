@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using GARRADEX.ICardServiceProvider;
@@ -7,15 +8,15 @@ namespace Core.CertificateHandlers
 {
     /// <summary>
     /// Reads the certificate of one inserted card through its provider. The card may still be
-    /// busy just after insertion, so a read is tried up to the given number of times, a tenth of
-    /// a second apart. The certificate read is kept; ReloadCertificate reads it again.
+    /// busy just after insertion, so reading is tried again for up to the given number of seconds.
+    /// The certificate read is kept: a later LoadCertificate returns it at once (LoadCertificate(0)
+    /// returns only what was read already), and ReloadCertificate reads it again.
     /// </summary>
     public class CertificateLoader
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
         private const int RetryIntervalInMilliseconds = 100;
-        private readonly object _guard = new object();
-        private X509Certificate2 _certificate;
+        private volatile X509Certificate2 _certificate;
 
         public CertificateLoader(ICertificateProvider certificateProvider)
         {
@@ -24,38 +25,33 @@ namespace Core.CertificateHandlers
 
         public ICertificateProvider CertificateProvider { get; }
 
-        public X509Certificate2 LoadCertificate(int tries)
+        public X509Certificate2 LoadCertificate(int seconds)
         {
-            lock (_guard)
+            var elapsed = Stopwatch.StartNew();
+            while (_certificate == null && elapsed.Elapsed.TotalSeconds < seconds)
             {
-                for (var attempt = 1; _certificate == null && attempt <= tries; attempt++)
+                if (CertificateProvider.LoadCertificate())
                 {
-                    if (CertificateProvider.LoadCertificate())
-                    {
-                        _certificate = CertificateProvider.Get();
-                    }
-                    else if (attempt < tries)
-                    {
-                        Thread.Sleep(RetryIntervalInMilliseconds);
-                    }
+                    _certificate = CertificateProvider.Get();
                 }
-
-                if (_certificate == null)
+                else
                 {
-                    Logger.Warn("CertificateLoader - no certificate read from reader {0} after {1} tries.", CertificateProvider.CardReaderName, tries);
+                    Thread.Sleep(RetryIntervalInMilliseconds);
                 }
-
-                return _certificate;
             }
+
+            if (_certificate == null && seconds > 0)
+            {
+                Logger.Warn("CertificateLoader - no certificate read from reader {0} in {1} seconds.", CertificateProvider.CardReaderName, seconds);
+            }
+
+            return _certificate;
         }
 
-        public X509Certificate2 ReloadCertificate(int tries)
+        public X509Certificate2 ReloadCertificate(int seconds)
         {
-            lock (_guard)
-            {
-                _certificate = null;
-                return LoadCertificate(tries);
-            }
+            _certificate = null;
+            return LoadCertificate(seconds);
         }
     }
 }

@@ -1,7 +1,7 @@
 namespace Core.CertificateHandlers
 {
     /// <summary>
-    /// How many times CertificateLoader tries to read the card's certificate: a quick read of the
+    /// How long CertificateLoader tries to read the card's certificate, in seconds: a quick read of the
     /// contact certificate, or the longer wait before signing for Spine. The callers also pass the
     /// numbers themselves.
     /// </summary>

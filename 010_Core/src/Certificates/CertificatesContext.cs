@@ -3,8 +3,8 @@
  * gets a CertificateLoader in CertificatesIdentified, and leaves the list when it is withdrawn.
  * ActiveCertificate is the card the session is signed in with; whenever it comes or goes,
  * ActiveCertificateChangedEvent tells the mobility timers whether it is present.
- * - Before log-in, an inserted card is announced with OnCertificateLoadedEvent, and the last card
- *   out with OnNoCardsRemainingEvent.
+ * - Before log-in, an inserted card is announced with OnCertificateLoadedEvent once its certificate
+ *   is read, and the last card out with OnNoCardsRemainingEvent.
  * - While the signed-in session is locked, an inserted card is read (OnCertificateMatchingEvent)
  *   and compared with the session's certificate: OnCertificateMatchEvent (it becomes the active
  *   card again and the session is unlocked) or CertificateMismatchEvent.
@@ -12,7 +12,7 @@
  *   timers in mobility mode, and otherwise locks the session (unless Windows is locked already).
  */
 using System.Collections.Generic;
-using System.Linq;
+using System.Threading.Tasks;
 using Core.CertificateHandlers;
 using Core.Events;
 using GARRADEX.ICardServiceProvider;
@@ -75,9 +75,18 @@ namespace Core.Certificates
                 CertificatesIdentified.Add(loader);
             }
 
+            // Reading a card's certificate takes a while, so it is not done on the listener's thread.
+            Task.Run(() => ReadCertificate(loader));
+        }
+
+        private void ReadCertificate(CertificateLoader loader)
+        {
             if (!_spineConnection.IsLoggedIn)
             {
-                _eventAggregator.GetEvent<OnCertificateLoadedEvent>().Publish(null);
+                if (loader.LoadCertificate(LoadCertificateType.Contact) != null)
+                {
+                    _eventAggregator.GetEvent<OnCertificateLoadedEvent>().Publish(null);
+                }
             }
             else if (_spineConnection.IsLocked || ActiveCertificate == null)
             {
@@ -89,7 +98,7 @@ namespace Core.Certificates
         {
             _eventAggregator.GetEvent<OnCertificateMatchingEvent>().Publish(null);
 
-            var certificate = loader.LoadCertificate(LoadCertificateType.Spine);
+            var certificate = loader.LoadCertificate(LoadCertificateType.Contact);
             if (certificate != null && _mobilityPersistenceOrganiser.VerifyCertificate(certificate))
             {
                 Logger.Info("CertificatesContext - the inserted card is the session's card.");
@@ -145,12 +154,12 @@ namespace Core.Certificates
         }
 
         /// <summary>
-        /// Keeps the certificate the session signed in with, for the later comparisons, and starts
-        /// the mobility timers when the user chose mobility.
+        /// Keeps the certificate the session signed in with (read already for the signing), for
+        /// the later comparisons, and starts the mobility timers when the user chose mobility.
         /// </summary>
         private void OnLoggedIn()
         {
-            var certificate = ActiveCertificate?.LoadCertificate(LoadCertificateType.Spine);
+            var certificate = ActiveCertificate?.LoadCertificate(0);
             if (certificate != null)
             {
                 _mobilityPersistenceOrganiser.SetCertificate(certificate);

@@ -42,9 +42,12 @@ namespace Security.Tests.Core
         }
 
         [Fact]
-        public void StayingLockedPastTheLimitLogsOffButUnlockingFirstDoesNot()
+        public void StayingLockedPastTheLimitLogsOffButUnlockingFirstDoesNotInNormalMode()
         {
-            using (var core = new CoreContainer((ConfigurationKeys.TimeAllowedLockedUntilLogoffInSeconds, "2")))
+            using (var core = new CoreContainer(
+                (ConfigurationKeys.TimeAllowedLockedUntilLogoffInSeconds, "2"),
+                (ConfigurationKeys.SessionLockPersistence_Enabled, "False"),
+                (ConfigurationKeys.EnhancedNormalMode, "False")))
             {
                 core.Resolve<ApplicationController>();
                 var loggedOut = core.Record<OnLoggedOutOfSpineEvent, string>();

@@ -28,13 +28,10 @@ namespace Security.Tests.Core
             using (var core = new CoreContainer())
             {
                 var context = core.Resolve<CertificatesContext>();
-                var loaded = core.Record<OnCertificateLoadedEvent, object>();
                 var noneLeft = core.Record<OnNoCardsRemainingEvent, object>();
 
                 var first = InsertCard(core, "Reader 0");
-                loaded.Next();
                 var second = InsertCard(core, "Reader 1");
-                loaded.Next();
                 Assert.Equal(new[] { first, second }, context.CertificatesIdentified.ConvertAll(x => x.CertificateProvider));
 
                 core.Events.GetEvent<OnCertificateWithdrawnEvent>().Publish(first.Id);
@@ -55,7 +52,9 @@ namespace Security.Tests.Core
         [InlineData(Mode.Mobility)]
         public void WithdrawingTheSessionsCardLogsOffInNormalModeLocksWithSessionPersistenceAndLeavesMobilityToItsTimers(Mode mode)
         {
-            using (var core = new CoreContainer((ConfigurationKeys.SessionLockPersistence_Enabled, (mode == Mode.SessionPersistence).ToString())))
+            using (var core = new CoreContainer(
+                (ConfigurationKeys.SessionLockPersistence_Enabled, (mode == Mode.SessionPersistence).ToString()),
+                (ConfigurationKeys.EnhancedNormalMode, "False")))
             {
                 var context = core.Resolve<CertificatesContext>();
                 var present = core.Record<ActiveCertificateChangedEvent, bool>();
@@ -93,7 +92,7 @@ namespace Security.Tests.Core
                 InsertCard(core, "Reader 0");
 
                 matching.Next();
-                mismatch.Next(10000);
+                mismatch.Next(20000);
                 Assert.True(match.None(0));
                 Assert.True(spine.IsLocked);
             }

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Security;
 using GARRADEX.NeoCrossCutter;
 using GARRADEX.NeoIdentityAgent;
+using GARRADEX.SpineClient;
+using Security.Tests.SpineClient;
 using Microsoft.Win32;
 using Unity;
 using Xunit;
@@ -18,6 +21,7 @@ namespace Security.Tests.Core
     {
         private readonly List<string> settingNames = new List<string>();
         private readonly Bootstrapper bootstrapper;
+        private StandInSpine spineStandIn;
 
         public CoreContainer(params (ConfigurationKeys key, string value)[] settings)
         {
@@ -33,6 +37,9 @@ namespace Security.Tests.Core
             Container = new UnityContainer();
             bootstrapper = new Bootstrapper(Container);
             bootstrapper.Configure();
+            // The card signs through its CryptoAPI provider, which only Windows has: here it is
+            // the software card of the SpineClient tests.
+            Container.RegisterInstance<IChallengeSigner>(new SoftwareCard());
         }
 
         public IUnityContainer Container { get; }
@@ -48,9 +55,29 @@ namespace Security.Tests.Core
             return recorder;
         }
 
+        /// <summary>
+        /// A log-in with one role against the Spine stand-in (started as the SpineClient tests
+        /// start it, where ActivatePOSTURL points), as PinPresenter runs it from the challenge on.
+        /// </summary>
+        public ISpineConnection LogIn()
+        {
+            spineStandIn = new StandInSpine();
+
+            var spine = Resolve<ISpineConnection>();
+            spine.RequestChallenge();
+            spine.Readername = "Security Stand-in Reader 0";
+            spine.Securepin = new SecureString();
+            spine.SetCertificate(SoftwareCard.Certificate(StandInSpine.OneRole));
+            spine.SignChallenge();
+            spine.AuthenticateChallenge();
+            Assert.True(spine.IsLoggedIn);
+            return spine;
+        }
+
         public void Dispose()
         {
             bootstrapper.Dispose();
+            spineStandIn?.Dispose();
             using (var key = Registry.CurrentUser.CreateSubKey(DefaultSettings.AgentUserKey))
             {
                 settingNames.ForEach(name => key.DeleteValue(name, false));

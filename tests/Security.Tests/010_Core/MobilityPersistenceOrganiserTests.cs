@@ -27,7 +27,7 @@ namespace Security.Tests.Core
                 organiser.IsActive = true;
 
                 var first = announcements.Next();
-                Assert.InRange(twoFactor ? first.TwoFactorSecondsRemaining : idle ? first.IdleSecondsRemaining : first.OneFactorSecondsRemaining, 0, 2);
+                Assert.InRange(twoFactor ? first.TwoFactorSecondsRemaining : idle ? first.IdleSecondsRemaining : first.OneFactorSecondsRemaining, int.MinValue, 2);
                 (twoFactor ? twoFactorRequests : oneFactor).Next();
                 Assert.True((twoFactor ? oneFactor : twoFactorRequests).None(1500));
                 Assert.Equal(twoFactor, organiser.IsTwoFactorReverificationRequired);

@@ -1,5 +1,8 @@
 using System.Reflection;
 using Core;
+using Core.Events;
+using GARRADEX.NeoCrossCutter;
+using GARRADEX.SpineClient;
 using GARRADEX.SpineClient.Events;
 using Microsoft.Win32;
 using Xunit;
@@ -56,6 +59,31 @@ namespace Security.Tests.Core
                 Assert.True(locked.None(500));
                 Assert.True(unlocked.None(0));
                 Assert.False(session.IsLocked());
+            }
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void OutsideNormalModeALockCoversTheScreenAndLocksTheSessionAndTheUnlockMovesToTheSecondDesktop(bool loggedIn)
+        {
+            using (var core = new CoreContainer((ConfigurationKeys.SessionLockPersistence_Enabled, "True")))
+            {
+                var curtain = core.Record<OnShowCurtainEvent, object>();
+                var locked = core.Record<OnWindowsLockedEvent, object>();
+                var switched = core.Record<OnDesktopSwitchedAfterWindowsUnlock, object>();
+                var unlocked = core.Record<OnWindowsUnlockedEvent, object>();
+                var session = core.Resolve<IWindowsSession>();
+                var spine = loggedIn ? core.LogIn() : core.Resolve<ISpineConnection>();
+
+                SessionSwitch(session, SessionSwitchReason.SessionLock);
+                locked.Next();
+                Assert.Equal(loggedIn, curtain.Count == 1);
+                Assert.Equal(loggedIn, spine.IsLocked);
+
+                SessionSwitch(session, SessionSwitchReason.SessionUnlock);
+                unlocked.Next();
+                Assert.Equal(loggedIn, switched.Count == 1);
             }
         }
     }
