@@ -183,6 +183,23 @@ namespace Security.Tests.SpineClient
         }
 
         [Fact]
+        public void WindowsLockingOutsideNormalModeLeavesTheSessionLockedWithoutAskingTheUser()
+        {
+            using (var spine = new StandInSpine())
+            {
+                var locked = spine.Record<OnSpineSessionLockedEvent, object>();
+                var connection = spine.LogIn(StandInSpine.OneRole);
+                spine.Container.Resolve<IMode>().IsMobilityPersistenceEnabled = true;
+
+                connection.HandleWindowsLocking();
+
+                Assert.True(connection.IsLocked);
+                Assert.True(connection.IsLoggedIn);
+                Assert.Equal(0, locked.Count);
+            }
+        }
+
+        [Fact]
         public void TheSessionTimerTicksWhileLoggedInAndReportsTheSessionsExpiry()
         {
             using (var spine = new StandInSpine(sessionSeconds: 3))

@@ -43,31 +43,41 @@ namespace Security.Tests.SpineClient
         private static readonly int Port = FreePort();
         private readonly SpineStandInServer server;
 
-        public StandInSpine(int sessionSeconds = 3600)
+        private readonly bool ownsContainer;
+
+        /// <summary>
+        /// With no container, one with SpineConnection's registrations is made here. A container
+        /// that the bootstrapper configured is used as it is, with the card's signer replaced
+        /// (before the connection is first resolved).
+        /// </summary>
+        public StandInSpine(IUnityContainer container = null, int sessionSeconds = 3600)
         {
             var usersFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.txt");
             server = new SpineStandInServer(Port, usersFile, TimeSpan.FromSeconds(sessionSeconds));
             server.Start();
             ConfigReader.Instance.SetCommandLineArguments(new[] { "ActivatePOSTURL=" + server.Url });
 
-            Container = new UnityContainer();
-            Container.RegisterType<IMode, Mode>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<ISetRoleRequestFactory, SetRoleRequestFactory>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<IWebRequestResponse, WebRequestResponse>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<IEventAggregator, EventAggregator>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<IManualResetEventWrapper, ManualResetEventWrapper>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<ITicketServer, TicketManager>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<ISpineConnection, SpineConnection>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<IAnalyticsAuthN, GASClient>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<IScheduler, TimerScheduler>(new InjectionConstructor(1000));
+            ownsContainer = container == null;
+            Container = container ?? new UnityContainer();
+            if (ownsContainer)
+            {
+                Container.RegisterType<IMode, Mode>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<ISetRoleRequestFactory, SetRoleRequestFactory>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<IWebRequestResponse, WebRequestResponse>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<IEventAggregator, EventAggregator>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<IManualResetEventWrapper, ManualResetEventWrapper>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<ITicketServer, TicketManager>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<ISpineConnection, SpineConnection>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<IAnalyticsAuthN, GASClient>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<IScheduler, TimerScheduler>(new InjectionConstructor(1000));
+            }
+
             // Signing goes through the card's CryptoAPI provider, which only Windows has: the
             // card here is a software key that signs the challenge as the card would.
             Container.RegisterInstance<IChallengeSigner>(new SoftwareCard());
         }
 
         public IUnityContainer Container { get; }
-
-        public string Url => server.Url;
 
         public ISpineConnection Spine => Container.Resolve<ISpineConnection>();
 
@@ -111,7 +121,11 @@ namespace Security.Tests.SpineClient
         public void Dispose()
         {
             Spine.Disconnect(false);
-            Container.Dispose();
+            if (ownsContainer)
+            {
+                Container.Dispose();
+            }
+
             server.Dispose();
         }
 
