@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Threading;
+using System.Windows.Forms;
 
 namespace Core.Interceptors
 {
@@ -16,14 +17,14 @@ namespace Core.Interceptors
         private static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
         private readonly object _target;
         private readonly Thread _owner;
-        private readonly Func<SynchronizationContext> _ownerContext;
+        private readonly Func<Control> _ownerMarshaller;
 
-        public UIThreadProxy(Type viewInterface, object target, Thread owner, Func<SynchronizationContext> ownerContext)
+        public UIThreadProxy(Type viewInterface, object target, Thread owner, Func<Control> ownerMarshaller)
             : base(viewInterface)
         {
             _target = target;
             _owner = owner;
-            _ownerContext = ownerContext;
+            _ownerMarshaller = ownerMarshaller;
         }
 
         public override IMessage Invoke(IMessage msg)
@@ -32,7 +33,7 @@ namespace Core.Interceptors
             var method = (MethodInfo)call.MethodBase;
             object result = null;
             Exception error = null;
-            SendOrPostCallback run = state =>
+            MethodInvoker run = () =>
             {
                 try
                 {
@@ -44,15 +45,15 @@ namespace Core.Interceptors
                 }
             };
 
-            var context = _ownerContext();
-            if (Thread.CurrentThread == _owner || context == null || !_owner.IsAlive)
+            var marshaller = _ownerMarshaller();
+            if (Thread.CurrentThread == _owner || marshaller == null || marshaller.IsDisposed || !_owner.IsAlive)
             {
-                run(null);
+                run();
             }
             else
             {
                 Logger.Trace("Sending {0}.{1} to thread {2}", method.DeclaringType.Name, method.Name, _owner.Name);
-                context.Send(run, null);
+                marshaller.Invoke(run);
             }
 
             return error != null ? new ReturnMessage(error, call) : new ReturnMessage(result, null, 0, call.LogicalCallContext, call);

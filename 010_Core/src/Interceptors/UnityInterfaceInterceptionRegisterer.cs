@@ -18,7 +18,7 @@ namespace Core.Interceptors
 {
     public class UnityInterfaceInterceptionRegisterer : UnityContainerExtension
     {
-        private readonly ConcurrentDictionary<Thread, SynchronizationContext> _contexts = new ConcurrentDictionary<Thread, SynchronizationContext>();
+        private readonly ConcurrentDictionary<Thread, Control> _marshallers = new ConcurrentDictionary<Thread, Control>();
         private Thread _mainUIThread;
         private Thread _secondUIThread;
 
@@ -44,19 +44,22 @@ namespace Core.Interceptors
         }
 
         /// <summary>
-        /// The Windows Forms context of the owning thread. It is taken on that thread, when the
-        /// first of its views is built there; building a form installs it.
+        /// A hidden control whose window belongs to the owning thread, so that its Invoke runs a
+        /// call in that thread's message loop. It is made on that thread, when the first of its
+        /// views is built there. (Mono's WindowsFormsSynchronizationContext sends every call to
+        /// one thread, whichever touched it first, so it cannot tell the two UI threads apart.)
         /// </summary>
-        private SynchronizationContext ContextOf(Thread owner)
+        private Control MarshallerOf(Thread owner)
         {
-            if (Thread.CurrentThread == owner && !_contexts.ContainsKey(owner))
+            if (Thread.CurrentThread == owner && !_marshallers.ContainsKey(owner))
             {
-                var context = SynchronizationContext.Current as WindowsFormsSynchronizationContext ?? new WindowsFormsSynchronizationContext();
-                _contexts.TryAdd(owner, context);
+                var marshaller = new Control();
+                var handle = marshaller.Handle;
+                _marshallers.TryAdd(owner, marshaller);
             }
 
-            SynchronizationContext known;
-            return _contexts.TryGetValue(owner, out known) ? known : null;
+            Control known;
+            return _marshallers.TryGetValue(owner, out known) ? known : null;
         }
 
         private object Wrap(Type viewInterface, object view)
@@ -67,8 +70,8 @@ namespace Core.Interceptors
                 return view;
             }
 
-            ContextOf(owner);
-            return new UIThreadProxy(viewInterface, view, owner, () => ContextOf(owner)).GetTransparentProxy();
+            MarshallerOf(owner);
+            return new UIThreadProxy(viewInterface, view, owner, () => MarshallerOf(owner)).GetTransparentProxy();
         }
 
         private class ViewWrappingStrategy : BuilderStrategy

@@ -22,11 +22,11 @@ namespace Security.Tests.NeoCrossCutter
         public void ArgumentWinsOverRegistryWhichWinsOverThemePresetWhichWinsOverDefault()
         {
             var reader = ConfigReader.Instance;
-            const string name = "MobilityPersistence_TimeAllowedIdle_InSeconds";
+            const string name = "MobilityPersistence_AdvanceNotifyTimeForTwoFactorReverification_InSeconds";
 
-            // Resource default 5; the default theme (Maximum) sets 300.
-            Assert.Equal("5", DefaultSettings.MobilityPersistence_TimeAllowedIdle_InSeconds);
-            Assert.Equal(300, reader.GetInt32(ConfigurationKeys.MobilityPersistence_TimeAllowedIdle_InSeconds));
+            // Resource default 5; the default theme (Maximum) sets 600.
+            Assert.Equal("5", DefaultSettings.MobilityPersistence_AdvanceNotifyTimeForTwoFactorReverification_InSeconds);
+            Assert.Equal(600, reader.GetInt32(ConfigurationKeys.MobilityPersistence_AdvanceNotifyTimeForTwoFactorReverification_InSeconds));
 
             try
             {
@@ -34,12 +34,12 @@ namespace Security.Tests.NeoCrossCutter
                 {
                     key.SetValue(name, "42");
                 }
-                Assert.Equal(42, reader.GetInt32(ConfigurationKeys.MobilityPersistence_TimeAllowedIdle_InSeconds));
+                Assert.Equal(42, reader.GetInt32(ConfigurationKeys.MobilityPersistence_AdvanceNotifyTimeForTwoFactorReverification_InSeconds));
                 // The name the mobility organiser reads is joined to the same setting.
-                Assert.Equal(42, reader.GetInt32(ConfigurationKeys.ReverificationApplicationIdleTimeLimit));
+                Assert.Equal(42, reader.GetInt32(ConfigurationKeys.ReverificationAdvanceNotifyTimeTwoFactorReverification));
 
                 reader.SetCommandLineArguments(new[] { name + "=7", "NoEquals", name + "=8" });
-                Assert.Equal(7, reader.GetInt32(ConfigurationKeys.ReverificationApplicationIdleTimeLimit));
+                Assert.Equal(7, reader.GetInt32(ConfigurationKeys.ReverificationAdvanceNotifyTimeTwoFactorReverification));
             }
             finally
             {
@@ -150,10 +150,22 @@ namespace Security.Tests.NeoCrossCutter
             Assert.False(mode.IsNormalMode);
 
             mode.IsMobilityPersistenceEnabled = false;
-            ConfigReader.Instance.SetCommandLineArguments(new[] { "SessionLockPersistence_Enabled=False" });
-            Assert.True(mode.IsEnhancedNormalMode);
-            ConfigReader.Instance.SetCommandLineArguments(new[] { "EnhancedNormalMode=0" });
-            Assert.True(mode.IsNormalMode);
+            // Through the registry, which the test clears again: the Core tests need these two.
+            using (var key = Registry.CurrentUser.CreateSubKey(UserKey))
+            {
+                try
+                {
+                    key.SetValue("SessionLockPersistence_Enabled", "False");
+                    Assert.True(mode.IsEnhancedNormalMode);
+                    key.SetValue("EnhancedNormalMode", "0");
+                    Assert.True(mode.IsNormalMode);
+                }
+                finally
+                {
+                    key.DeleteValue("SessionLockPersistence_Enabled", false);
+                    key.DeleteValue("EnhancedNormalMode", false);
+                }
+            }
         }
     }
 }

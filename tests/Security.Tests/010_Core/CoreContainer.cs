@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Security;
 using GARRADEX.NeoCrossCutter;
 using GARRADEX.NeoIdentityAgent;
 using GARRADEX.SpineClient;
@@ -21,7 +20,7 @@ namespace Security.Tests.Core
     {
         private readonly List<string> settingNames = new List<string>();
         private readonly Bootstrapper bootstrapper;
-        private StandInSpine spineStandIn;
+        private readonly StandInSpine spine;
 
         public CoreContainer(params (ConfigurationKeys key, string value)[] settings)
         {
@@ -37,9 +36,9 @@ namespace Security.Tests.Core
             Container = new UnityContainer();
             bootstrapper = new Bootstrapper(Container);
             bootstrapper.Configure();
-            // The card signs through its CryptoAPI provider, which only Windows has: here it is
-            // the software card of the SpineClient tests.
-            Container.RegisterInstance<IChallengeSigner>(new SoftwareCard());
+            // The Spine stand-in, and the software card that signs in place of the card's
+            // CryptoAPI provider, which only Windows has.
+            spine = new StandInSpine(Container);
         }
 
         public IUnityContainer Container { get; }
@@ -55,29 +54,18 @@ namespace Security.Tests.Core
             return recorder;
         }
 
-        /// <summary>
-        /// A log-in with one role against the Spine stand-in (started as the SpineClient tests
-        /// start it, where ActivatePOSTURL points), as PinPresenter runs it from the challenge on.
-        /// </summary>
+        /// <summary>A log-in with one role against the Spine stand-in, as PinPresenter runs it.</summary>
         public ISpineConnection LogIn()
         {
-            spineStandIn = new StandInSpine();
-
-            var spine = Resolve<ISpineConnection>();
-            spine.RequestChallenge();
-            spine.Readername = "Security Stand-in Reader 0";
-            spine.Securepin = new SecureString();
-            spine.SetCertificate(SoftwareCard.Certificate(StandInSpine.OneRole));
-            spine.SignChallenge();
-            spine.AuthenticateChallenge();
-            Assert.True(spine.IsLoggedIn);
-            return spine;
+            var connection = spine.LogIn(StandInSpine.OneRole);
+            Assert.True(connection.IsLoggedIn);
+            return connection;
         }
 
         public void Dispose()
         {
+            spine.Dispose();
             bootstrapper.Dispose();
-            spineStandIn?.Dispose();
             using (var key = Registry.CurrentUser.CreateSubKey(DefaultSettings.AgentUserKey))
             {
                 settingNames.ForEach(name => key.DeleteValue(name, false));

@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Threading;
 using Core;
 using Core.Events;
 using GARRADEX.NeoCrossCutter;
@@ -79,7 +80,8 @@ namespace Security.Tests.Core
                 SessionSwitch(session, SessionSwitchReason.SessionLock);
                 locked.Next();
                 Assert.Equal(loggedIn, curtain.Count == 1);
-                Assert.Equal(loggedIn, spine.IsLocked);
+                // The connection hears of the lock after the others.
+                Assert.Equal(loggedIn, SpinWait.SpinUntil(() => spine.IsLocked, 2000));
 
                 SessionSwitch(session, SessionSwitchReason.SessionUnlock);
                 unlocked.Next();
