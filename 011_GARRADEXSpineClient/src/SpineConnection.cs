@@ -244,11 +244,13 @@ namespace GARRADEX.SpineClient
 
             byte[] ticket;
             string userName;
+            string sessionUid;
 
             lock (this.lockObject)
             {
                 ticket = this.protectedTicket;
                 userName = this.ValidationResponse != null ? this.ValidationResponse.Cn : null;
+                sessionUid = this.ValidationResponse != null ? this.ValidationResponse.Uid : this.uid;
 
                 this.sessionTimer.Stop();
                 this.protectedTicket = null;
@@ -269,7 +271,7 @@ namespace GARRADEX.SpineClient
 
             try
             {
-                var request = new LogoutRequest(this.sessionId, ticket, this.uid);
+                var request = new LogoutRequest(this.sessionId, ticket, sessionUid);
                 new LogoutResponse(this.webRequestResponse.Post(ServerUrl, request.Request));
             }
             catch (Exception e)
