@@ -99,6 +99,7 @@ namespace GARRADEX.NeoIdentityAgent
             if (disposing)
             {
                 StopNamedPipe();
+                (cardReaderListener as CardReaderListener)?.Stop();
                 CloseSecondDesktop();
             }
 

@@ -59,7 +59,7 @@ namespace Security.Tests.NeoIdentityAgent
                 Assert.True(agent.Resolve<IStatusForm>().IsVisible);
 
                 agent.OnMain(() => Field<ToolStripMenuItem>(tray, "tsmExit").PerformClick());
-                Assert.True(agent.MainThread.Join(15000), "the agent did not end");
+                Assert.True(agent.Ended.Wait(15000), "the agent did not end");
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Remoting;
@@ -13,17 +14,37 @@ using Xunit;
 namespace Security.Tests.NeoIdentityAgent
 {
     /// <summary>
-    /// The agent as Program starts and ends it (Program.Run on a thread of its own, its main UI
-    /// thread, then the bootstrapper's Dispose), on the display of the test run (Xvfb) and the
+    /// The agent as Program starts and ends it (Program.Run on its main UI thread, then the
+    /// bootstrapper's Dispose), on the display of the test run (Xvfb) and the
     /// native stand-ins. Its card goes in and out of the stand-in reader through a state file of
     /// its own; settings are written where ConfigReader reads them and removed afterwards.
     /// </summary>
     internal sealed class RunningAgent : IDisposable
     {
+        private static readonly BlockingCollection<Action> MainThreadWork = new BlockingCollection<Action>();
+        private static SynchronizationContext mainContext;
         private readonly string cardState = Path.GetTempFileName();
         private readonly string savedCardState = Environment.GetEnvironmentVariable("SECURITY_CARD_STATE");
         private readonly (ConfigurationKeys key, string value)[] settings;
-        private SynchronizationContext mainContext;
+
+        /// <summary>
+        /// Mono's Windows Forms sends every synchronisation-context call to the thread that first
+        /// made one, so the agents of all tests run one after the other on one main UI thread.
+        /// </summary>
+        static RunningAgent()
+        {
+            MainThread = new Thread(() =>
+            {
+                mainContext = new WindowsFormsSynchronizationContext();
+                SynchronizationContext.SetSynchronizationContext(mainContext);
+                foreach (var work in MainThreadWork.GetConsumingEnumerable())
+                {
+                    work();
+                }
+            }) { Name = "Agent main UI thread", IsBackground = true };
+            MainThread.SetApartmentState(ApartmentState.STA);
+            MainThread.Start();
+        }
 
         public RunningAgent(params (ConfigurationKeys key, string value)[] settings)
         {
@@ -40,26 +61,25 @@ namespace Security.Tests.NeoIdentityAgent
             Environment.SetEnvironmentVariable("SECURITY_CARD_STATE", cardState);
 
             Bootstrapper = new Bootstrapper(new UnityContainer());
-            var started = new ManualResetEventSlim();
-            MainThread = new Thread(() =>
+            MainThreadWork.Add(() =>
             {
-                mainContext = new WindowsFormsSynchronizationContext();
-                SynchronizationContext.SetSynchronizationContext(mainContext);
-                started.Set();
                 using (Bootstrapper)
                 {
                     Program.Run(Bootstrapper);
                 }
-            }) { Name = "Agent main UI thread" };
-            MainThread.SetApartmentState(ApartmentState.STA);
-            MainThread.Start();
-            started.Wait();
+
+                Ended.Set();
+            });
+            WaitUntil(() => mainContext != null, "no main UI thread");
             OnMain(() => { });
         }
 
-        public Bootstrapper Bootstrapper { get; }
+        public static Thread MainThread { get; }
 
-        public Thread MainThread { get; }
+        /// <summary>Set when Program.Run has returned and the bootstrapper is disposed.</summary>
+        public ManualResetEventSlim Ended { get; } = new ManualResetEventSlim();
+
+        public Bootstrapper Bootstrapper { get; }
 
         public IEventAggregator Events => Resolve<IEventAggregator>();
 
@@ -99,10 +119,10 @@ namespace Security.Tests.NeoIdentityAgent
 
         public void Dispose()
         {
-            if (MainThread.IsAlive)
+            if (!Ended.IsSet)
             {
                 OnMain(() => Application.Exit());
-                MainThread.Join(10000);
+                Ended.Wait(15000);
             }
 
             Environment.SetEnvironmentVariable("SECURITY_CARD_STATE", savedCardState);
