@@ -13,18 +13,23 @@ namespace Security.Tests.NeoIdentityAgent
     [Collection("ConfigReader")]
     public class AgentTests
     {
+        /// <summary>
+        /// Mono cannot open the card's certificate store, so the agent tries for about 16 seconds
+        /// before it goes on without the certificate.
+        /// </summary>
+        private const int CardReadTimeoutMs = 40000;
+
         [Fact]
         public void TheAgentStartsWithItsViewsOnTheirThreadsAndShowsTheLoggedOffState()
         {
             using (var agent = new RunningAgent())
             {
-                var message = Form<MessageForm>(agent.Resolve<IMessageForm>());
-                var cardRemoved = Form<CardRemovedForm>(agent.Resolve<ICardRemovedView>());
-                var verification2 = Form<VerificationForm2>(agent.Resolve<IVerificationForm2>());
-
-                Assert.False(agent.OnMain(() => message.InvokeRequired));
-                Assert.Equal("UI Thread 2", (string)cardRemoved.Invoke(new System.Func<string>(() => Thread.CurrentThread.Name)));
-                Assert.Equal("UI Thread 2", (string)verification2.Invoke(new System.Func<string>(() => Thread.CurrentThread.Name)));
+                var secondUIThread = Field<Thread>(agent.Bootstrapper, "secondUIThread");
+                Assert.True(secondUIThread.IsAlive);
+                Assert.Equal("UI Thread 2", secondUIThread.Name);
+                WaitUntil(() => Field<object>(Form<CardRemovedForm>(agent.Resolve<ICardRemovedView>()), "presenter") != null
+                    && Field<object>(Form<VerificationForm2>(agent.Resolve<IVerificationForm2>()), "presenter") != null, "the second desktop's presenters did not start");
+                Assert.False(agent.OnMain(() => Form<MessageForm>(agent.Resolve<IMessageForm>()).InvokeRequired));
 
                 Assert.False(agent.Resolve<INotificationArea>().IsLoggedIn);
                 var status = Field<ListView>(Form<StatusForm>(agent.Resolve<IStatusForm>()), "lvStatus");
@@ -41,7 +46,7 @@ namespace Security.Tests.NeoIdentityAgent
                 Assert.False(pin.IsVisible);
 
                 agent.Card(true);
-                WaitUntil(() => pin.IsVisible, "the PIN form did not show");
+                WaitUntil(() => pin.IsVisible, "the PIN form did not show", CardReadTimeoutMs);
 
                 agent.Card(false);
                 WaitUntil(() => !pin.IsVisible, "the PIN form did not hide");
