@@ -5,6 +5,7 @@ using GARRADEX.NeoCrossCutter;
 using GARRADEX.NeoIdentityAgent;
 using GARRADEX.NeoIdentityAgent.Views;
 using GARRADEX.SpineClient.Events;
+using Security.Tests.SpineClient;
 using Xunit;
 using static Security.Tests.NeoIdentityAgent.RunningAgent;
 
@@ -66,6 +67,57 @@ namespace Security.Tests.NeoIdentityAgent
                 agent.OnMain(() => Field<ToolStripMenuItem>(tray, "tsmExit").PerformClick());
                 Assert.True(agent.Ended.Wait(15000), "the agent did not end");
             }
+        }
+
+        [Fact]
+        public void ARoleChosenAfterALogInWithSeveralRolesLogsInAndTheTrayAndStatusShowIt()
+        {
+            using (var agent = new RunningAgent())
+            {
+                var roles = Field<ListView>(Form<SelectRoleForm>(agent.Resolve<ISelectRoleForm>()), "lvRoles");
+
+                LogInWithSeveralRoles(agent);
+                Assert.Equal(2, agent.OnMain(() => roles.Items.Count));
+                agent.OnMain(() =>
+                {
+                    roles.Items[1].Selected = true;
+                    Field<Button>(Form<SelectRoleForm>(agent.Resolve<ISelectRoleForm>()), "btnOK").PerformClick();
+                });
+
+                WaitUntil(() => agent.Resolve<INotificationArea>().IsLoggedIn, "the tray did not show the log-in");
+                Assert.Equal("Receptionist", agent.Resolve<ISelectRoleForm>().SelectedRole.Position);
+                Assert.False(agent.Resolve<ISelectRoleForm>().IsVisible);
+                var status = Field<ListView>(Form<StatusForm>(agent.Resolve<IStatusForm>()), "lvStatus");
+                Assert.Equal(new[] { UserInterfaceStrings.StatusLoggedOn, "MANY, Morgan", "Receptionist" },
+                    agent.OnMain(() => new[] { status.Items[0].SubItems[1].Text, status.Items[1].SubItems[1].Text, status.Items[2].SubItems[1].Text }));
+            }
+        }
+
+        [Fact]
+        public void ACardTakenOutWhileLoggedInOutsideNormalModeBringsUpTheCardRemovedPrompt()
+        {
+            using (var agent = new RunningAgent())
+            {
+                Assert.False(agent.Resolve<IMode>().IsNormalMode);
+                LogInWithSeveralRoles(agent);
+                agent.Spine.Spine.SetRole(agent.Resolve<ISelectRoleForm>().SelectedRole);
+                WaitUntil(() => agent.Resolve<INotificationArea>().IsLoggedIn, "not logged in");
+
+                agent.Card(false);
+                WaitUntil(() => agent.Resolve<ICardRemovedView>().IsVisible, "the card-removed prompt did not show");
+            }
+        }
+
+        /// <summary>
+        /// The card goes in and the PIN form comes up; the log-in then runs as the PIN form's
+        /// would, against the Spine stand-in, for a user with two roles, and the role form shows.
+        /// </summary>
+        private static void LogInWithSeveralRoles(RunningAgent agent)
+        {
+            agent.Card(true);
+            WaitUntil(() => agent.Resolve<IPinForm>().IsVisible, "the PIN form did not show", CardReadTimeoutMs);
+            agent.Spine.LogIn(StandInSpine.TwoRoles);
+            WaitUntil(() => agent.Resolve<ISelectRoleForm>().IsVisible, "the role form did not show");
         }
 
         [Theory]

@@ -5,10 +5,9 @@ using System.Reflection;
 using System.Runtime.Remoting;
 using System.Threading;
 using System.Windows.Forms;
-using GARRADEX.NeoCrossCutter;
 using GARRADEX.NeoIdentityAgent;
-using Microsoft.Win32;
 using Unity;
+using Security.Tests.SpineClient;
 using Xunit;
 
 namespace Security.Tests.NeoIdentityAgent
@@ -17,7 +16,7 @@ namespace Security.Tests.NeoIdentityAgent
     /// The agent as Program starts and ends it (Program.Run on its main UI thread, then the
     /// bootstrapper's Dispose), on the display of the test run (Xvfb) and the
     /// native stand-ins. Its card goes in and out of the stand-in reader through a state file of
-    /// its own; settings are written where ConfigReader reads them and removed afterwards.
+    /// its own.
     /// </summary>
     internal sealed class RunningAgent : IDisposable
     {
@@ -25,7 +24,6 @@ namespace Security.Tests.NeoIdentityAgent
         private static SynchronizationContext mainContext;
         private readonly string cardState = Path.GetTempFileName();
         private readonly string savedCardState = Environment.GetEnvironmentVariable("SECURITY_CARD_STATE");
-        private readonly (ConfigurationKeys key, string value)[] settings;
 
         /// <summary>
         /// Mono's Windows Forms sends every synchronisation-context call to the thread that first
@@ -46,21 +44,12 @@ namespace Security.Tests.NeoIdentityAgent
             MainThread.Start();
         }
 
-        public RunningAgent(params (ConfigurationKeys key, string value)[] settings)
+        public RunningAgent()
         {
-            this.settings = settings;
-            using (var key = Registry.CurrentUser.CreateSubKey(DefaultSettings.AgentUserKey))
-            {
-                foreach (var setting in settings)
-                {
-                    key.SetValue(setting.key.ToString(), setting.value);
-                }
-            }
-
             File.WriteAllText(cardState, "out");
             Environment.SetEnvironmentVariable("SECURITY_CARD_STATE", cardState);
 
-            Bootstrapper = new Bootstrapper(new UnityContainer());
+            Bootstrapper = new AgentBootstrapper(this);
             MainThreadWork.Add(() =>
             {
                 using (Bootstrapper)
@@ -80,6 +69,9 @@ namespace Security.Tests.NeoIdentityAgent
         public ManualResetEventSlim Ended { get; } = new ManualResetEventSlim();
 
         public Bootstrapper Bootstrapper { get; }
+
+        /// <summary>The Spine stand-in that the agent signs in to, with the software card's signer.</summary>
+        public StandInSpine Spine { get; private set; }
 
         public IEventAggregator Events => Resolve<IEventAggregator>();
 
@@ -119,20 +111,38 @@ namespace Security.Tests.NeoIdentityAgent
 
         public void Dispose()
         {
-            if (!Ended.IsSet)
+            if (Ended.IsSet)
             {
+                Spine?.StopServer();
+            }
+            else
+            {
+                Spine?.Dispose();
                 OnMain(() => Application.Exit());
                 Ended.Wait(15000);
             }
 
             Environment.SetEnvironmentVariable("SECURITY_CARD_STATE", savedCardState);
             File.Delete(cardState);
-            using (var key = Registry.CurrentUser.CreateSubKey(DefaultSettings.AgentUserKey))
+        }
+
+        /// <summary>
+        /// The agent's bootstrapper with the Spine stand-in: the card's signer, which only Windows
+        /// has, is the software card, registered before anything resolves it.
+        /// </summary>
+        private sealed class AgentBootstrapper : Bootstrapper
+        {
+            private readonly RunningAgent agent;
+
+            public AgentBootstrapper(RunningAgent agent) : base(new UnityContainer())
             {
-                foreach (var setting in settings)
-                {
-                    key.DeleteValue(setting.key.ToString(), false);
-                }
+                this.agent = agent;
+            }
+
+            public override void Configure()
+            {
+                base.Configure();
+                agent.Spine = new StandInSpine(Container);
             }
         }
     }
