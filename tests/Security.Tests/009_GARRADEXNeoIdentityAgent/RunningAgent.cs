@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Runtime.Remoting;
 using System.Threading;
 using System.Windows.Forms;
+using GARRADEX.NeoCrossCutter;
 using GARRADEX.NeoIdentityAgent;
 using Unity;
 using Security.Tests.SpineClient;
