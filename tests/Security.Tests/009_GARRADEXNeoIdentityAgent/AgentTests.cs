@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Windows.Forms;
+using Core.Certificates;
 using Core.Presentables;
 using GARRADEX.NeoCrossCutter;
 using GARRADEX.NeoIdentityAgent;
@@ -15,10 +16,10 @@ namespace Security.Tests.NeoIdentityAgent
     public class AgentTests
     {
         /// <summary>
-        /// Mono cannot open the card's certificate store, so the agent tries for about 16 seconds
-        /// before it goes on without the certificate.
+        /// Mono cannot open the card's certificate store, so a read of the card's certificate (at
+        /// the log-in, for the session's certificate) goes on for its whole timeout.
         /// </summary>
-        private const int CardReadTimeoutMs = 40000;
+        private const int CertificateReadTimeoutMs = 60000;
 
         [Fact]
         public void TheAgentStartsWithItsViewsOnTheirThreadsAndShowsTheLoggedOffState()
@@ -47,7 +48,7 @@ namespace Security.Tests.NeoIdentityAgent
                 Assert.False(pin.IsVisible);
 
                 agent.Card(true);
-                WaitUntil(() => pin.IsVisible, "the PIN form did not show", CardReadTimeoutMs);
+                WaitUntil(() => pin.IsVisible, "the PIN form did not show", CertificateReadTimeoutMs);
 
                 agent.Card(false);
                 WaitUntil(() => !pin.IsVisible, "the PIN form did not hide");
@@ -84,7 +85,7 @@ namespace Security.Tests.NeoIdentityAgent
                     Field<Button>(Form<SelectRoleForm>(agent.Resolve<ISelectRoleForm>()), "btnOK").PerformClick();
                 });
 
-                WaitUntil(() => agent.Resolve<INotificationArea>().IsLoggedIn, "the tray did not show the log-in");
+                WaitUntil(() => agent.Resolve<INotificationArea>().IsLoggedIn, "the tray did not show the log-in", CertificateReadTimeoutMs);
                 Assert.Equal("Receptionist", agent.Resolve<ISelectRoleForm>().SelectedRole.Position);
                 Assert.False(agent.Resolve<ISelectRoleForm>().IsVisible);
                 var status = Field<ListView>(Form<StatusForm>(agent.Resolve<IStatusForm>()), "lvStatus");
@@ -101,7 +102,7 @@ namespace Security.Tests.NeoIdentityAgent
                 Assert.False(agent.Resolve<IMode>().IsNormalMode);
                 LogInWithSeveralRoles(agent);
                 agent.Spine.Spine.SetRole(agent.Resolve<ISelectRoleForm>().SelectedRole);
-                WaitUntil(() => agent.Resolve<INotificationArea>().IsLoggedIn, "not logged in");
+                WaitUntil(() => agent.Resolve<INotificationArea>().IsLoggedIn, "not logged in", CertificateReadTimeoutMs);
 
                 agent.Card(false);
                 WaitUntil(() => agent.Resolve<ICardRemovedView>().IsVisible, "the card-removed prompt did not show");
@@ -109,13 +110,16 @@ namespace Security.Tests.NeoIdentityAgent
         }
 
         /// <summary>
-        /// The card goes in and the PIN form comes up; the log-in then runs as the PIN form's
+        /// The card goes in and the PIN form comes up; the card becomes the active one, as reading
+        /// its certificate (on Windows only) makes it. The log-in then runs as the PIN form's
         /// would, against the Spine stand-in, for a user with two roles, and the role form shows.
         /// </summary>
         private static void LogInWithSeveralRoles(RunningAgent agent)
         {
             agent.Card(true);
-            WaitUntil(() => agent.Resolve<IPinForm>().IsVisible, "the PIN form did not show", CardReadTimeoutMs);
+            WaitUntil(() => agent.Resolve<IPinForm>().IsVisible, "the PIN form did not show", CertificateReadTimeoutMs);
+            var certificates = agent.Resolve<CertificatesContext>();
+            certificates.ActiveCertificate = certificates.CertificatesIdentified[0];
             agent.Spine.LogIn(StandInSpine.TwoRoles);
             WaitUntil(() => agent.Resolve<ISelectRoleForm>().IsVisible, "the role form did not show");
         }
