@@ -1,10 +1,12 @@
 using System.Threading;
 using System.Windows.Forms;
+using Core.Certificates;
 using Core.Presentables;
 using GARRADEX.NeoCrossCutter;
 using GARRADEX.NeoIdentityAgent;
 using GARRADEX.NeoIdentityAgent.Views;
 using GARRADEX.SpineClient.Events;
+using Security.Tests.SpineClient;
 using Xunit;
 using static Security.Tests.NeoIdentityAgent.RunningAgent;
 
@@ -13,18 +15,23 @@ namespace Security.Tests.NeoIdentityAgent
     [Collection("ConfigReader")]
     public class AgentTests
     {
+        /// <summary>
+        /// Mono cannot open the card's certificate store, so a read of the card's certificate (at
+        /// the log-in, for the session's certificate) goes on for its whole timeout.
+        /// </summary>
+        private const int CertificateReadTimeoutMs = 60000;
+
         [Fact]
         public void TheAgentStartsWithItsViewsOnTheirThreadsAndShowsTheLoggedOffState()
         {
             using (var agent = new RunningAgent())
             {
-                var message = Form<MessageForm>(agent.Resolve<IMessageForm>());
-                var cardRemoved = Form<CardRemovedForm>(agent.Resolve<ICardRemovedView>());
-                var verification2 = Form<VerificationForm2>(agent.Resolve<IVerificationForm2>());
-
-                Assert.False(agent.OnMain(() => message.InvokeRequired));
-                Assert.Equal("UI Thread 2", (string)cardRemoved.Invoke(new System.Func<string>(() => Thread.CurrentThread.Name)));
-                Assert.Equal("UI Thread 2", (string)verification2.Invoke(new System.Func<string>(() => Thread.CurrentThread.Name)));
+                var secondUIThread = Field<Thread>(agent.Bootstrapper, "secondUIThread");
+                Assert.True(secondUIThread.IsAlive);
+                Assert.Equal("UI Thread 2", secondUIThread.Name);
+                WaitUntil(() => Field<object>(Form<CardRemovedForm>(agent.Resolve<ICardRemovedView>()), "presenter") != null
+                    && Field<object>(Form<VerificationForm2>(agent.Resolve<IVerificationForm2>()), "presenter") != null, "the second desktop's presenters did not start");
+                Assert.False(agent.OnMain(() => Form<MessageForm>(agent.Resolve<IMessageForm>()).InvokeRequired));
 
                 Assert.False(agent.Resolve<INotificationArea>().IsLoggedIn);
                 var status = Field<ListView>(Form<StatusForm>(agent.Resolve<IStatusForm>()), "lvStatus");
@@ -41,7 +48,7 @@ namespace Security.Tests.NeoIdentityAgent
                 Assert.False(pin.IsVisible);
 
                 agent.Card(true);
-                WaitUntil(() => pin.IsVisible, "the PIN form did not show");
+                WaitUntil(() => pin.IsVisible, "the PIN form did not show", CertificateReadTimeoutMs);
 
                 agent.Card(false);
                 WaitUntil(() => !pin.IsVisible, "the PIN form did not hide");
@@ -59,8 +66,62 @@ namespace Security.Tests.NeoIdentityAgent
                 Assert.True(agent.Resolve<IStatusForm>().IsVisible);
 
                 agent.OnMain(() => Field<ToolStripMenuItem>(tray, "tsmExit").PerformClick());
-                Assert.True(agent.MainThread.Join(15000), "the agent did not end");
+                Assert.True(agent.Ended.Wait(15000), "the agent did not end");
             }
+        }
+
+        [Fact]
+        public void ARoleChosenAfterALogInWithSeveralRolesLogsInAndTheTrayAndStatusShowIt()
+        {
+            using (var agent = new RunningAgent())
+            {
+                var roles = Field<ListView>(Form<SelectRoleForm>(agent.Resolve<ISelectRoleForm>()), "lvRoles");
+
+                LogInWithSeveralRoles(agent);
+                Assert.Equal(2, agent.OnMain(() => roles.Items.Count));
+                agent.OnMain(() =>
+                {
+                    roles.Items[1].Selected = true;
+                    Field<Button>(Form<SelectRoleForm>(agent.Resolve<ISelectRoleForm>()), "btnOK").PerformClick();
+                });
+
+                WaitUntil(() => agent.Resolve<INotificationArea>().IsLoggedIn, "the tray did not show the log-in", CertificateReadTimeoutMs);
+                Assert.Equal("Receptionist", agent.Resolve<ISelectRoleForm>().SelectedRole.Position);
+                Assert.False(agent.Resolve<ISelectRoleForm>().IsVisible);
+                var status = Field<ListView>(Form<StatusForm>(agent.Resolve<IStatusForm>()), "lvStatus");
+                Assert.Equal(new[] { UserInterfaceStrings.StatusLoggedOn, "MANY, Morgan", "Receptionist" },
+                    agent.OnMain(() => new[] { status.Items[0].SubItems[1].Text, status.Items[1].SubItems[1].Text, status.Items[2].SubItems[1].Text }));
+            }
+        }
+
+        [Fact]
+        public void ACardTakenOutWhileLoggedInOutsideNormalModeBringsUpTheCardRemovedPrompt()
+        {
+            using (var agent = new RunningAgent())
+            {
+                Assert.False(agent.Resolve<IMode>().IsNormalMode);
+                LogInWithSeveralRoles(agent);
+                agent.Spine.Spine.SetRole(agent.Resolve<ISelectRoleForm>().SelectedRole);
+                WaitUntil(() => agent.Resolve<INotificationArea>().IsLoggedIn, "not logged in", CertificateReadTimeoutMs);
+
+                agent.Card(false);
+                WaitUntil(() => agent.Resolve<ICardRemovedView>().IsVisible, "the card-removed prompt did not show");
+            }
+        }
+
+        /// <summary>
+        /// The card goes in and the PIN form comes up; the card becomes the active one, as reading
+        /// its certificate (on Windows only) makes it. The log-in then runs as the PIN form's
+        /// would, against the Spine stand-in, for a user with two roles, and the role form shows.
+        /// </summary>
+        private static void LogInWithSeveralRoles(RunningAgent agent)
+        {
+            agent.Card(true);
+            WaitUntil(() => agent.Resolve<IPinForm>().IsVisible, "the PIN form did not show", CertificateReadTimeoutMs);
+            var certificates = agent.Resolve<CertificatesContext>();
+            certificates.ActiveCertificate = certificates.CertificatesIdentified[0];
+            agent.Spine.LogIn(StandInSpine.TwoRoles);
+            WaitUntil(() => agent.Resolve<ISelectRoleForm>().IsVisible, "the role form did not show");
         }
 
         [Theory]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Remoting;
@@ -6,60 +7,72 @@ using System.Threading;
 using System.Windows.Forms;
 using GARRADEX.NeoCrossCutter;
 using GARRADEX.NeoIdentityAgent;
-using Microsoft.Win32;
 using Unity;
+using Security.Tests.SpineClient;
 using Xunit;
 
 namespace Security.Tests.NeoIdentityAgent
 {
     /// <summary>
-    /// The agent as Program starts and ends it (Program.Run on a thread of its own, its main UI
-    /// thread, then the bootstrapper's Dispose), on the display of the test run (Xvfb) and the
+    /// The agent as Program starts and ends it (Program.Run on its main UI thread, then the
+    /// bootstrapper's Dispose), on the display of the test run (Xvfb) and the
     /// native stand-ins. Its card goes in and out of the stand-in reader through a state file of
-    /// its own; settings are written where ConfigReader reads them and removed afterwards.
+    /// its own.
     /// </summary>
     internal sealed class RunningAgent : IDisposable
     {
+        private static readonly BlockingCollection<Action> MainThreadWork = new BlockingCollection<Action>();
+        private static SynchronizationContext mainContext;
         private readonly string cardState = Path.GetTempFileName();
         private readonly string savedCardState = Environment.GetEnvironmentVariable("SECURITY_CARD_STATE");
-        private readonly (ConfigurationKeys key, string value)[] settings;
-        private SynchronizationContext mainContext;
 
-        public RunningAgent(params (ConfigurationKeys key, string value)[] settings)
+        /// <summary>
+        /// Mono's Windows Forms sends every synchronisation-context call to the thread that first
+        /// made one, so the agents of all tests run one after the other on one main UI thread.
+        /// </summary>
+        static RunningAgent()
         {
-            this.settings = settings;
-            using (var key = Registry.CurrentUser.CreateSubKey(DefaultSettings.AgentUserKey))
-            {
-                foreach (var setting in settings)
-                {
-                    key.SetValue(setting.key.ToString(), setting.value);
-                }
-            }
-
-            File.WriteAllText(cardState, "out");
-            Environment.SetEnvironmentVariable("SECURITY_CARD_STATE", cardState);
-
-            Bootstrapper = new Bootstrapper(new UnityContainer());
-            var started = new ManualResetEventSlim();
             MainThread = new Thread(() =>
             {
                 mainContext = new WindowsFormsSynchronizationContext();
                 SynchronizationContext.SetSynchronizationContext(mainContext);
-                started.Set();
+                foreach (var work in MainThreadWork.GetConsumingEnumerable())
+                {
+                    work();
+                }
+            }) { Name = "Agent main UI thread", IsBackground = true };
+            MainThread.SetApartmentState(ApartmentState.STA);
+            MainThread.Start();
+        }
+
+        public RunningAgent()
+        {
+            File.WriteAllText(cardState, "out");
+            Environment.SetEnvironmentVariable("SECURITY_CARD_STATE", cardState);
+
+            Bootstrapper = new AgentBootstrapper(this);
+            MainThreadWork.Add(() =>
+            {
                 using (Bootstrapper)
                 {
                     Program.Run(Bootstrapper);
                 }
-            }) { Name = "Agent main UI thread" };
-            MainThread.SetApartmentState(ApartmentState.STA);
-            MainThread.Start();
-            started.Wait();
+
+                Ended.Set();
+            });
+            WaitUntil(() => mainContext != null, "no main UI thread");
             OnMain(() => { });
         }
 
+        public static Thread MainThread { get; }
+
+        /// <summary>Set when Program.Run has returned and the bootstrapper is disposed.</summary>
+        public ManualResetEventSlim Ended { get; } = new ManualResetEventSlim();
+
         public Bootstrapper Bootstrapper { get; }
 
-        public Thread MainThread { get; }
+        /// <summary>The Spine stand-in that the agent signs in to, with the software card's signer.</summary>
+        public StandInSpine Spine { get; private set; }
 
         public IEventAggregator Events => Resolve<IEventAggregator>();
 
@@ -99,20 +112,38 @@ namespace Security.Tests.NeoIdentityAgent
 
         public void Dispose()
         {
-            if (MainThread.IsAlive)
+            if (Ended.IsSet)
             {
+                Spine?.StopServer();
+            }
+            else
+            {
+                Spine?.Dispose();
                 OnMain(() => Application.Exit());
-                MainThread.Join(10000);
+                Ended.Wait(15000);
             }
 
             Environment.SetEnvironmentVariable("SECURITY_CARD_STATE", savedCardState);
             File.Delete(cardState);
-            using (var key = Registry.CurrentUser.CreateSubKey(DefaultSettings.AgentUserKey))
+        }
+
+        /// <summary>
+        /// The agent's bootstrapper with the Spine stand-in: the card's signer, which only Windows
+        /// has, is the software card, registered before anything resolves it.
+        /// </summary>
+        private sealed class AgentBootstrapper : Bootstrapper
+        {
+            private readonly RunningAgent agent;
+
+            public AgentBootstrapper(RunningAgent agent) : base(new UnityContainer())
             {
-                foreach (var setting in settings)
-                {
-                    key.DeleteValue(setting.key.ToString(), false);
-                }
+                this.agent = agent;
+            }
+
+            public override void Configure()
+            {
+                base.Configure();
+                agent.Spine = new StandInSpine(Container);
             }
         }
     }
