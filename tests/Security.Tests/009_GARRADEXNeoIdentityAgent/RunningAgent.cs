@@ -22,7 +22,7 @@ namespace Security.Tests.NeoIdentityAgent
     internal sealed class RunningAgent : IDisposable
     {
         private static readonly BlockingCollection<Action> MainThreadWork = new BlockingCollection<Action>();
-        private static SynchronizationContext mainContext;
+        private static Control mainMarshaller;
         private readonly string cardState = Path.GetTempFileName();
         private readonly string savedCardState = Environment.GetEnvironmentVariable("SECURITY_CARD_STATE");
 
@@ -34,8 +34,10 @@ namespace Security.Tests.NeoIdentityAgent
         {
             MainThread = new Thread(() =>
             {
-                mainContext = new WindowsFormsSynchronizationContext();
-                SynchronizationContext.SetSynchronizationContext(mainContext);
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                var marshaller = new Control();
+                marshaller.CreateControl();
+                mainMarshaller = marshaller;
                 foreach (var work in MainThreadWork.GetConsumingEnumerable())
                 {
                     work();
@@ -60,7 +62,7 @@ namespace Security.Tests.NeoIdentityAgent
 
                 Ended.Set();
             });
-            WaitUntil(() => mainContext != null, "no main UI thread");
+            WaitUntil(() => mainMarshaller != null, "no main UI thread");
             OnMain(() => { });
         }
 
@@ -91,9 +93,7 @@ namespace Security.Tests.NeoIdentityAgent
         /// <summary>Runs on the main UI thread, once its message loop runs.</summary>
         public T OnMain<T>(Func<T> action)
         {
-            T result = default(T);
-            mainContext.Send(_ => result = action(), null);
-            return result;
+            return (T)mainMarshaller.Invoke(action);
         }
 
         public void OnMain(Action action) => OnMain(() => { action(); return 0; });
