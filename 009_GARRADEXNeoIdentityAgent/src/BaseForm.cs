@@ -7,8 +7,9 @@ namespace GARRADEX.NeoIdentityAgent
 {
     /// <summary>
     ///     The frame that the agent's dialogs share: a header with the title and a message, the
-    ///     request line, the PIN box with its keyboard button (hidden until RequestPIN), the context area with the error line,
-    ///     the progress bar, the countdown and up to four button panels along the bottom.
+    ///     request line, the PIN box with its keyboard button (hidden until RequestPIN), the
+    ///     countdown, the context area with the error line, the progress bar and up to four
+    ///     button panels along the bottom.
     /// </summary>
     public class BaseForm : Form
     {
