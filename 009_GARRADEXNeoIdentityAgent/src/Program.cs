@@ -18,6 +18,11 @@ namespace GARRADEX.NeoIdentityAgent
         {
             ConfigReader.Instance.SetCommandLineArguments(args);
             Logger.Info("Program - starting.");
+            if (ConfigReader.TrialMode && ConfigReader.TrialExpired)
+            {
+                Logger.Error("Program - this test version has expired.");
+                return;
+            }
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
