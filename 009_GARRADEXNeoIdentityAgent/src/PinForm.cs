@@ -10,12 +10,14 @@ namespace GARRADEX.NeoIdentityAgent
 {
     /// <summary>
     ///     The log-in form: asks for the PIN of the card put in and shows the progress of the
-    ///     sign-in. The training and mobility options are offered where the settings allow them.
+    ///     sign-in. The training and mobility options are offered where the settings allow them;
+    ///     the mobility option shows the mode's flag each time the form shows.
     /// </summary>
     public class PinForm : BaseForm, Core.Presentables.IPinForm, Core.IPresentable
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
+        private readonly IMode mode;
         private IPinObserver presenter;
         private IContainer components;
         private Button btnOK;
@@ -24,8 +26,9 @@ namespace GARRADEX.NeoIdentityAgent
         private CheckBox chkMobilityPersistence;
         private LinkLabel lnkTerms;
 
-        public PinForm()
+        public PinForm(IMode mode)
         {
+            this.mode = mode;
             InitializeComponent();
 
             Text = UserInterfaceStrings.AppTitle;
@@ -64,6 +67,8 @@ namespace GARRADEX.NeoIdentityAgent
                 }
 
                 Logger.Info("PinForm - being set to be visible.");
+                // A log-out turns mobility off in the mode; the option shows what the mode holds.
+                chkMobilityPersistence.Checked = mode.IsMobilityPersistenceEnabled;
                 TopMost = true;
                 Activate();
                 Show();

@@ -2,7 +2,8 @@
  * Moves the user's input between the main desktop and the second desktop that the
  * re-verification and card-removed forms live on. After a Windows unlock with a national session
  * signed in, it switches to the second desktop and announces it, so the re-verification form can
- * open there; once the session is unlocked or ended it switches back. Windows may refuse a switch
+ * open there; while those forms show, they give it the input; once the session is unlocked, the
+ * card matched or the session ended it switches back. Windows may refuse a switch
  * for a moment (for example while the lock screen closes), so each switch is tried
  * DesktopSwitchTries times, DesktopSwitchTryInterval milliseconds apart.
  */
@@ -58,12 +59,13 @@ namespace Core
         }
 
         /// <summary>
-        /// While the second desktop should have the input, takes it back if something switched away.
+        /// Called while a form of the second desktop shows: gives that desktop the input if it has not.
         /// </summary>
         public void VerifyOnSecondDesktop()
         {
-            if (_isOnSecondDesktop && !_nativeDesktop.IsInputDesktop(_hSecondDesktop))
+            if (!_nativeDesktop.IsInputDesktop(_hSecondDesktop))
             {
+                _isOnSecondDesktop = true;
                 Switch(_hSecondDesktop);
             }
         }

@@ -5,9 +5,11 @@
  * ActiveCertificateChangedEvent tells the mobility timers whether it is present.
  * - Before log-in, an inserted card is announced with OnCertificateLoadedEvent once its certificate
  *   is read, and the last card out with OnNoCardsRemainingEvent.
- * - While the signed-in session is locked, an inserted card is read (OnCertificateMatchingEvent)
- *   and compared with the session's certificate: OnCertificateMatchEvent (it becomes the active
- *   card again and the session is unlocked) or CertificateMismatchEvent.
+ * - While the signed-in session is locked, an inserted card is compared with the session's
+ *   certificate: CertificateMismatchEvent, or a match. The card alone ends only a card-only
+ *   (mobility idle or one-factor) re-verification: it is read (OnCertificateMatchingEvent), becomes
+ *   the active card again, the session is unlocked (OnSpineSessionUnlockedEvent) and
+ *   OnCertificateMatchEvent follows; any other re-verification stays locked and waits for the PIN.
  * - Withdrawing the active card logs off in normal mode, leaves the session to the mobility
  *   timers in mobility mode, and otherwise locks the session (unless Windows is locked already).
  */
@@ -96,14 +98,30 @@ namespace Core.Certificates
 
         private void VerifySessionCertificate(CertificateLoader loader)
         {
-            _eventAggregator.GetEvent<OnCertificateMatchingEvent>().Publish(null);
+            var cardOnly = !_spineConnection.IsLocked
+                || (_mobilityPersistenceOrganiser.IsActive && _mobilityPersistenceOrganiser.IsIdleOrOneFactorReverificationRequired);
+            if (cardOnly)
+            {
+                _eventAggregator.GetEvent<OnCertificateMatchingEvent>().Publish(null);
+            }
 
             var certificate = loader.LoadCertificate(LoadCertificateType.Contact);
             if (certificate != null && _mobilityPersistenceOrganiser.VerifyCertificate(certificate))
             {
+                if (!cardOnly)
+                {
+                    Logger.Info("CertificatesContext - the session's card is back; the re-verification waits for the PIN.");
+                    return;
+                }
+
                 Logger.Info("CertificatesContext - the inserted card is the session's card.");
                 ActiveCertificate = loader;
-                _spineConnection.IsLocked = false;
+                if (_spineConnection.IsLocked)
+                {
+                    _spineConnection.IsLocked = false;
+                    _eventAggregator.GetEvent<OnSpineSessionUnlockedEvent>().Publish(null);
+                }
+
                 _eventAggregator.GetEvent<OnCertificateMatchEvent>().Publish(null);
             }
             else
@@ -155,7 +173,8 @@ namespace Core.Certificates
 
         /// <summary>
         /// Keeps the certificate the session signed in with (read already for the signing), for
-        /// the later comparisons, and starts the mobility timers when the user chose mobility.
+        /// the later comparisons, and starts the mobility timers when the user chose mobility,
+        /// from the card's state.
         /// </summary>
         private void OnLoggedIn()
         {
@@ -168,6 +187,12 @@ namespace Core.Certificates
             if (_mode.IsMobilityPersistenceEnabled)
             {
                 _mobilityPersistenceOrganiser.IsActive = true;
+                // Its start enables every timer; the card the session signed in with holds the
+                // idle and one-factor ones while it is in.
+                if (ActiveCertificate != null)
+                {
+                    _mobilityPersistenceOrganiser.DisableOneFactorTimers();
+                }
             }
         }
     }

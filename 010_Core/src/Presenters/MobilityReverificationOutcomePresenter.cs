@@ -7,8 +7,8 @@ using GARRADEX.SpineClient;
 namespace Core.Presenters
 {
     /// <summary>
-    /// Tells the user how a mobility re-verification (card only, or card and PIN) ended, and
-    /// offers the status and settings views, a lock and a log-out from there.
+    /// Tells the user how a mobility re-verification (card only, or card and PIN) ended, for a
+    /// session in mobility mode only, and offers the status and settings views, a lock and a log-out from there.
     /// </summary>
     public class MobilityReverificationOutcomePresenter : IMobilityReverificationOutcomeObserver
     {
@@ -16,14 +16,16 @@ namespace Core.Presenters
         private readonly IEventAggregator _eventAggregator;
         private readonly ISpineConnection _spineConnection;
         private readonly IWindowsSession _windowsSession;
+        private readonly IMode _mode;
 
         public MobilityReverificationOutcomePresenter(IMobilityReverificationOutcomeForm view, IEventAggregator eventAggregator,
-            ISpineConnection spineConnection, IWindowsSession windowsSession)
+            ISpineConnection spineConnection, IWindowsSession windowsSession, IMode mode)
         {
             _view = view;
             _eventAggregator = eventAggregator;
             _spineConnection = spineConnection;
             _windowsSession = windowsSession;
+            _mode = mode;
 
             _eventAggregator.GetEvent<OnMobilityOneFactorCompleteEvent>().Subscribe(x => ShowReverificationOutcome(x.IsSuccess));
             _eventAggregator.GetEvent<OnMobilityTwoFactorCompleteEvent>().Subscribe(x => ShowReverificationOutcome(x.IsSuccess));
@@ -36,7 +38,10 @@ namespace Core.Presenters
 
         public void ShowReverificationOutcome(bool isSuccess)
         {
-            _view.ShowOutcome(isSuccess);
+            if (_mode.IsMobilityPersistenceEnabled)
+            {
+                _view.ShowOutcome(isSuccess);
+            }
         }
 
         public void ShowStatusForm()

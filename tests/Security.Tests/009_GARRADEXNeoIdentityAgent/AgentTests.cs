@@ -1,6 +1,7 @@
 using System.Threading;
 using System.Windows.Forms;
 using Core.Certificates;
+using Core.Events;
 using Core.Presentables;
 using GARRADEX.NeoCrossCutter;
 using GARRADEX.NeoIdentityAgent;
@@ -106,6 +107,48 @@ namespace Security.Tests.NeoIdentityAgent
 
                 agent.Card(false);
                 WaitUntil(() => agent.Resolve<ICardRemovedView>().IsVisible, "the card-removed prompt did not show");
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AnUnlockShowsTheMobilityOutcomeOnlyInMobilityMode(bool mobility)
+        {
+            using (var agent = new RunningAgent())
+            {
+                agent.Resolve<IMode>().IsMobilityPersistenceEnabled = mobility;
+
+                // VerificationPresenter2 publishes it after every unlock with the PIN.
+                agent.Events.GetEvent<OnMobilityTwoFactorCompleteEvent>().Publish(new OnMobilityReverificationCompleteEventArgs(true));
+
+                Assert.Equal(mobility, agent.Resolve<IMobilityReverificationOutcomeForm>().IsVisible);
+            }
+        }
+
+        [Fact]
+        public void AfterALogOutThePinFormsMobilityOptionShowsTheModeAgain()
+        {
+            using (var agent = new RunningAgent())
+            {
+                var pin = agent.Resolve<IPinForm>();
+                var option = Field<CheckBox>(Form<PinForm>(pin), "chkMobilityPersistence");
+                agent.Card(true);
+                WaitUntil(() => pin.IsVisible, "the PIN form did not show", CertificateReadTimeoutMs);
+                agent.OnMain(() => option.Checked = true);
+                var certificates = agent.Resolve<CertificatesContext>();
+                certificates.ActiveCertificate = certificates.CertificatesIdentified[0];
+                Assert.True(agent.Spine.LogIn(StandInSpine.OneRole).Mobility);
+
+                agent.Spine.Spine.Disconnect(false);
+                WaitUntil(() => !agent.Resolve<IMode>().IsMobilityPersistenceEnabled, "the log-out left mobility on");
+                agent.Card(false);
+                WaitUntil(() => certificates.CertificatesIdentified.Count == 0, "the card did not go out");
+                agent.Card(true);
+                WaitUntil(() => pin.IsVisible, "the PIN form did not show again", CertificateReadTimeoutMs);
+
+                Assert.False(agent.OnMain(() => option.Checked));
+                Assert.False(agent.Spine.Spine.Mobility);
             }
         }
 

@@ -1,5 +1,7 @@
 using Core.Certificates;
 using Core.Events;
+using System.Reflection;
+using Core.CertificateHandlers;
 using GARRADEX.CardCAPICSP;
 using GARRADEX.ICardServiceProvider;
 using GARRADEX.ICardServiceProvider.Events;
@@ -7,6 +9,7 @@ using GARRADEX.NeoCrossCutter;
 using GARRADEX.NeoCrossCutter.Threading;
 using GARRADEX.SpineClient;
 using GARRADEX.SpineClient.Events;
+using Security.Tests.SpineClient;
 using Xunit;
 
 namespace Security.Tests.Core
@@ -19,6 +22,19 @@ namespace Security.Tests.Core
         {
             var card = new SmartCardCertificateProvider(core.Events, new ASyncDelegateWorker(), new ASyncDelegateWorker(), reader, false);
             core.Events.GetEvent<OnCertificateIdentifiedEvent>().Publish(card);
+            return card;
+        }
+
+        /// <summary>
+        /// The session's card put in: its certificate is the software card's, as reading the card
+        /// (on Windows only) would give it.
+        /// </summary>
+        private static ICertificateProvider InsertSessionCard(CoreContainer core)
+        {
+            var card = InsertCard(core, "Reader 0");
+            var loader = core.Resolve<CertificatesContext>().CertificatesIdentified.Find(x => x.CertificateProvider == card);
+            typeof(CertificateLoader).GetField("_certificate", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(loader, SoftwareCard.Certificate(StandInSpine.OneRole));
             return card;
         }
 
@@ -75,13 +91,71 @@ namespace Security.Tests.Core
             }
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TheSessionsCardBackInEndsOnlyACardOnlyReverificationAndAnnouncesTheUnlock(bool mobility)
+        {
+            using (var core = new CoreContainer(
+                (ConfigurationKeys.SessionLockPersistence_Enabled, (!mobility).ToString()),
+                (ConfigurationKeys.EnhancedNormalMode, "False"),
+                (ConfigurationKeys.MobilityPersistence_TimeAllowedTillOneFactorReverify_InSeconds, "2")))
+            {
+                var context = core.Resolve<CertificatesContext>();
+                var oneFactor = core.Record<OnOneFactorReverificationMandatoryEvent, object>();
+                var unlocked = core.Record<OnSpineSessionUnlockedEvent, object>();
+                var match = core.Record<OnCertificateMatchEvent, object>();
+                core.Resolve<IMode>().IsMobilityPersistenceEnabled = mobility;
+                var card = InsertSessionCard(core);
+                context.ActiveCertificate = context.CertificatesIdentified[0];
+                var spine = core.LogIn();
+
+                // Session persistence locks for a card-and-PIN re-verification; mobility's
+                // one-factor timer, which the card out restarts, locks for the card alone.
+                core.Events.GetEvent<OnCertificateWithdrawnEvent>().Publish(card.Id);
+                if (mobility)
+                {
+                    oneFactor.Next();
+                }
+
+                Assert.True(spine.IsLocked);
+                InsertSessionCard(core);
+
+                Assert.Equal(mobility, !match.None(3000));
+                Assert.Equal(mobility, !unlocked.None(0));
+                Assert.Equal(!mobility, spine.IsLocked);
+                core.Resolve<MobilityPersistenceOrganiser>().IsActive = false;
+            }
+        }
+
+        [Fact]
+        public void MobilityStartedAtTheLogInHoldsTheIdleAndOneFactorTimersWhileTheCardIsIn()
+        {
+            using (var core = new CoreContainer(
+                (ConfigurationKeys.MobilityPersistence_TimeAllowedIdle_InSeconds, "2"),
+                (ConfigurationKeys.MobilityPersistence_TimeAllowedTillOneFactorReverify_InSeconds, "2")))
+            {
+                var context = core.Resolve<CertificatesContext>();
+                var oneFactor = core.Record<OnOneFactorReverificationMandatoryEvent, object>();
+                core.Resolve<IMode>().IsMobilityPersistenceEnabled = true;
+                InsertSessionCard(core);
+                context.ActiveCertificate = context.CertificatesIdentified[0];
+
+                var spine = core.LogIn();
+
+                Assert.True(core.Resolve<MobilityPersistenceOrganiser>().IsActive);
+                Assert.True(oneFactor.None(3500));
+                Assert.False(spine.IsLocked);
+                core.Resolve<MobilityPersistenceOrganiser>().IsActive = false;
+            }
+        }
+
         [Fact]
         public void ACardInsertedWhileTheSessionIsLockedIsCheckedAgainstTheSessionsCard()
         {
             using (var core = new CoreContainer())
             {
                 core.Resolve<CertificatesContext>();
-                var matching = core.Record<OnCertificateMatchingEvent, object>();
                 var mismatch = core.Record<CertificateMismatchEvent, object>();
                 var match = core.Record<OnCertificateMatchEvent, object>();
                 var spine = core.LogIn();
@@ -91,7 +165,6 @@ namespace Security.Tests.Core
                 // it cannot be the session's card.
                 InsertCard(core, "Reader 0");
 
-                matching.Next();
                 mismatch.Next(20000);
                 Assert.True(match.None(0));
                 Assert.True(spine.IsLocked);

@@ -1,3 +1,4 @@
+using System;
 using System.Reflection;
 using System.Threading;
 using Core;
@@ -60,6 +61,26 @@ namespace Security.Tests.Core
                 Assert.True(locked.None(500));
                 Assert.True(unlocked.None(0));
                 Assert.False(session.IsLocked());
+            }
+        }
+
+        [Fact]
+        public void ASecondDesktopPromptTakesTheInputAndTheLogOutGivesItBackToTheMainDesktop()
+        {
+            using (var core = new CoreContainer())
+            {
+                var switching = core.Resolve<IDesktopSwitching>();
+                var desktops = core.Resolve<INativeDesktop>();
+                Func<string, IntPtr> handle = name => (IntPtr)typeof(DesktopSwitching).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(switching);
+                var spine = core.LogIn();
+                switching.VerifyOnMainDesktop();
+
+                // What the card-removed prompt and the re-verification form call while they show.
+                switching.VerifyOnSecondDesktop();
+                Assert.True(desktops.IsInputDesktop(handle("_hSecondDesktop")));
+
+                spine.Disconnect(false);
+                Assert.True(SpinWait.SpinUntil(() => desktops.IsInputDesktop(handle("_hMainDesktop")), 5000));
             }
         }
 
