@@ -44,6 +44,7 @@ namespace GARRADEX.SpineClient
         private string uid;
         private string signedData;
         private byte[] protectedTicket;
+        private int disconnects;
         private bool disposed;
 
         public SpineConnection(IEventAggregator eventAggregator, ITicketServer ticketServer, IWebRequestResponse webRequestResponse,
@@ -94,10 +95,12 @@ namespace GARRADEX.SpineClient
                 this.sessionId = Guid.NewGuid().ToString();
             }
 
+            var disconnects = this.disconnects;
             var request = new ActivateRequest(this.sessionId);
             var response = new ActivateResponse(this.webRequestResponse.Post(ServerUrl, request.Request));
 
-            if (string.IsNullOrEmpty(response.Challenge) || string.IsNullOrEmpty(response.ReplyUrl))
+            // A Disconnect while the request was out ends the log-in it was for.
+            if (string.IsNullOrEmpty(response.Challenge) || string.IsNullOrEmpty(response.ReplyUrl) || disconnects != this.disconnects)
             {
                 throw new InvalidOperationException(UserInterfaceStrings.AuthenticationError);
             }
@@ -116,7 +119,12 @@ namespace GARRADEX.SpineClient
         {
             Logger.Debug("SpineConnection - SignChallenge");
 
-            // A challenge is used once; an unlock signs a fresh one.
+            // A challenge is used once; an unlock signs a fresh one, a log-in only the one it asked for (none after a Disconnect).
+            if (this.activateResponse == null && this.protectedTicket == null)
+            {
+                throw new InvalidOperationException(UserInterfaceStrings.AuthenticationError);
+            }
+
             if (this.activateResponse == null)
             {
                 this.RequestChallenge();
@@ -129,6 +137,7 @@ namespace GARRADEX.SpineClient
         {
             Logger.Debug("SpineConnection - AuthenticateChallenge");
 
+            var disconnects = this.disconnects;
             var response = this.Validate();
 
             lock (this.lockObject)
@@ -136,6 +145,13 @@ namespace GARRADEX.SpineClient
                 this.ValidationResponse = response;
                 this.CurrentUserRole = null;
                 this.protectedTicket = ProtectedData.Protect(Encoding.Default.GetBytes(response.SsoTicket ?? string.Empty), null, DataProtectionScope.CurrentUser);
+            }
+
+            // A Disconnect while validating ends the log-in and the session the server opened for it.
+            if (disconnects != this.disconnects)
+            {
+                this.Disconnect(true);
+                throw new InvalidOperationException(UserInterfaceStrings.AuthenticationError);
             }
 
             this.ticketServer.Ticket = new AuthNTicket
@@ -252,6 +268,7 @@ namespace GARRADEX.SpineClient
                 userName = this.ValidationResponse != null ? this.ValidationResponse.Cn : null;
                 sessionUid = this.ValidationResponse != null ? this.ValidationResponse.Uid : this.uid;
 
+                this.disconnects++;
                 this.sessionTimer.Stop();
                 this.protectedTicket = null;
                 this.activateResponse = null;

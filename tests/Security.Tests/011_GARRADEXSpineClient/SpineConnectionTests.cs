@@ -114,6 +114,22 @@ namespace Security.Tests.SpineClient
         }
 
         [Fact]
+        public void ALogInCancelledOnThePinFormEndsInAnError()
+        {
+            using (var spine = new StandInSpine())
+            {
+                var connection = spine.Spine;
+                connection.RequestChallenge();
+
+                // PinPresenter.OnCancelled while the log-in is under way.
+                connection.Disconnect(true);
+
+                Assert.Throws<InvalidOperationException>(() => spine.SignWith(StandInSpine.OneRole));
+                Assert.False(connection.IsLoggedIn);
+            }
+        }
+
+        [Fact]
         public void AValidationTheServerRefusesReachesTheCallerAsAnError()
         {
             using (var spine = new StandInSpine())
