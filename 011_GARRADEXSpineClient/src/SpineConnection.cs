@@ -206,6 +206,7 @@ namespace GARRADEX.SpineClient
 
             if (!string.Equals(response.Status, "OK", StringComparison.OrdinalIgnoreCase))
             {
+                this.Disconnect(true);
                 throw new InvalidOperationException(string.Format(CultureInfo.CurrentCulture, "The role was not set: {0}", response.Status));
             }
 

@@ -9,7 +9,7 @@
  *                                               signing certificate is the user the request names,
  *                                               then opens a session for that user with the roles
  *                                               from users.txt and a ticket;
- *   set role (setRoleRequest)                -> sets one of the session's roles;
+ *   set role (setRoleRequest)                -> sets one of the session's roles (not once it has expired);
  *   logout (logoutRequest)                   -> ends the session.
  * Replies to activate, validate and logout are name=value lines (percent-encoded values); set role
  * replies with <STATUS>, <LAUNCH_URI> and <HTML>. It listens on 127.0.0.1 only.
@@ -302,7 +302,7 @@ namespace SpineServer
             lock (this.lockObject)
             {
                 Session session;
-                return this.sessions.TryGetValue(ticket, out session) ? session : null;
+                return this.sessions.TryGetValue(ticket, out session) && session.ExpiryTime > DateTime.UtcNow ? session : null;
             }
         }
 

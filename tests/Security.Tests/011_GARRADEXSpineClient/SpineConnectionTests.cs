@@ -130,6 +130,21 @@ namespace Security.Tests.SpineClient
         }
 
         [Fact]
+        public void ARefusedRoleLeavesNoTicketAndNoSessionBehind()
+        {
+            // The stand-in refuses to set a role in a session that has expired.
+            using (var spine = new StandInSpine(sessionSeconds: 0))
+            {
+                var loggedOut = spine.Record<OnLoggedOutOfSpineEvent, string>();
+
+                Assert.Throws<InvalidOperationException>(() => spine.LogIn(StandInSpine.OneRole));
+
+                Assert.Equal("ONE, Rowan", StandInSpine.Next(loggedOut));
+                Assert.Null(spine.Container.Resolve<ITicketServer>().Ticket);
+            }
+        }
+
+        [Fact]
         public void AValidationTheServerRefusesReachesTheCallerAsAnError()
         {
             using (var spine = new StandInSpine())
