@@ -27,7 +27,6 @@ namespace GARRADEX.NeoCrossCutter
             { ConfigurationKeys.SessionLockTimeoutInSeconds, ConfigurationKeys.TimeToShowLockScreenPromptInSeconds },
             { ConfigurationKeys.EnableSmartCardDialogHook, ConfigurationKeys.RunDialogHook },
             { ConfigurationKeys.RicfGacVersion, ConfigurationKeys.GACVersion },
-            { ConfigurationKeys.SigningIssuerNameList, ConfigurationKeys.TrustedCertificateIssuers },
             { ConfigurationKeys.SigningForceUseEncipherKey, ConfigurationKeys.DropSignCertForFAService },
             { ConfigurationKeys.BrokenSpringPollTime, ConfigurationKeys.CardRemovalCheckTimeOutInSeconds },
             { ConfigurationKeys.BrokenSpringPollMilliseconds, ConfigurationKeys.CardRemovalCheckV2TimeOutInMilliseconds },

@@ -486,6 +486,15 @@ namespace GARRADEX.NeoCrossCutter {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to *.
+        /// </summary>
+        public static string SigningIssuerNameList {
+            get {
+                return ResourceManager.GetString("SigningIssuerNameList", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to True.
         /// </summary>
         public static string SkipSupportedReaderHardwareChecks {

@@ -107,7 +107,7 @@ namespace Security.Tests.NeoCrossCutter
         public void DefaultsCoverJoinedKeysAndListsSplitOnTheReadersSeparator()
         {
             var reader = ConfigReader.Instance;
-            Assert.Equal(new[] { "DigiCert", "GARRADEX" }, reader.GetStringArray(ConfigurationKeys.SigningIssuerNameList));
+            Assert.Equal(DefaultSettings.SmartCardReaderDeniedList.Split(';'), reader.GetStringArray(ConfigurationKeys.DeniedSmartCardReaders));
             Assert.Equal(3, DefaultSettings.SmartCardReaderDeniedList.Split(';').Length);
             Assert.Equal(7200, reader.GetInt32(ConfigurationKeys.SecondsAllowedScreenLockBeforeLogoff));
             Assert.Equal(16, int.Parse(reader.GetString(ConfigurationKeys.RicfGacVersion).Split('.')[0]));

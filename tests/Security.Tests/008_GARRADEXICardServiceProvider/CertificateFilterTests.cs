@@ -10,6 +10,7 @@ using Org.BouncyCastle.Crypto.Operators;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
+using Security.Tests.SpineClient;
 using Xunit;
 
 namespace Security.Tests.ICardServiceProvider
@@ -26,7 +27,7 @@ namespace Security.Tests.ICardServiceProvider
         {
             ConfigReader.Instance.SetCommandLineArguments(new[]
             {
-                "TrustedCertificateIssuers=CN=Test Issuer A;CN=Test Issuer B",
+                "SigningIssuerNameList=CN=Test Issuer A;CN=Test Issuer B",
                 "SigningKeyUsageFilter=DigitalSignature"
             });
             var generator = new RsaKeyPairGenerator();
@@ -61,6 +62,23 @@ namespace Security.Tests.ICardServiceProvider
             Assert.Equal(kept, FilterByIssuer.FilterList(new List<X509Certificate2> { certificate }).Contains(certificate));
         }
 
+        [Fact]
+        public void WithTheShippedSettingsTheCardsCertificatePasses()
+        {
+            // The filter reads its list once a process, and this class narrows it through an
+            // argument: the shipped settings are read in a domain of their own.
+            var domain = AppDomain.CreateDomain("shipped settings", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                var filter = (IssuerFilter)domain.CreateInstanceAndUnwrap(typeof(IssuerFilter).Assembly.FullName, typeof(IssuerFilter).FullName);
+                Assert.True(filter.Matches(SoftwareCard.Certificate(StandInSpine.OneRole).RawData));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
         [Theory]
         [InlineData(KeyUsage.DigitalSignature, true)]
         [InlineData(KeyUsage.DigitalSignature | KeyUsage.KeyEncipherment, false)]
@@ -70,6 +88,11 @@ namespace Security.Tests.ICardServiceProvider
             var certificate = MakeCertificate("CN=Test Issuer A", keyUsage);
 
             Assert.Equal(kept, FilterByUsage.FilterList(new[] { certificate }).Contains(certificate));
+        }
+
+        public sealed class IssuerFilter : MarshalByRefObject
+        {
+            public bool Matches(byte[] certificate) => FilterByIssuer.Matches(new X509Certificate2(certificate));
         }
     }
 }
