@@ -121,6 +121,12 @@ LONG SCardReleaseContext(HANDLE_T ctx)
     return SCARD_S_SUCCESS;
 }
 
+/* The smart-card service's started event: the stand-in service runs from the start, so it is
+ * signalled (kernel32.c's WaitForSingleObject returns at once for any handle but NULL). */
+static int started_event;
+HANDLE_T SCardAccessStartedEvent(void) { return (HANDLE_T)&started_event; }
+void SCardReleaseStartedEvent(void) { }
+
 LONG SCardIsValidContext(HANDLE_T ctx)
 {
     return is_context(ctx) ? SCARD_S_SUCCESS : (LONG)SCARD_E_INVALID_HANDLE;
