@@ -114,6 +114,37 @@ namespace Security.Tests.SpineClient
         }
 
         [Fact]
+        public void ALogInCancelledOnThePinFormEndsInAnError()
+        {
+            using (var spine = new StandInSpine())
+            {
+                var connection = spine.Spine;
+                connection.RequestChallenge();
+
+                // PinPresenter.OnCancelled while the log-in is under way.
+                connection.Disconnect(true);
+
+                Assert.Throws<InvalidOperationException>(() => spine.SignWith(StandInSpine.OneRole));
+                Assert.False(connection.IsLoggedIn);
+            }
+        }
+
+        [Fact]
+        public void ARefusedRoleLeavesNoTicketAndNoSessionBehind()
+        {
+            // The stand-in refuses to set a role in a session that has expired.
+            using (var spine = new StandInSpine(sessionSeconds: 0))
+            {
+                var loggedOut = spine.Record<OnLoggedOutOfSpineEvent, string>();
+
+                Assert.Throws<InvalidOperationException>(() => spine.LogIn(StandInSpine.OneRole));
+
+                Assert.Equal("ONE, Rowan", StandInSpine.Next(loggedOut));
+                Assert.Null(spine.Container.Resolve<ITicketServer>().Ticket);
+            }
+        }
+
+        [Fact]
         public void AValidationTheServerRefusesReachesTheCallerAsAnError()
         {
             using (var spine = new StandInSpine())
