@@ -333,7 +333,7 @@ namespace GARRADEX.NeoCrossCutter
                     {
                         try
                         {
-                            Registry.CurrentUser.CreateSubKey(DefaultSettings.AgentUserKey);
+                            Registry.CurrentUser.CreateSubKey(DefaultSettings.AgentUserKey)?.Close();
                             fAttemptedUserKeyCreate = true;
                             continue;
                         }

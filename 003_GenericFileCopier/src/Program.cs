@@ -28,6 +28,7 @@ namespace GenericFileCopier
 			catch (Exception ex)
 			{
 				Console.WriteLine(ex.Message);
+				Environment.ExitCode = 1;
 			}
 		}
 	}

@@ -38,6 +38,7 @@ namespace JARCopier
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                Environment.ExitCode = 1;
             }
         }
     }

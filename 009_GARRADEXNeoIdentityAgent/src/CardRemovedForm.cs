@@ -28,7 +28,8 @@ namespace GARRADEX.NeoIdentityAgent
             var nCnt = NativeMethods.GetMenuItemCount(hSysMenu);
             NativeMethods.RemoveMenu(hSysMenu, nCnt - 1, 0x400);
 
-            countDownTimer = new Timer { Interval = 1000 };
+            components = new System.ComponentModel.Container();
+            countDownTimer = new Timer(components) { Interval = 1000 };
             countDownTimer.Tick += countDownTimer_Tick;
 
             Icon = Resources.Icons.chip_connected_16;

@@ -157,6 +157,15 @@ namespace GARRADEX.NeoIdentityAgent
             presenter.UserWantsToViewSettings();
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         #region Windows Form Designer generated code
 
         private void InitializeComponent()

@@ -246,6 +246,7 @@ namespace Core
             {
                 if (disposing)
                 {
+                    SystemEvents.TimeChanged -= HandleTimeChange;
                 }
                 _disposed = true;
             }

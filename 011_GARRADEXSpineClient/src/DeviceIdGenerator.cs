@@ -56,6 +56,7 @@ namespace GARRADEX.SpineClient
             {
                 var sum = new SHA1CryptoServiceProvider();
                 var bits = sum.ComputeHash(Encoding.Default.GetBytes(address));
+                sum.Dispose();
 
                 if (bits.Length < 4)
                 {

@@ -70,7 +70,7 @@ namespace Core.Presenters
             else if (!string.IsNullOrEmpty(this.validateResponse.ErrorCode))
             {
                 Logger.Warn($"Login Process Failed: ErrorCode={this.validateResponse.ErrorCode}, ErrorMessage={this.validateResponse.ErrorMessage}, ErrorReporter={this.validateResponse.ErrorReporter}");
-                message = string.Format($"{UserInterfaceStrings.AuthenticationError}\r\n\r\nDetails:\r\n{this.validateResponse.ErrorCode}: {this.validateResponse.ErrorMessage}");
+                message = $"{UserInterfaceStrings.AuthenticationError}\r\n\r\nDetails:\r\n{this.validateResponse.ErrorCode}: {this.validateResponse.ErrorMessage}";
                 title = UserInterfaceStrings.SmartCardExpiryTitleGeneral;
             }
 
