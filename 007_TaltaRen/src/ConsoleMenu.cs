@@ -36,6 +36,11 @@ namespace TaltaRen
         /// nothing, until EnableLogging has been called.
         /// </summary>
         protected static FileStream _msoutLog = null;
+        /// <summary>
+        /// The input reader that MenuHandler puts on Console.In. It is made once and kept, so
+        /// input that it has already buffered, such as piped lines, reaches later and nested menus.
+        /// </summary>
+        protected static StreamReader _msin = null;
 
         /// <summary>
         /// Signature of a menu action. It receives the objects array that was passed to
@@ -113,8 +118,8 @@ namespace TaltaRen
                 const int mouseTimeOut = 8192;
                 // Replaces Console.In with a reader over standard input that uses an 8192-byte
                 // buffer, so Console.ReadLine can take lines longer than the default console
-                // reader allows. It is rebuilt on every call.
-                Console.SetIn(new StreamReader(Console.OpenStandardInput(mouseTimeOut), Console.InputEncoding, false, mouseTimeOut));
+                // reader allows. It is built on the first call and reused by every later one.
+                Console.SetIn(_msin = _msin ?? new StreamReader(Console.OpenStandardInput(mouseTimeOut), Console.InputEncoding, false, mouseTimeOut));
 
                 WriteLogLine(Utilities.__FUNCTION__ + ": Entered Menu: " + menuTitle + " - " + menuSubTitle);
 
@@ -139,7 +144,8 @@ namespace TaltaRen
 
                     int index = 0;
                     // Entries with a null or blank name, or a null action, are left out, and
-                    // numbering runs on only across the printed entries.
+                    // numbering runs on only across the printed entries, which shownOptions holds.
+                    List<KeyValuePair<string, MenuMethodDelegate>> shownOptions = menuOptions.FindAll(kvp => !string.IsNullOrWhiteSpace(kvp.Key) && kvp.Value != null);
                     foreach (KeyValuePair<string, MenuMethodDelegate> kvp in menuOptions)
                     {
                         if ((kvp.Key != null) && (!string.IsNullOrWhiteSpace(kvp.Key)) && kvp.Value != null)
@@ -173,7 +179,7 @@ namespace TaltaRen
                         int response = Convert.ToInt32(Console.ReadLine());
 
                         // Validate that 0 has been provided to exit, or that the response is within the bounds
-                        if ((response != 0) && ((response < 1) || (response > menuOptions.Count)))
+                        if ((response != 0) && ((response < 1) || (response > shownOptions.Count)))
                         {
                             throw new System.ApplicationException("Invalid menu option selected");
                         }
@@ -193,19 +199,19 @@ namespace TaltaRen
                         *
                         * i.e. if the user selects 1, we wish to action index 0 of the list.
                         * */
-                        WriteLogLine(string.Format("{0} : option {1} - {2} selected", Utilities.__FUNCTION__, response, menuOptions[response - 1].Key));
+                        WriteLogLine(string.Format("{0} : option {1} - {2} selected", Utilities.__FUNCTION__, response, shownOptions[response - 1].Key));
 
                         // The action runs synchronously. An exception it throws is caught by the
                         // inner catch, which leaves ret unchanged and shows the menu again.
-                        ret = menuOptions[response - 1].Value.Invoke(objects);
+                        ret = shownOptions[response - 1].Value.Invoke(objects);
 
-                        WriteLogLine(Utilities.__FUNCTION__ + " : " + menuOptions[response - 1].Key + " completed. Result: " + ret.ToStringValue());
+                        WriteLogLine(Utilities.__FUNCTION__ + " : " + shownOptions[response - 1].Key + " completed. Result: " + ret.ToStringValue());
 
                         // With HAS_SUBMENU the result line and key pause are skipped, so when an
                         // action that ran its own menu returns, this menu is redrawn at once.
                         if (!options.HasFlag(ConsoleMenuOptions.HAS_SUBMENU))
                         {
-                            Console.WriteLine(menuOptions[response - 1].Key + " completed. Result: " + ret.ToStringValue());
+                            Console.WriteLine(shownOptions[response - 1].Key + " completed. Result: " + ret.ToStringValue());
                             Console.WriteLine("Press any key to continue...");
                             Console.ReadKey();
                         }
@@ -294,7 +300,7 @@ namespace TaltaRen
 
                 const int mouseTimeOut = 8192;
                 // The same larger-buffer input reader as in the first overload.
-                Console.SetIn(new StreamReader(Console.OpenStandardInput(mouseTimeOut), Console.InputEncoding, false, mouseTimeOut));
+                Console.SetIn(_msin = _msin ?? new StreamReader(Console.OpenStandardInput(mouseTimeOut), Console.InputEncoding, false, mouseTimeOut));
 
                 string menuTitle = string.Empty;
                 string menuSubTitle = string.Empty;
@@ -335,6 +341,7 @@ namespace TaltaRen
                     }
 
                     int index = 0;
+                    List<KeyValuePair<string, MenuMethodDelegate>> shownOptions = menuOptions.FindAll(kvp => !string.IsNullOrWhiteSpace(kvp.Key) && kvp.Value != null);
                     foreach (KeyValuePair<string, MenuMethodDelegate> kvp in menuOptions)
                     {
                         if ((kvp.Key != null) && (!string.IsNullOrWhiteSpace(kvp.Key)) && kvp.Value != null)
@@ -360,7 +367,7 @@ namespace TaltaRen
                         int response = Convert.ToInt32(Console.ReadLine());
 
                         // Validate that 0 has been provided to exit, or that the response is within the bounds
-                        if ((response != 0) && ((response < 1) || (response > menuOptions.Count)))
+                        if ((response != 0) && ((response < 1) || (response > shownOptions.Count)))
                         {
                             throw new System.ApplicationException("Invalid menu option selected");
                         }
@@ -378,17 +385,17 @@ namespace TaltaRen
                         *
                         * i.e. if the user selects 1, we wish to action index 0 of the list.
                         * */
-                        WriteLogLine(string.Format("{0} : option {1} - {2} selected", Utilities.__FUNCTION__, response, menuOptions[response - 1].Key));
+                        WriteLogLine(string.Format("{0} : option {1} - {2} selected", Utilities.__FUNCTION__, response, shownOptions[response - 1].Key));
 
                         // The titles are fetched again on the next pass, so whatever this action
                         // changes shows up in the next header.
-                        ret = menuOptions[response - 1].Value.Invoke(objects);
+                        ret = shownOptions[response - 1].Value.Invoke(objects);
 
-                        WriteLogLine(Utilities.__FUNCTION__ + " : " + menuOptions[response - 1].Key + " completed. Result: " + ret.ToStringValue());
+                        WriteLogLine(Utilities.__FUNCTION__ + " : " + shownOptions[response - 1].Key + " completed. Result: " + ret.ToStringValue());
 
                         if (!options.HasFlag(ConsoleMenuOptions.HAS_SUBMENU))
                         {
-                            Console.WriteLine(menuOptions[response - 1].Key + " completed. Result: " + ret.ToStringValue());
+                            Console.WriteLine(shownOptions[response - 1].Key + " completed. Result: " + ret.ToStringValue());
                             Console.WriteLine("Press any key to continue...");
                             Console.ReadKey();
                         }

@@ -618,10 +618,10 @@ namespace TaltaRen
                                 }
 
                                 properties.Add(property, (DNFLAGS)status);
-                                // One case fills two keys. The problem value is cast to DNFLAGS as
-                                // well, so the dump methods print it through the same flag
-                                // formatter as the status.
-                                properties.Add(HSSetupDiGetDeviceRegistryPropertyEnum.SPDRP_CUSTOM_STATUS_PROBLEMS, (DNFLAGS)problem);
+                                // One case fills two keys. The problem is a CM_PROB_* number, not
+                                // flags, so it is kept as a uint and the dump methods print the
+                                // number itself.
+                                properties.Add(HSSetupDiGetDeviceRegistryPropertyEnum.SPDRP_CUSTOM_STATUS_PROBLEMS, (uint)problem);
 
                                 break;
                             }
@@ -740,8 +740,8 @@ namespace TaltaRen
                     }
                     else if (pair.Value.GetType() == typeof(DNFLAGS))
                     {
-                        // Both the status and the problem entries land here, because GetProperties
-                        // stores both of them as DNFLAGS.
+                        // The status entry lands here; the problem number is a uint and is
+                        // printed with the single values above.
                         Console.WriteLine(pair.Key.ToStringValue() + " : " + Utilities.enumerationToString<DNFLAGS>((DNFLAGS)pair.Value));
                     }
                 }

@@ -14,7 +14,7 @@ namespace TaltaRen
         /// <param name="key">The registry path of the value to get.</param>
         /// <param name="valueName">The name of the registry value to get the value for.</param>
         /// <param name="defaultValue">The default result to return if the registry value does not exist.</param>
-        /// <param name="outValue">The value retrieved from the registry if successful, otherwise null.</param>
+        /// <param name="outValue">The value retrieved from the registry if successful, defaultValue if it does not exist, otherwise null.</param>
         /// <returns>CommonReturnCode</returns>
         public static CommonReturnCode GetRegistryValue(RegistryHive hive, string key, string valueName, object defaultValue, out object outValue)
         {
@@ -45,6 +45,7 @@ namespace TaltaRen
                 if (value == null)
                 {
                     ret = CommonReturnCode.NOT_FOUND;
+                    value = defaultValue;
                 }
             }
             catch (Exception ex)

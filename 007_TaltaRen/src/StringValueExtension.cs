@@ -36,7 +36,7 @@ namespace TaltaRen
         /// <returns>Enum value.</returns>
         public static T ToEnum<T>(this string str)
         {
-            if (str.Length <= 4 && Regex.Match(str, "^(0[xX])?[A-Fa-f0-9]{2}$").Success)
+            if (str.Length <= 4 && Regex.Match(str, "^0[xX][A-Fa-f0-9]{2}$").Success)
             {
                 var valString = str.ToUpper().Replace("0X", "");
                 return (T)Enum.Parse(typeof(T), int.Parse(valString, System.Globalization.NumberStyles.HexNumber).ToString(), true);

@@ -275,7 +275,7 @@ namespace TaltaRen
                     }
                     else
                     {
-                        Regex regEx = new Regex("[A-Z]{4}");
+                        Regex regEx = new Regex("^[A-Z]{4}");
                         if (regEx.Matches(counter).Count == 0)
                         {
                             throw new CommonException("The presented string is of an invalid format", CommonReturnCode.INVALID_ARG);
@@ -558,7 +558,7 @@ namespace TaltaRen
                 ptr = Marshal.AllocHGlobal(bytes.Length);
                 Marshal.Copy(bytes, 0, ptr, bytes.Length);
 
-                retStr = Marshal.PtrToStringAuto(ptr);
+                retStr = Marshal.PtrToStringAuto(ptr, bytes.Length / Marshal.SystemDefaultCharSize).Split('\0')[0];
             }
             catch (Exception ex)
             {
@@ -766,11 +766,11 @@ namespace TaltaRen
 
             if (attributeType != null)
             {
-                attribs = propInfoObj.GetCustomAttributes(attributeType, true);
+                attribs = propInfoObj?.GetCustomAttributes(attributeType, true);
             }
             else
             {
-                attribs = propInfoObj.GetCustomAttributes(true);
+                attribs = propInfoObj?.GetCustomAttributes(true);
             }
 
             return attribs;     // returns array of matching attribs
@@ -783,7 +783,7 @@ namespace TaltaRen
             PropertyInfo propInfoObj = GetPropertyInfo(propertyLambda);
 
             // "Single" i.e. this returns the exact single attribute
-            attrib = propInfoObj.GetCustomAttribute(attributeType, true);
+            attrib = propInfoObj?.GetCustomAttribute(attributeType, true);
 
             return attrib;  // returns exact single attrib
         }

@@ -152,7 +152,7 @@ namespace TaltaRen
                 if (allocdSize < content.Length)
                 {
                     throw new CommonException(string.Format(TaltaRenResources.NOTENOUGHMEMSPACEFORCONTENT,
-                                                            IntPtr.Size,
+                                                            allocdSize,
                                                             content.Length),
                                               CommonReturnCode.NOT_ENOUGH_ALLOCD_MEM);
                 }
@@ -204,7 +204,7 @@ namespace TaltaRen
                 if (allocdSize < SizeOfType(structure.GetType()))
                 {
                     throw new CommonException(string.Format(TaltaRenResources.NOTENOUGHMEMSPACEFORCONTENT,
-                                                            IntPtr.Size,
+                                                            allocdSize,
                                                             SizeOfType(structure.GetType())),
                                               CommonReturnCode.NOT_ENOUGH_ALLOCD_MEM);
                 }
