@@ -79,7 +79,7 @@ namespace IxvaLia
         public CERT_NAME_BLOB Subject;
         public CERT_PUBLIC_KEY_INFO SubjectPublicKeyInfo;
         public uint cAttribute;
-        public CRYPT_ATTRIBUTE[] rgAttribute;
+        public IntPtr rgAttribute;
     }
     public struct CERT_SIGNED_CONTENT_INFO
     {
@@ -257,8 +257,7 @@ namespace IxvaLia
         [MarshalAs(UnmanagedType.LPStr)]
         public String pszObjId;
         public UInt32 cValue;
-        [MarshalAs(UnmanagedType.LPStruct)]
-        public CRYPT_ATTR_BLOB rgValue;
+        public IntPtr rgValue;
     }
     public struct CRYPT_ATTR_BLOB
     {
