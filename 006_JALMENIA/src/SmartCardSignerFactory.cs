@@ -139,7 +139,7 @@ namespace JALMENIA
             /// <param name="length"></param>
             public void BlockUpdate(byte[] input, int inOff, int length)
             {
-                this._input = input.Skip(inOff).Take(length).ToArray();
+                this._input = (this._input ?? new byte[0]).Concat(input.Skip(inOff).Take(length)).ToArray();
             }
 
             /// <summary>
@@ -263,13 +263,13 @@ namespace JALMENIA
                 }
                 finally
                 {
-                    if (hProv != IntPtr.Zero)
-                    {
-                        CryptoAPI.CryptReleaseContext((IntPtr)hProv, 0);
-                    }
                     if (pHash != IntPtr.Zero)
                     {
                         CryptoAPI.CryptDestroyHash((IntPtr)pHash);
+                    }
+                    if (hProv != IntPtr.Zero)
+                    {
+                        CryptoAPI.CryptReleaseContext((IntPtr)hProv, 0);
                     }
                 }
                 return retVal;
@@ -449,6 +449,7 @@ namespace JALMENIA
             /// </summary>
             public void Reset()
             {
+                this._input = null;
             }
 
             /// <summary>
@@ -457,6 +458,7 @@ namespace JALMENIA
             /// <param name="input">Array element to update the hash.</param>
             public void Update(byte input)
             {
+                this._input = (this._input ?? new byte[0]).Concat(new[] { input }).ToArray();
             }
 
             /// <summary>
