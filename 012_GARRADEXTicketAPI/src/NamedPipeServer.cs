@@ -2,10 +2,10 @@
  * Serves one request per connection on a named pipe that is specific to a user and a session, and
  * forwards each decoded command to an ITicketServer. StartListening creates a pipe instance and
  * begins an asynchronous wait. Each accepted connection first creates the next instance, then
- * reads one 5-to-9-byte request, dispatches it, writes one reply and closes. currentStream always
- * holds the instance still waiting for a client. Each connection's own stream travels through the
- * accept, read and write callbacks inside a NamedPipeState. StopListening sets isStopped and
- * disposes the waiting instance.
+ * reads one 5-to-9-byte request, dispatches it, writes one reply and closes. currentStream holds
+ * the instance still waiting for a client, or null when none is. Each connection's own stream
+ * travels through the accept, read and write callbacks inside a NamedPipeState. StopListening sets
+ * isStopped and disposes the waiting instance.
  */
 namespace GARRADEX.TicketAPI
 {
@@ -219,9 +219,10 @@ namespace GARRADEX.TicketAPI
             catch (IOException ioEx)
             {
                 // Creation fails with IOException when, for example, all 20 instances are in use;
-                // returning leaves no instance waiting, so no client is accepted until
-                // StartListening or RestartListening runs again.
+                // returning leaves no instance waiting, so currentStream is cleared and the next
+                // connection to close creates one in OnWriteComplete.
                 Logger.Error("WaitForConnection - number of concurrent session exceeded", ioEx);
+                this.currentStream = null;
                 return;
             }
             catch (Exception ex)
@@ -237,7 +238,7 @@ namespace GARRADEX.TicketAPI
             state.Stream = this.currentStream;
             // OnAcceptConnection runs when a client connects or when this instance is closed while
             // waiting.
-            PerformStreamAction(state.Stream, (pipeStream) => this.currentStream.BeginWaitForConnection(this.OnAcceptConnection, state));
+            PerformStreamAction(state.Stream, (pipeStream) => pipeStream.BeginWaitForConnection(this.OnAcceptConnection, state));
         }
 
         /// <summary>
@@ -247,11 +248,16 @@ namespace GARRADEX.TicketAPI
         private void OnAcceptConnection(IAsyncResult result)
         {
             Logger.Trace("OnAcceptConnection");
-            // A new instance is created before this connection is served, so another client can
-            // connect while this one's command is still running.
-            this.WaitForConnection();
-
             var state = (NamedPipeState)result.AsyncState;
+
+            // A new instance is created before this connection is served, so another client can
+            // connect while this one's command is still running. An instance closed by
+            // StopListening, RestartListening or Dispose is no longer currentStream, and its
+            // callback creates none.
+            if (state.Stream == this.currentStream)
+            {
+                this.WaitForConnection();
+            }
 
             // When listening is stopped, the accepted connection gets no read and no reply.
             if (this.isStopped == true)
@@ -320,7 +326,7 @@ namespace GARRADEX.TicketAPI
             catch (Exception ex)
             {
                 // Any failure while decoding or serving is answered with an error reply;
-                // WriteApiResult reports the null result as ErrorSmartCardInserted.
+                // WriteApiResult reports the null result as ErrorInternal.
                 Logger.Error(ex.Message, ex);
                 this.WriteApiResult(null, state);
             }
@@ -336,8 +342,8 @@ namespace GARRADEX.TicketAPI
         private void InvokeTicketServer(TicketApiCommand cmd, uint instance, NamedPipeState state, int arg)
         {
             Logger.Debug(string.Format(CultureInfo.InvariantCulture, "InvokeTicketServer - {0}:{1}", instance, cmd.ToString()));
-            // A command value not listed here matches no case, so nothing is written back on that
-            // connection.
+            // A command value not listed here is refused like a malformed request: the read
+            // callback's error reply answers it and closes the connection.
             switch (cmd)
             {
                 case TicketApiCommand.Initialize:
@@ -364,6 +370,8 @@ namespace GARRADEX.TicketAPI
                     // ignores it.
                     this.WriteApiResult(this.ticketServer.GetGAVersion(instance, arg), state);
                     break;
+                default:
+                    throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "Unknown command: {0}.", cmd));
             }
         }
 
@@ -418,10 +426,10 @@ namespace GARRADEX.TicketAPI
             byte[] message;
 
             // Failure codes go out without a return value; a null result, as passed from the read
-            // error path, is reported as ErrorSmartCardInserted.
+            // error path, is reported as ErrorInternal.
             if ((result == null) || (result.ResultCode != ResultCode.Success))
             {
-                this.WriteErrorResult(state.Stream, result?.ResultCode ?? ResultCode.ErrorSmartCardInserted, state);
+                this.WriteErrorResult(state.Stream, result?.ResultCode ?? ResultCode.ErrorInternal, state);
                 return;
             }
 
@@ -483,7 +491,13 @@ namespace GARRADEX.TicketAPI
                 state.Stream.Dispose();
             });
 
-            // Server remains running and waiting for the next client to connect.
+            // Server remains running and waiting for the next client to connect; when all
+            // instances were busy at the last accept none is waiting, and this closed one's place
+            // is taken by a new one.
+            if (this.currentStream == null && !this.isStopped && !this.disposed)
+            {
+                this.WaitForConnection();
+            }
         }
 
         /// <summary>
@@ -525,11 +539,13 @@ namespace GARRADEX.TicketAPI
             if (disposing)
             {
                 // Only the instance waiting for a client is disposed here; streams of connections
-                // in progress are closed by their own write callback.
-                if (this.currentStream != null)
+                // in progress are closed by their own write callback. The field is cleared first,
+                // so the accept callback that the disposal raises creates no new instance.
+                var stream = this.currentStream;
+                this.currentStream = null;
+                if (stream != null)
                 {
-                    this.currentStream.Dispose();
-                    this.currentStream = null;
+                    stream.Dispose();
                 }
             }
 

@@ -115,6 +115,12 @@ namespace GARRADEX.TicketAPI
             {
                 // No ticket available - request one and wait until it arrives
                 this.ticketReceivedEventWrapper.Reset();
+                // A ticket stored between the read above and the reset lost its signal to the
+                // reset, so the event is raised again for it and the wait below ends at once.
+                if (this.Ticket != null)
+                {
+                    this.ticketReceivedEventWrapper.Set();
+                }
 
                 Logger.Debug(string.Format(CultureInfo.InvariantCulture, "Instance {0} - no ticket available, requesting a new ticket", instance));
                 this.eventAggregator.GetEvent<OnRequestTicketEvent>().Publish(null);
