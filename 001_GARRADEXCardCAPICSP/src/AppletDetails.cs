@@ -7,7 +7,7 @@ namespace GARRADEX.CardCAPICSP
   public class AppletDetails : IAppletDetails
   {
     private readonly string _appletName;
-    private readonly AppletType _appletType;
+    private          AppletType _appletType;
     private          int _appletMask;
 
     protected object _lockObj = new object();
@@ -42,7 +42,7 @@ namespace GARRADEX.CardCAPICSP
       {
         lock (_lockObj)
         {
-          _lockObj = value;
+          _appletType = value;
         }
       }
     }

@@ -46,7 +46,6 @@ namespace GARRADEX.CardCAPICSP
 
     public void brokenSpringCheck(Object sender, EventArgs e)
     {
-      var checkRegistry = true;
       if (Monitor.TryEnter(_monitorLockObject, 200))
       {
         try
@@ -100,13 +99,15 @@ namespace GARRADEX.CardCAPICSP
                                                          cardcert.Id,
                                                          reader.ReaderName, cardcert.SerialNumber, serialnumber));
 
+                              var checkRegistry = true;
+
                               // Check whether to check the registry, only happens for oberthurs
                               if (_oberthurRegistryNeedsChecking)
                               {
                                 try
                                 {
                                   var oberthurRegistryValue = Registry.GetValue(_oberthurRegistryKey, _oberthurRegistryValueName, null);
-                                  Logger.Debug(string.Format("Read oberthur registry key - value is now: {0}", (int) oberthurRegistryValue));
+                                  Logger.Debug(string.Format("Read oberthur registry key - value is now: {0}", oberthurRegistryValue));
                                   if (oberthurRegistryValue != null)
                                   {
                                     if ((int) oberthurRegistryValue != _oberthurRegistryOriginalValue || (int) oberthurRegistryValue != _oberthurRegistryLastValue)
@@ -172,18 +173,18 @@ namespace GARRADEX.CardCAPICSP
       uint    size         = 30;
       byte[]  pbData       = new byte[16];
       string  callstring   = string.Format("\\\\.\\{0}\\", ReaderName);
-      string  removedError = "The operation requires a Smart Card but no Smart Card is currently in the device";
+      int     removedError = (int) SCardFunctionReturnCodes.SCARD_E_NO_SMARTCARD;
 
       if (!NativeCryptoMethods.CryptAcquireContext(ref hCryptProv, callstring, "Microsoft Base Smart Card Crypto Provider", NativeCryptoMethods.ProvType.PROV_RSA_FULL, NativeCryptoMethods.ProviderFlags.CRYPT_SILENT))
       {
         var exc = new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
         Logger.Error(string.Format("ReadSerialNumber: CryptAcquireContext resulted in error: {0}", exc.Message), exc);
-        if (exc.Message != "An unexpected card error has occurred")
+        if (exc.NativeErrorCode != (int) SCardFunctionReturnCodes.SCARD_E_UNEXPECTED)
         {
           _retrycount++;
         }
 
-        if (exc.Message == removedError)
+        if (exc.NativeErrorCode == removedError)
         {
           _retrycount = 5;
         }

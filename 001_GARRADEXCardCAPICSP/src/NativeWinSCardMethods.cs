@@ -93,10 +93,7 @@ namespace GARRADEX.CardCAPICSP
                 {
                     if (retry)
                     {
-                        if (retVal == SCardFunctionReturnCodes.SCARD_E_NOT_READY)
-                        {
-                            retryCount++;
-                        }
+                        retryCount++;
                         retry = false;
 
                         // release the stale resource manager context 
@@ -152,6 +149,9 @@ namespace GARRADEX.CardCAPICSP
                                 retry = true;
                                 Thread.Sleep(100);
                             }
+                            break;
+                        default:
+                            retry = true;
                             break;
                     }
                 } while (retVal != SCardFunctionReturnCodes.SCARD_S_SUCCESS && retVal != SCardFunctionReturnCodes.SCARD_W_REMOVED_CARD && retryCount != MAX_RETRIES);
@@ -276,7 +276,7 @@ namespace GARRADEX.CardCAPICSP
 
                     if (localPtr != IntPtr.Zero)
                     {
-                        SCardFreeMemory(hndCtx, localPtr);
+                        SCardFreeMemory(_contextHandle, localPtr);
                     }
                 }
                 else
@@ -290,7 +290,7 @@ namespace GARRADEX.CardCAPICSP
 
                 if (localPtr != IntPtr.Zero)
                 {
-                    SCardFreeMemory(hndCtx, localPtr);
+                    SCardFreeMemory(_contextHandle, localPtr);
                 }
 
                 retVal = SCardFunctionReturnCodes.SCARD_F_UNKNOWN_ERROR;
@@ -325,7 +325,7 @@ namespace GARRADEX.CardCAPICSP
                 var deniedSmartCardReaders = ConfigReader.Instance.GetString(ConfigurationKeys.DeniedSmartCardReaders);
                 if (!string.IsNullOrEmpty(deniedSmartCardReaders))
                 {
-                    var deniedItems = deniedSmartCardReaders.Split(new char[] { ';' });
+                    var deniedItems = deniedSmartCardReaders.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                     if (deniedItems != null && deniedItems.Count() > 0)
                     {
                         // check reader name first

@@ -453,7 +453,7 @@ namespace GARRADEX.CardCAPICSP
                 result = onOTMiddlewareDetection(MWOption, logFilePath);
 
                 // Check success.
-                if (result < 0)
+                if (result != 0 && result != 7)
                     NLog.LogManager.GetCurrentClassLogger()?.Error("Failed to set the ATR Middleware detection.");
             }
             return result;
@@ -724,6 +724,8 @@ namespace GARRADEX.CardCAPICSP
                 return 3;
             }
 
+            // Hold the card options from the mode switch through the operation to the restore.
+            lock (cardOptsGuard)
             try
             {
                 // Attempt to get the current enrollment mode.
@@ -845,6 +847,8 @@ namespace GARRADEX.CardCAPICSP
                 return 2;
             }
 
+            // Hold the card options from the mode switch through the operation to the restore.
+            lock (cardOptsGuard)
             try
             {
                 // Attempt to get the current enrollment mode.
@@ -924,6 +928,8 @@ namespace GARRADEX.CardCAPICSP
                 return 2;
             }
 
+            // Hold the card options from the mode switch through the operation to the restore.
+            lock (cardOptsGuard)
             try
             {
                 // Attempt to get the current enrollment mode.
@@ -992,6 +998,8 @@ namespace GARRADEX.CardCAPICSP
             // Cast the appletDetails as applicable.
             HSOTSeries8CardAppletDetails oTSeries8CardAppletDetails = applet as HSOTSeries8CardAppletDetails;
 
+            // Hold the card options from the mode switch through the operation to the restore.
+            lock (cardOptsGuard)
             try
             {
                 // Check applet details.
@@ -1168,6 +1176,8 @@ namespace GARRADEX.CardCAPICSP
                 return 2;
             }
 
+            // Hold the card options from the mode switch through the operation to the restore.
+            lock (cardOptsGuard)
             try
             {
                 // Attempt to get the current enrollment mode.
@@ -1251,6 +1261,8 @@ namespace GARRADEX.CardCAPICSP
                 return 2;
             }
 
+            // Hold the card options from the mode switch through the operation to the restore.
+            lock (cardOptsGuard)
             try
             {
                 // Attempt to get the current enrollment mode.

@@ -96,6 +96,7 @@ namespace GARRADEX.CardCAPICSP
                     {
                         throw new Exception($"Failed to load library '{_activeDllName}'");
                     }
+                    _libraryLoaded = true;
                     ///Map up all of the functions to delegates.
                     retVal = mapOberthurMethods(_hModule);
                 }
@@ -136,10 +137,10 @@ namespace GARRADEX.CardCAPICSP
                     if (c != CommonReturnCode.SUCCESS)
                     {
                         retVal = (int)c;
-
-                        _hModule = IntPtr.Zero;
-                        _libraryLoaded = false;
                     }
+
+                    _hModule = IntPtr.Zero;
+                    _libraryLoaded = false;
                 }
                 else
                 {

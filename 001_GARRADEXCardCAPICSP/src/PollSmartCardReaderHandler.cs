@@ -294,7 +294,7 @@ namespace GARRADEX.CardCAPICSP
             try {
                 //This method runs in an application thread context. So yield for user invoked polling thread termination while initialising.
                 lock (_threadGuard) {
-                    if (_pollingThread == default(Thread)) {
+                    if (_pollingThread == default(Thread) || !_pollingThread.IsAlive) {
                         _pollingThread = new Thread(new ParameterizedThreadStart(this.startReaderPolling));
                         _pollingThread.Start(obj);
 
@@ -501,7 +501,7 @@ namespace GARRADEX.CardCAPICSP
                     if (svcUnavailable) {
                         SCardServiceWaitRequired = true;
                         if (mszReaders != IntPtr.Zero) {
-                            NativeWinSCardMethods.SCardFreeMemory(hndCard, mszReaders);
+                            NativeWinSCardMethods.SCardFreeMemory(hndContext, mszReaders);
                             mszReaders = IntPtr.Zero;
                         }
                         if (transacted) {
@@ -551,7 +551,7 @@ namespace GARRADEX.CardCAPICSP
 
                     if (mszReaders != IntPtr.Zero)
                     {
-                        NativeWinSCardMethods.SCardFreeMemory(hndCard, mszReaders);
+                        NativeWinSCardMethods.SCardFreeMemory(hndContext, mszReaders);
                         mszReaders = IntPtr.Zero;
                     }
 
@@ -577,7 +577,7 @@ namespace GARRADEX.CardCAPICSP
             } finally {
                 //Cleanup
                 if (mszReaders != IntPtr.Zero) {
-                    NativeWinSCardMethods.SCardFreeMemory(hndCard, mszReaders);
+                    NativeWinSCardMethods.SCardFreeMemory(hndContext, mszReaders);
                 }
                 if (transacted) {
                     NativeWinSCardMethods.SCardDisconnect(hndCard,

@@ -60,6 +60,7 @@ namespace GARRADEX.CardCAPICSP
             var result = false;
             try
             {
+                lock (appletGuard)
                 if (_supportedApplets != null)
                 {
                     if (!_supportedApplets.Contains(details) || _supportedApplets.Find(i => i.AppletID == details.AppletID) == null)

@@ -23,7 +23,7 @@ namespace GARRADEX.CardCAPICSP
         {
             lock (Guard)
             {
-                if (SmartCardDLLs != null)
+                if (SmartCardDLLs != null && SmartCardDLLs.ContainsKey(uniqueID))
                 {
                     return SmartCardDLLs[uniqueID];
                 }

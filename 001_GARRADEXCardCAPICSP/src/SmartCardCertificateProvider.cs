@@ -215,6 +215,7 @@ namespace GARRADEX.CardCAPICSP
             }
 
             _pin = pin;
+            _ishealRequired = 2;
 
             _cardHealWorker.Start<object, TaskResult<object>>(CheckHealRequired, OnRepairCardCompleted, null);
         }

@@ -4,6 +4,7 @@
  * while the state file holds "in" and out
  * otherwise (no file, "out", anything else). The state file is $SECURITY_CARD_STATE, or
  * /tmp/security-card when that is unset:  echo in > /tmp/security-card  /  echo out > /tmp/security-card
+ * While it holds "stopped", the smart-card service is stopped: no context can be set up or used.
  * The card's ATR is in no vendor table of the agent. Windows ABI: DWORD/LONG 32-bit, handles
  * pointer-sized, Windows error codes. Ansi/Auto entry points under the plain and the A name.
  */
@@ -24,6 +25,7 @@ typedef uintptr_t HANDLE_T;
 #define SCARD_E_INSUFFICIENT_BUFFER 0x80100008
 #define SCARD_E_UNKNOWN_READER      0x80100009
 #define SCARD_E_TIMEOUT             0x8010000A
+#define SCARD_E_NO_SERVICE          0x8010001D
 #define SCARD_E_UNSUPPORTED_FEATURE 0x80100022
 #define SCARD_W_REMOVED_CARD        0x80100069
 #define SCARD_AUTOALLOCATE          0xFFFFFFFF
@@ -65,6 +67,19 @@ static long long card_inserted(void)
     if (!fgets(buf, sizeof buf, f) || strncmp(buf, "in", 2) != 0 || fstat(fileno(f), &st) != 0) { fclose(f); return 0; }
     fclose(f);
     return (long long)st.st_mtim.tv_sec * 1000000000LL + st.st_mtim.tv_nsec + 1;
+}
+
+/* Whether the state file holds "stopped" (the smart-card service is stopped). */
+static int service_stopped(void)
+{
+    const char *path = getenv("SECURITY_CARD_STATE");
+    char buf[8] = { 0 };
+    FILE *f;
+    if (!path || !*path) path = "/tmp/security-card";
+    if (!(f = fopen(path, "r"))) return 0;
+    if (!fgets(buf, sizeof buf, f)) buf[0] = 0;
+    fclose(f);
+    return strncmp(buf, "stopped", 7) == 0;
 }
 
 /* Contexts and card handles are numbers from a counter; a card handle remembers the insertion. */
@@ -110,6 +125,7 @@ static LONG give(const void *data, DWORD size, void *out, DWORD *len)
 LONG SCardEstablishContext(DWORD scope, const void *r1, const void *r2, HANDLE_T *ctx)
 {
     if (!ctx) return (LONG)SCARD_E_INVALID_PARAMETER;
+    if (service_stopped()) return (LONG)SCARD_E_NO_SERVICE;
     *ctx = new_handle(-1);
     return SCARD_S_SUCCESS;
 }
@@ -129,6 +145,7 @@ void SCardReleaseStartedEvent(void) { }
 
 LONG SCardIsValidContext(HANDLE_T ctx)
 {
+    if (service_stopped()) return (LONG)SCARD_E_NO_SERVICE;
     return is_context(ctx) ? SCARD_S_SUCCESS : (LONG)SCARD_E_INVALID_HANDLE;
 }
 

@@ -45,9 +45,9 @@ namespace GARRADEX.CardCAPICSP.HardwareProfiling {
             PropertyInfo propInfo = GetPropertyInfo(propertyLambda);
 
             if (attributeType != null) {
-                return propInfo.GetCustomAttributes(attributeType, true);
+                return propInfo?.GetCustomAttributes(attributeType, true);
             } else {
-                return propInfo.GetCustomAttributes(true);
+                return propInfo?.GetCustomAttributes(true);
             }
         }
 
@@ -59,7 +59,7 @@ namespace GARRADEX.CardCAPICSP.HardwareProfiling {
         /// <param name="attributeType"></param>
         /// <returns></returns>
         public static object GetCustomAttribute<T>(Expression<Func<T>> propertyLambda, Type attributeType) {
-            return GetPropertyInfo(propertyLambda).GetCustomAttribute(attributeType, true);
+            return GetPropertyInfo(propertyLambda)?.GetCustomAttribute(attributeType, true);
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace GARRADEX.CardCAPICSP.HardwareProfiling {
         public static object Get<T>(Expression<Func<T>> propertyLambda, Type attributeType, string propertyName) {
             object attr = GetCustomAttribute(propertyLambda, attributeType);
 
-            return attributeType.GetProperty(propertyName).GetValue(attr, null);
+            return attr == null ? null : attributeType.GetProperty(propertyName).GetValue(attr, null);
         }
 
         #endregion

@@ -9,8 +9,10 @@ namespace GARRADEX.CardCAPICSP.HardwareProfiling {
             IntPtr hglobal = IntPtr.Zero;
 
             try {
-                hglobal = Marshal.AllocHGlobal(bytes.Length);
+                // room for a terminator after the bytes, whatever the character size
+                hglobal = Marshal.AllocHGlobal(bytes.Length + 4);
                 Marshal.Copy(bytes, 0, hglobal, bytes.Length);
+                Marshal.WriteInt32(hglobal, bytes.Length, 0);
                 retValue = Marshal.PtrToStringAuto(hglobal);
 
             } finally {

@@ -88,5 +88,39 @@ namespace Security.Tests.CardCAPICSP
             Assert.Empty(_listener.ConnectedReaderNames);
             Assert.Empty(_listener.Readers);
         }
+
+        [Fact]
+        public void EmptyEntriesOfTheDenyListDenyNoReader()
+        {
+            // The deny list is read once a process: it is set in a domain of its own.
+            var domain = AppDomain.CreateDomain("deny list", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                var listener = (ListenerWithDenyList)domain.CreateInstanceAndUnwrap(typeof(ListenerWithDenyList).Assembly.FullName, typeof(ListenerWithDenyList).FullName);
+                Assert.Equal(1, listener.ReadersWatched("OMNIKEY CardMan 3121 0;;"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        public sealed class ListenerWithDenyList : MarshalByRefObject
+        {
+            public int ReadersWatched(string deniedList)
+            {
+                ConfigReader.Instance.SetCommandLineArguments(new[] { "SmartCardReaderDeniedList=" + deniedList });
+                var listener = new CardReaderListener(new EventAggregator(), new ASyncDelegateWorker(), new ASyncDelegateWorker());
+                listener.Listen();
+                var deadline = DateTime.UtcNow + Wait;
+                while (listener.ConnectedReaderNames.Count == 0 && DateTime.UtcNow < deadline)
+                {
+                    Thread.Sleep(50);
+                }
+
+                listener.Stop();
+                return listener.ConnectedReaderNames.Count;
+            }
+        }
     }
 }
