@@ -17,13 +17,11 @@ namespace Security.Tests.CardCAPICSP
     /// reader share this collection, so that they do not run at the same time.
     /// </summary>
     [Collection("Stand-in card reader")]
-    public class CardReaderListenerTests : IDisposable
+    public class CardReaderListenerTests : StandInCardState
     {
         private const string DefaultReader = "Security Stand-in Reader 0";
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
-        private readonly string _savedCardState = Environment.GetEnvironmentVariable("SECURITY_CARD_STATE");
-        private readonly string _cardState = Path.Combine(Path.GetTempPath(), "security-card-" + Guid.NewGuid().ToString("N"));
         private readonly EventAggregator _eventAggregator = new EventAggregator();
         private readonly BlockingCollection<ICertificateProvider> _identified = new BlockingCollection<ICertificateProvider>();
         private readonly BlockingCollection<string> _withdrawn = new BlockingCollection<string>();
@@ -31,16 +29,14 @@ namespace Security.Tests.CardCAPICSP
 
         public CardReaderListenerTests()
         {
-            Environment.SetEnvironmentVariable("SECURITY_CARD_STATE", _cardState);
             _eventAggregator.GetEvent<OnCertificateIdentifiedEvent>().Subscribe(_identified.Add, ThreadOption.PublisherThread, true);
             _eventAggregator.GetEvent<OnCertificateWithdrawnEvent>().Subscribe(_withdrawn.Add, ThreadOption.PublisherThread, true);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             _listener?.Stop();
-            File.Delete(_cardState);
-            Environment.SetEnvironmentVariable("SECURITY_CARD_STATE", _savedCardState);
+            base.Dispose();
             Environment.SetEnvironmentVariable("SECURITY_CARD_READER", null);
         }
 

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using GARRADEX.CardCAPICSP;
 using Xunit;
 
@@ -9,21 +7,8 @@ namespace Security.Tests.CardCAPICSP
     /// The poller against the stand-in card reader (stubs/native/winscard.c), with no card in.
     /// </summary>
     [Collection("Stand-in card reader")]
-    public class PollSmartCardReaderHandlerTests : IDisposable
+    public class PollSmartCardReaderHandlerTests : StandInCardState
     {
-        private readonly string _savedCardState = Environment.GetEnvironmentVariable("SECURITY_CARD_STATE");
-        private readonly string _cardState = Path.Combine(Path.GetTempPath(), "security-card-" + Guid.NewGuid().ToString("N"));
-
-        public PollSmartCardReaderHandlerTests()
-        {
-            Environment.SetEnvironmentVariable("SECURITY_CARD_STATE", _cardState);
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("SECURITY_CARD_STATE", _savedCardState);
-        }
-
         [Fact]
         public void PollingThatEndedStartsAgain()
         {

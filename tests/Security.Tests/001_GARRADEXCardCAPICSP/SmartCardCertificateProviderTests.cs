@@ -12,22 +12,8 @@ namespace Security.Tests.CardCAPICSP
     /// The provider's card reading against the stand-in card reader (stubs/native/winscard.c).
     /// </summary>
     [Collection("Stand-in card reader")]
-    public class SmartCardCertificateProviderTests : IDisposable
+    public class SmartCardCertificateProviderTests : StandInCardState
     {
-        private readonly string _savedCardState = Environment.GetEnvironmentVariable("SECURITY_CARD_STATE");
-        private readonly string _cardState = Path.Combine(Path.GetTempPath(), "security-card-" + Guid.NewGuid().ToString("N"));
-
-        public SmartCardCertificateProviderTests()
-        {
-            Environment.SetEnvironmentVariable("SECURITY_CARD_STATE", _cardState);
-        }
-
-        public void Dispose()
-        {
-            File.Delete(_cardState);
-            Environment.SetEnvironmentVariable("SECURITY_CARD_STATE", _savedCardState);
-        }
-
         // A reader that is gone (the connect keeps failing), and a smart-card service that stays
         // stopped (the context keeps failing): the reading gives up after its retries.
         [Theory]
