@@ -115,11 +115,11 @@ namespace TaltaRen
                     throw new CommonException("Menu options are invalid", CommonReturnCode.INVALID_ARG);
                 }
 
-                const int mouseTimeOut = 8192;
+                const int inputBufferSize = 8192;
                 // Replaces Console.In with a reader over standard input that uses an 8192-byte
                 // buffer, so Console.ReadLine can take lines longer than the default console
                 // reader allows. It is built on the first call and reused by every later one.
-                Console.SetIn(_msin = _msin ?? new StreamReader(Console.OpenStandardInput(mouseTimeOut), Console.InputEncoding, false, mouseTimeOut));
+                Console.SetIn(_msin = _msin ?? new StreamReader(Console.OpenStandardInput(inputBufferSize), Console.InputEncoding, false, inputBufferSize));
 
                 WriteLogLine(Utilities.__FUNCTION__ + ": Entered Menu: " + menuTitle + " - " + menuSubTitle);
 
@@ -298,9 +298,9 @@ namespace TaltaRen
                     throw new CommonException("update titles delegate is invalid", CommonReturnCode.INVALID_ARG);
                 }
 
-                const int mouseTimeOut = 8192;
+                const int inputBufferSize = 8192;
                 // The same larger-buffer input reader as in the first overload.
-                Console.SetIn(_msin = _msin ?? new StreamReader(Console.OpenStandardInput(mouseTimeOut), Console.InputEncoding, false, mouseTimeOut));
+                Console.SetIn(_msin = _msin ?? new StreamReader(Console.OpenStandardInput(inputBufferSize), Console.InputEncoding, false, inputBufferSize));
 
                 string menuTitle = string.Empty;
                 string menuSubTitle = string.Empty;
