@@ -37,7 +37,7 @@ namespace TaltaRen
         /// </summary>
         public static CommonReturnCode GetPnPDevicePropertiesByDeviceID(string PNPDeviceID, out Dictionary<HSSetupDiGetDeviceRegistryPropertyEnum, object> properties)
         {
-            IntPtr MemberOf = IntPtr.Zero;
+            IntPtr hwndParent = IntPtr.Zero;
             // DIGCF_ALLCLASSES drops the class filter and DIGCF_PRESENT keeps only devices that
             // are present now. With DIGCF_DEVICEINTERFACE set, SetupDiGetClassDevs accepts a
             // device instance ID as its enumerator argument, and that is how the caller's PnP ID
@@ -68,7 +68,7 @@ namespace TaltaRen
                 // throws.
                 PNPDeviceIDBuffer = Marshal.StringToHGlobalAuto(PNPDeviceID);
 
-                devInfoSet = HSWin32DeviceMgmt.SetupDiGetClassDevs(IntPtr.Zero, PNPDeviceIDBuffer, MemberOf, flags);
+                devInfoSet = HSWin32DeviceMgmt.SetupDiGetClassDevs(IntPtr.Zero, PNPDeviceIDBuffer, hwndParent, flags);
 
                 // SetupDiGetClassDevs signals failure with INVALID_HANDLE_VALUE, and zero is
                 // rejected too. The error code is read right after the failing call so that it
@@ -502,7 +502,7 @@ namespace TaltaRen
 
                                     try
                                     {
-                                        CM_POWER_DATA userinfo = (CM_POWER_DATA)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(CM_POWER_DATA));
+                                        CM_POWER_DATA powerData = (CM_POWER_DATA)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(CM_POWER_DATA));
 
                                         //new dictionary object?
                                         if (properties == null)
@@ -510,7 +510,7 @@ namespace TaltaRen
                                             properties = new Dictionary<HSSetupDiGetDeviceRegistryPropertyEnum, object>();
                                         }
 
-                                        properties.Add(property, userinfo);
+                                        properties.Add(property, powerData);
                                     }
 
                                     catch (Exception ex)
