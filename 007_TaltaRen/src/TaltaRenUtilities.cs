@@ -76,7 +76,7 @@ namespace TaltaRen
 
                 if (Enum.IsDefined(typeof(CommonReturnCode), retCode))
                 {
-                    str += "Common Error Code: (0x" + ((int)retCode).ToString("X8") + ") " + ((CommonReturnCode)retCode).ToStringValue() + ".";
+                    str += "Common Error Code: (0x" + ((int)retCode).ToString("X8") + ") " + retCode.ToStringValue() + ".";
                 }
                 else
                 {
@@ -101,7 +101,7 @@ namespace TaltaRen
 
             try
             {
-                strCode = "(0x" + ((int)cRes).ToString("X8") + ") " + ((CommonReturnCode)cRes).ToStringValue();
+                strCode = "(0x" + ((int)cRes).ToString("X8") + ") " + cRes.ToStringValue();
             }
             catch (Exception ex)
             {
