@@ -19,7 +19,7 @@ namespace TaltaRen
 {
 	/// <summary>
 	/// Static console helpers that share one optional log stream. MenuHandler runs action menus.
-	/// GetStringInput, GetMenuSelectioObjectAtIndex and GetMenuSelectionIndex collect a typed value
+	/// GetStringInput, GetMenuSelectionObjectAtIndex and GetMenuSelectionIndex collect a typed value
 	/// or a list choice, and each of them confirms it through MessageWithSelectYesNoCancel. Every
 	/// method catches its own exceptions, prints them and reports the outcome as a
 	/// CommonReturnCode, so callers branch on the code instead of catching.
@@ -598,7 +598,7 @@ namespace TaltaRen
         /// keep menuItems in the same order as the objects in objectContainer. The result is
         /// SUCCESS with the object, or CANCELLED with null when the user chooses 0 or C.
         /// </summary>
-        public static CommonReturnCode GetMenuSelectioObjectAtIndex(string title, List<string> menuItems, object objectContainer, ConsoleMenuOptions options, GetSelectedItemDelegate onSelection, out object outSelectedObject)
+        public static CommonReturnCode GetMenuSelectionObjectAtIndex(string title, List<string> menuItems, object objectContainer, ConsoleMenuOptions options, GetSelectedItemDelegate onSelection, out object outSelectedObject)
         {
             bool bDone = true;
             int input = 0;
@@ -799,7 +799,7 @@ namespace TaltaRen
         }
 
         /// <summary>
-        /// Same flow as GetMenuSelectioObjectAtIndex, but without a container or delegate. The
+        /// Same flow as GetMenuSelectionObjectAtIndex, but without a container or delegate. The
         /// caller gets the zero-based position of the confirmed item, or -1 when nothing was
         /// chosen.
         /// </summary>
