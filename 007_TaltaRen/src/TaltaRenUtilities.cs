@@ -36,21 +36,21 @@ namespace TaltaRen
         {
             get
             {
-                string str = string.Empty;
+                string message = string.Empty;
                 CommonReturnCode retCode = _value;
 
                 if (!string.IsNullOrEmpty(_commonMessage))
                 {
-                    str = _commonMessage;
+                    message = _commonMessage;
 
                     bool encounteredSpace = false;
                     for (int idx = _commonMessage.Length - 1; idx > 0; idx--)
                     {
-                        if (str[idx] == ' ')
+                        if (message[idx] == ' ')
                         {
                             encounteredSpace = true;
                         }
-                        else if (str[idx] == '.')
+                        else if (message[idx] == '.')
                         {
                             break;
                         }
@@ -58,11 +58,11 @@ namespace TaltaRen
                         {
                             if (encounteredSpace == true)
                             {
-                                str = str.Insert((idx + 1), ".");
+                                message = message.Insert((idx + 1), ".");
                             }
                             else
                             {
-                                str = str.Insert((idx + 1), ". ");
+                                message = message.Insert((idx + 1), ". ");
                             }
                             break;
                         }
@@ -76,14 +76,14 @@ namespace TaltaRen
 
                 if (Enum.IsDefined(typeof(CommonReturnCode), retCode))
                 {
-                    str += "Common Error Code: (0x" + ((int)retCode).ToString("X8") + ") " + retCode.ToStringValue() + ".";
+                    message += "Common Error Code: (0x" + ((int)retCode).ToString("X8") + ") " + retCode.ToStringValue() + ".";
                 }
                 else
                 {
-                    str += "Common Error Code: (0x" + ((int)retCode).ToString("X8") + ") " + (CommonReturnCode.UNSUPPORTED).ToStringValue() + ".";
+                    message += "Common Error Code: (0x" + ((int)retCode).ToString("X8") + ") " + (CommonReturnCode.UNSUPPORTED).ToStringValue() + ".";
                 }    
 
-                return str;
+                return message;
             }
         }
 
@@ -321,7 +321,7 @@ namespace TaltaRen
         {
             CommonReturnCode retCode = CommonReturnCode.SUCCESS;
             int barrel_0 = 0, barrel_1 = 0, barrel_2 = 0, barrel_3 = 0;
-            string str = string.Empty;
+            string counterString = string.Empty;
             byte[] counter = null;
 
             try
@@ -371,13 +371,13 @@ namespace TaltaRen
                         }
                     }
                     
-                    str = Encoding.ASCII.GetString(counter);            // gives us valid 4-character string
+                    counterString = Encoding.ASCII.GetString(counter);            // gives us valid 4-character string
                 }
             }
             catch (Exception ex)
             {
                 string errStr = string.Empty;
-                str = string.Empty;
+                counterString = string.Empty;
                 if (ex.GetType() == typeof(CommonException))
                 {
                     retCode = (ex as CommonException).returnCode;
@@ -397,7 +397,7 @@ namespace TaltaRen
             }
             finally
             {
-                outCounterString = str;
+                outCounterString = counterString;
             }
 
             return retCode;
