@@ -105,7 +105,7 @@ namespace TaltaRen
             // the result is SUCCESS.
             CommonReturnCode ret = CommonReturnCode.SUCCESS;
             // The menu keeps redrawing while this is true. Only choosing 0 sets it false.
-            bool bDone = true;
+            bool bRunning = true;
             try
             {
                 // The exception goes to the outer catch, so the caller gets INVALID_ARG back and
@@ -123,7 +123,7 @@ namespace TaltaRen
 
                 WriteLogLine(Utilities.__FUNCTION__ + ": Entered Menu: " + menuTitle + " - " + menuSubTitle);
 
-                while (bDone)
+                while (bRunning)
                 {
                     // With CLS the screen is cleared before every redraw, including the redraw
                     // after an action returns.
@@ -188,7 +188,7 @@ namespace TaltaRen
                         // logged and ret is returned.
                         if (response == 0)
                         {
-                            bDone = false;
+                            bRunning = false;
                             continue;
                         }
 
@@ -283,7 +283,7 @@ namespace TaltaRen
         public static CommonReturnCode MenuHandler(UpdateTitlesDelegate onUpdateTitles, List<KeyValuePair<string, MenuMethodDelegate>> menuOptions, ConsoleMenuOptions options, object[] objects)
         {
             CommonReturnCode ret = CommonReturnCode.SUCCESS;
-            bool bDone = true;
+            bool bRunning = true;
             try
             {
                 if (menuOptions == null)
@@ -315,7 +315,7 @@ namespace TaltaRen
 
                 WriteLogLine(Utilities.__FUNCTION__ + ": Entered Menu: " + menuTitle + " - " + menuSubTitle);
 
-                while (bDone)
+                while (bRunning)
                 {
                     if (options.HasFlag(ConsoleMenuOptions.CLS))
                     {
@@ -374,7 +374,7 @@ namespace TaltaRen
 
                         if (response == 0)
                         {
-                            bDone = false;
+                            bRunning = false;
                             continue;
                         }
 
@@ -452,12 +452,12 @@ namespace TaltaRen
 
             string inputtedString = string.Empty;
 
-            bool bDone = true;
+            bool bRunning = true;
 
             int bConfirmed = 0;
             try
             {
-                while (bDone)
+                while (bRunning)
                 {
                     try
                     {
@@ -471,7 +471,7 @@ namespace TaltaRen
                             Console.Write(inputMessage);
 
                             // A blank or whitespace-only line throws here. The inner catch shows
-                            // the message and the loop asks again, because bDone is still true.
+                            // the message and the loop asks again, because bRunning is still true.
                             inputtedString = Console.ReadLine();
                             if (string.IsNullOrWhiteSpace(inputtedString))
                             {
@@ -508,7 +508,7 @@ namespace TaltaRen
                                 {
                                     // Y ends the loop. ret is forced to SUCCESS, which also clears
                                     // any EXCEPTION code left by an earlier blank entry.
-                                    bDone = false;
+                                    bRunning = false;
                                     ret = CommonReturnCode.SUCCESS;
                                 }
                                 else if (outSelection == 'N')
@@ -520,7 +520,7 @@ namespace TaltaRen
                                 else if (outSelection == 'C')
                                 {
                                     // C ends the loop with CANCELLED and an empty result string.
-                                    bDone = false;
+                                    bRunning = false;
                                     ret = CommonReturnCode.CANCELLED;
                                     inputtedString = string.Empty;
                                 }
@@ -529,13 +529,13 @@ namespace TaltaRen
 
                                 break;
                             }
-                            // bDone is set false before the throw. The inner catch then swallows
+                            // bRunning is set false before the throw. The inner catch then swallows
                             // the exception and sets EXCEPTION, and the loop ends. For example, an
                             // INVALID_ARG from the confirmation call is returned to the caller as
                             // EXCEPTION.
                             default:
                             {
-                                bDone = false;
+                                bRunning = false;
 
                                 throw new CommonException("MessageWithSelectYesNoCancel failed", ret);
                             }
@@ -600,7 +600,7 @@ namespace TaltaRen
         /// </summary>
         public static CommonReturnCode GetMenuSelectionObjectAtIndex(string title, List<string> menuItems, object objectContainer, ConsoleMenuOptions options, GetSelectedItemDelegate onSelection, out object outSelectedObject)
         {
-            bool bDone = true;
+            bool bRunning = true;
             int input = 0;
 
             CommonReturnCode ret = CommonReturnCode.SUCCESS;
@@ -624,7 +624,7 @@ namespace TaltaRen
                     throw new CommonException("onSelection argument is invalid", CommonReturnCode.INVALID_ARG);
                 }
 
-                while (bDone)
+                while (bRunning)
                 {
                     if (options.HasFlag(ConsoleMenuOptions.CLS))
                     {
@@ -673,7 +673,7 @@ namespace TaltaRen
                         {
                             // Choosing 0 is reported as CANCELLED rather than SUCCESS, so callers
                             // can tell that no object was picked.
-                            bDone = false;
+                            bRunning = false;
                             ret = CommonReturnCode.CANCELLED;
                             continue;
                         }
@@ -700,7 +700,7 @@ namespace TaltaRen
                                     {
                                         // input - 1 turns the printed number back into a list
                                         // position. If onSelection fails, the throw happens before
-                                        // bDone is cleared, so the inner catch reports it and the
+                                        // bRunning is cleared, so the inner catch reports it and the
                                         // list is shown again.
                                         ret = onSelection(objectContainer, input - 1, out outObj);
                                         if (ret != CommonReturnCode.SUCCESS)
@@ -708,7 +708,7 @@ namespace TaltaRen
                                             throw new CommonException("Failed to select the response object", ret);
                                         }
 
-                                        bDone = false;
+                                        bRunning = false;
                                         ret = CommonReturnCode.SUCCESS;
                                     }
                                     else if (outSelection == 'N')
@@ -718,7 +718,7 @@ namespace TaltaRen
                                     else if (outSelection == 'C')
                                     {
                                         // C returns CANCELLED, just as choosing 0 does.
-                                        bDone = false;
+                                        bRunning = false;
                                         ret = CommonReturnCode.CANCELLED;
                                         outObj = null;
                                     }
@@ -729,10 +729,10 @@ namespace TaltaRen
                                 }
                             default:
                                 {
-                                    // bDone is cleared before the throw. The inner catch therefore
+                                    // bRunning is cleared before the throw. The inner catch therefore
                                     // ends the loop, and ret keeps the failing code from the
                                     // confirmation call.
-                                    bDone = false;
+                                    bRunning = false;
 
                                     throw new CommonException("MessageWithSelectYesNoCancel failed", ret);
                                 }
@@ -805,7 +805,7 @@ namespace TaltaRen
         /// </summary>
         public static CommonReturnCode GetMenuSelectionIndex(string title, List<string> menuItems, ConsoleMenuOptions options, out int outSelectedIndex)
         {
-            bool bDone = true;
+            bool bRunning = true;
             int input = 0;
 
             CommonReturnCode ret = CommonReturnCode.SUCCESS;
@@ -821,7 +821,7 @@ namespace TaltaRen
                     throw new CommonException("menuItems argument is invalid", CommonReturnCode.INVALID_ARG);
                 }
 
-                while (bDone)
+                while (bRunning)
                 {
                     if (options.HasFlag(ConsoleMenuOptions.CLS))
                     {
@@ -866,7 +866,7 @@ namespace TaltaRen
                         // As in the object variant, 0 is reported as CANCELLED.
                         if (input == 0)
                         {
-                            bDone = false;
+                            bRunning = false;
                             ret = CommonReturnCode.CANCELLED;
                             continue;
                         }
@@ -890,7 +890,7 @@ namespace TaltaRen
                             {
                                 if (outSelection == 'Y')
                                 {
-                                    bDone = false;
+                                    bRunning = false;
 
                                     // For example, a confirmed choice of 2 sets index to 1.
                                     index = input - 1;
@@ -902,7 +902,7 @@ namespace TaltaRen
                                 }
                                 else if (outSelection == 'C')
                                 {
-                                    bDone = false;
+                                    bRunning = false;
                                     ret = CommonReturnCode.CANCELLED;
                                     // Cancelling at the confirmation resets the index, so the
                                     // caller never gets a half-chosen position.
@@ -915,10 +915,10 @@ namespace TaltaRen
                             }
                             default:
                             {
-                                // bDone is cleared first, so once the inner catch has shown the
+                                // bRunning is cleared first, so once the inner catch has shown the
                                 // error the loop ends, and ret keeps the confirmation call's
                                 // failure code.
-                                bDone = false;
+                                bRunning = false;
 
                                 throw new CommonException("MessageWithSelectYesNoCancel failed", ret);
                             }
@@ -927,7 +927,7 @@ namespace TaltaRen
                     catch (Exception exception)
                     {
                         // Prints the message and waits for a key; the list is then shown again
-                        // unless bDone was cleared.
+                        // unless bRunning was cleared.
                         Console.WriteLine(exception.Message);
                         Console.WriteLine("Press any key to continue...");
                         Console.ReadKey();
@@ -994,7 +994,7 @@ namespace TaltaRen
         public static CommonReturnCode MessageWithSelectYesNoCancel(string msg, ConsoleMenuOptions options, string value, out char outSelection)
         {
             CommonReturnCode ret = CommonReturnCode.SUCCESS;
-            bool bDone = true;
+            bool bRunning = true;
 
             char selection = '\0';
             try
@@ -1044,7 +1044,7 @@ namespace TaltaRen
                         Console.WriteLine("Invalid selection please select from y/n/c");
                         Console.WriteLine("Press any key to continue.....");
                         Console.ReadKey();
-                        // In a do-while, continue jumps to the condition. bDone is still true, so
+                        // In a do-while, continue jumps to the condition. bRunning is still true, so
                         // the question is asked again.
                         continue;
                     }
@@ -1053,31 +1053,31 @@ namespace TaltaRen
                     // against 'Y', 'N' and 'C'.
                     if (inputChar[0] == 'Y' || inputChar[0] == 'y')
                     {
-                        bDone = false;
+                        bRunning = false;
                         selection = 'Y';
                         ret = CommonReturnCode.SUCCESS;
                     }
                     else if (inputChar[0] == 'N' || inputChar[0] == 'n')
                     {
-                        bDone = false;
+                        bRunning = false;
                         selection = 'N';
                         ret = CommonReturnCode.SUCCESS;
                     }
                     else if (inputChar[0] == 'C' || inputChar[0] == 'c')
                     {
-                        bDone = false;
+                        bRunning = false;
                         selection = 'C';
                         // Cancel is the only reply that changes the return code. This is why
                         // callers handle CANCELLED together with SUCCESS.
                         ret = CommonReturnCode.CANCELLED;
                     }
 
-                    // bDone is false by now, so this continue exits the loop through the
+                    // bRunning is false by now, so this continue exits the loop through the
                     // condition.
                     continue;
 
                 }
-                while (bDone);
+                while (bRunning);
             }
             catch (Exception ex)
             {
