@@ -272,15 +272,15 @@ namespace GARRADEX.NeoCrossCutter
         {
             object outValue = null;
 
-            RegistryKey openRemoteBaseKeyResult = null;
+            RegistryKey openBaseKeyResult = null;
             RegistryKey openSubKeyResult = null;
             try
             {
-                openRemoteBaseKeyResult = RegistryKey.OpenBaseKey(hive, RegistryView.Default);
+                openBaseKeyResult = RegistryKey.OpenBaseKey(hive, RegistryView.Default);
 
-                if (openRemoteBaseKeyResult != null)
+                if (openBaseKeyResult != null)
                 {
-                    openSubKeyResult = openRemoteBaseKeyResult.OpenSubKey(key);
+                    openSubKeyResult = openBaseKeyResult.OpenSubKey(key);
                     if (openSubKeyResult != null)
                     {
                         string[] valueNames = openSubKeyResult.GetValueNames();
@@ -305,8 +305,8 @@ namespace GARRADEX.NeoCrossCutter
             }
             finally
             {
-                if (openRemoteBaseKeyResult != null)
-                    openRemoteBaseKeyResult.Close();
+                if (openBaseKeyResult != null)
+                    openBaseKeyResult.Close();
 
                 if (openSubKeyResult != null)
                     openSubKeyResult.Close();
