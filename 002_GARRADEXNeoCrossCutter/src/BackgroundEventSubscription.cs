@@ -14,7 +14,7 @@ namespace GARRADEX.NeoCrossCutter
         }
         public override void InvokeAction(Action<T> action, T argument)
         {
-            ThreadPool.QueueUserWorkItem((obj) => 
+            ThreadPool.QueueUserWorkItem((state) => 
             {
                 action.Invoke(argument);
             });
