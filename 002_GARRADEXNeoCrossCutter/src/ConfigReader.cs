@@ -54,9 +54,9 @@ namespace GARRADEX.NeoCrossCutter
             this.dictionaryConfigReader = new DictionaryConfigReader();
         }
 
-        public static void SetInstance(IConfigReader iconfigReader)
+        public static void SetInstance(IConfigReader configReader)
         {
-            instance = iconfigReader;
+            instance = configReader;
         }
 
         /// <summary>
