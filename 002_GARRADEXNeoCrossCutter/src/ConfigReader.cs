@@ -251,7 +251,7 @@ namespace GARRADEX.NeoCrossCutter
             // policy key wins over the machine software key, which wins over the user key.
             if (arguments.ContainsKey(key))
             {
-                result = (object)arguments[key];
+                result = arguments[key];
             }
             else
             {
