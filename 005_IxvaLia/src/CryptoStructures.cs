@@ -58,7 +58,7 @@ namespace IxvaLia
     }
     public struct CERT_RDN
     {
-        public uint cDRNAttr;
+        public uint cRDNAttr;
         public IntPtr rgRDNAttr;
     }
     public struct CERT_RDN_ATTR
