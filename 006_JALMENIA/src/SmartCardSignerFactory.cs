@@ -150,7 +150,7 @@ namespace JALMENIA
             public byte[] GenerateSignature()
             {
                 byte[] retVal = null;
-                SCBCPCKS7HashDetails tempHashDetails = null;
+                SCBCPKCS7HashDetails tempHashDetails = null;
                 IntPtr pHash = IntPtr.Zero;
                 IntPtr hProv = IntPtr.Zero;
                 int hResult = 0;
@@ -277,7 +277,7 @@ namespace JALMENIA
             }
 
 
-            private bool GetHashAlgorithmObjectNameAndOID(string hashAlgorithmName, out SCBCPCKS7HashDetails outHashDetails)
+            private bool GetHashAlgorithmObjectNameAndOID(string hashAlgorithmName, out SCBCPKCS7HashDetails outHashDetails)
             {
                 bool retVal = false;
                 HashAlgorithm tempHashAlgorithm = null;
@@ -343,7 +343,7 @@ namespace JALMENIA
                 {
                     if (retVal == true)
                     {
-                        outHashDetails = new SCBCPCKS7HashDetails()
+                        outHashDetails = new SCBCPKCS7HashDetails()
                         {
                             Algorithm = tempHashAlgorithm,
                             AlgorithmName = tempHashAlgorithmName,

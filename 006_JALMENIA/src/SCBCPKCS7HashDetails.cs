@@ -7,7 +7,7 @@ namespace JALMENIA
     /// <summary>
     /// Class describing the hash details required for the Smart Card 
     /// </summary>
-    internal class SCBCPCKS7HashDetails
+    internal class SCBCPKCS7HashDetails
     {
         /// <summary>
         /// Hash Algorithm Object
