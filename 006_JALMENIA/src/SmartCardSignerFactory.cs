@@ -265,11 +265,11 @@ namespace JALMENIA
                 {
                     if (pHash != IntPtr.Zero)
                     {
-                        CryptoAPI.CryptDestroyHash((IntPtr)pHash);
+                        CryptoAPI.CryptDestroyHash(pHash);
                     }
                     if (hProv != IntPtr.Zero)
                     {
-                        CryptoAPI.CryptReleaseContext((IntPtr)hProv, 0);
+                        CryptoAPI.CryptReleaseContext(hProv, 0);
                     }
                 }
                 return retVal;
@@ -381,7 +381,7 @@ namespace JALMENIA
                         throw new ArgumentException("hash argument is invalid");
                     }
 
-                    if (!CryptoAPI.CryptCreateHash(hProv, (uint)(int)hashAlgorithm, IntPtr.Zero, 0, ref tempHashPtr))
+                    if (!CryptoAPI.CryptCreateHash(hProv, (uint)hashAlgorithm, IntPtr.Zero, 0, ref tempHashPtr))
                     {
                         retVal = TaltaRen.Utilities.GetLastError();
                         throw new ApplicationException("CryptCreateHash failed");
