@@ -87,9 +87,9 @@ namespace JALMENIA
         public object AlgorithmDetails { get; }
         public IStreamCalculator<IBlockResult> CreateCalculator()
         {
-            SmartCardSigner stream = new SmartCardSigner(this);
-            stream.Init(true, null);
-            return new DefaultSignatureCalculator(stream);
+            SmartCardSigner signer = new SmartCardSigner(this);
+            signer.Init(true, null);
+            return new DefaultSignatureCalculator(signer);
         }
         public string HashingAlgorithm { get; set; }
         public byte[] MessageDigest { get; set; }
