@@ -86,7 +86,7 @@ namespace JALMENIA
                     tempValue = (SCBCPKCS7ReturnCode)Math.Abs((int)tempValue);
                 }
 
-                if ((int)tempValue <= 20)
+                if ((int)tempValue <= (int)SCBCPKCS7ReturnCode.RETURN_CODE_NOT_SET)
                 {
                     tempMessage += "SCBCPKCS#7 Error Code: (0x" + ((int)tempValue).ToString("X8") + ") " + tempValue.ToStringValue() + ".";
                 }
