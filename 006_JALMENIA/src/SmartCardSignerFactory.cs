@@ -87,9 +87,9 @@ namespace JALMENIA
         public object AlgorithmDetails { get; }
         public IStreamCalculator<IBlockResult> CreateCalculator()
         {
-            SmartCardSigner stream = new SmartCardSigner(this);
-            stream.Init(true, null);
-            return new DefaultSignatureCalculator(stream);
+            SmartCardSigner signer = new SmartCardSigner(this);
+            signer.Init(true, null);
+            return new DefaultSignatureCalculator(signer);
         }
         public string HashingAlgorithm { get; set; }
         public byte[] MessageDigest { get; set; }
@@ -150,7 +150,7 @@ namespace JALMENIA
             public byte[] GenerateSignature()
             {
                 byte[] retVal = null;
-                SCBCPCKS7HashDetails tempHashDetails = null;
+                SCBCPKCS7HashDetails tempHashDetails = null;
                 IntPtr pHash = IntPtr.Zero;
                 IntPtr hProv = IntPtr.Zero;
                 int hResult = 0;
@@ -265,11 +265,11 @@ namespace JALMENIA
                 {
                     if (pHash != IntPtr.Zero)
                     {
-                        CryptoAPI.CryptDestroyHash((IntPtr)pHash);
+                        CryptoAPI.CryptDestroyHash(pHash);
                     }
                     if (hProv != IntPtr.Zero)
                     {
-                        CryptoAPI.CryptReleaseContext((IntPtr)hProv, 0);
+                        CryptoAPI.CryptReleaseContext(hProv, 0);
                     }
                 }
                 return retVal;
@@ -277,7 +277,7 @@ namespace JALMENIA
             }
 
 
-            private bool GetHashAlgorithmObjectNameAndOID(string hashAlgorithmName, out SCBCPCKS7HashDetails outHashDetails)
+            private bool GetHashAlgorithmObjectNameAndOID(string hashAlgorithmName, out SCBCPKCS7HashDetails outHashDetails)
             {
                 bool retVal = false;
                 HashAlgorithm tempHashAlgorithm = null;
@@ -343,7 +343,7 @@ namespace JALMENIA
                 {
                     if (retVal == true)
                     {
-                        outHashDetails = new SCBCPCKS7HashDetails()
+                        outHashDetails = new SCBCPKCS7HashDetails()
                         {
                             Algorithm = tempHashAlgorithm,
                             AlgorithmName = tempHashAlgorithmName,
@@ -381,7 +381,7 @@ namespace JALMENIA
                         throw new ArgumentException("hash argument is invalid");
                     }
 
-                    if (!CryptoAPI.CryptCreateHash(hProv, (uint)(int)hashAlgorithm, IntPtr.Zero, 0, ref tempHashPtr))
+                    if (!CryptoAPI.CryptCreateHash(hProv, (uint)hashAlgorithm, IntPtr.Zero, 0, ref tempHashPtr))
                     {
                         retVal = TaltaRen.Utilities.GetLastError();
                         throw new ApplicationException("CryptCreateHash failed");
