@@ -1,8 +1,8 @@
 namespace Core
 {
     /// <summary>
-    /// The programs that run on the second desktop. No job of the first commit starts one there,
-    /// so it holds nothing beyond the desktop it was given.
+    /// The programs that run on the second desktop. Nothing starts one there yet, so it holds
+    /// nothing beyond the desktop it was given.
     /// </summary>
     public interface IAppsOnSecondDesktop
     {
