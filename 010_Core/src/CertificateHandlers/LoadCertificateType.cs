@@ -2,8 +2,7 @@ namespace Core.CertificateHandlers
 {
     /// <summary>
     /// How long CertificateLoader tries to read the card's certificate, in seconds: a quick read of the
-    /// contact certificate, or the longer wait before signing for Spine. The callers also pass the
-    /// numbers themselves.
+    /// contact certificate, or the longer wait before signing for Spine.
     /// </summary>
     public static class LoadCertificateType
     {

@@ -2,6 +2,7 @@ namespace Core.Presenters
 {
     using System;
     using System.Security.Cryptography.X509Certificates;
+    using Core.CertificateHandlers;
     using Core.Certificates;
     using Core.Extensions;
     using Core.Presentables;
@@ -82,7 +83,7 @@ namespace Core.Presenters
             if (onUpdateDetails.IsMustUpdatedChecked)
             {
                 string identityAgentSystem = string.Empty;
-                X509Certificate2 cert = this.certificateContext.ActiveCertificate.LoadCertificate(15);
+                X509Certificate2 cert = this.certificateContext.ActiveCertificate.LoadCertificate(LoadCertificateType.Contact);
                 if (cert != null)
                 {
                     identityAgentSystem = cert.ReadSubjectCN();
@@ -106,7 +107,7 @@ namespace Core.Presenters
         {
             this.view.IsVisible = false;
             string identityAgentSystem = string.Empty;
-            X509Certificate2 cert = this.certificateContext.ActiveCertificate.LoadCertificate(15);
+            X509Certificate2 cert = this.certificateContext.ActiveCertificate.LoadCertificate(LoadCertificateType.Contact);
             if (cert != null)
             {
                 identityAgentSystem = cert.ReadSubjectCN();

@@ -225,7 +225,7 @@ public class VerificationPresenter2 : IVerificationObserver2
         {
             _view.AddProgressStep(UserInterfaceStrings.PinFormSpineConnectionPinSet, 40);
 
-            X509Certificate2 certificate = certificateLoader.LoadCertificate(45);
+            X509Certificate2 certificate = certificateLoader.LoadCertificate(LoadCertificateType.Spine);
 
             if (certificate == null)
             {
