@@ -107,7 +107,7 @@ namespace Core.Presenters
       }
       catch (Exception e)
       {
-        Logger.Error(string.Format("Failed to set the selected role."), e);
+        Logger.Error("Failed to set the selected role.", e);
         spineConnection.Disconnect(true);
       }
     }

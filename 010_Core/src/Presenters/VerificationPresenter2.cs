@@ -229,7 +229,7 @@ public class VerificationPresenter2 : IVerificationObserver2
 
             if (certificate == null)
             {
-                throw new InvalidOperationException(string.Format(UserInterfaceStrings.VerificationIssueReadingCertificate, Array.Empty<Object>()));
+                throw new InvalidOperationException(string.Format(UserInterfaceStrings.VerificationIssueReadingCertificate));
             }
 
             // Reader name and PIN are set on the connection before the certificate is set, the
@@ -393,7 +393,7 @@ public class VerificationPresenter2 : IVerificationObserver2
 
     void OnNewCertificateUnavailable()
     {
-        _view.ErrorMessage = string.Format(UserInterfaceStrings.VerificationNoCardInserted, Array.Empty<Object>());
+        _view.ErrorMessage = string.Format(UserInterfaceStrings.VerificationNoCardInserted);
     }
 
     void OnDuplicateCertificate()
