@@ -20,7 +20,7 @@ namespace Core
 
             if (System.IO.File.Exists(touchKeyboardPathForSecondDesktop))
             {
-                NativeMethods.ShellExecute(System.IntPtr.Zero, $"open", touchKeyboardPathForSecondDesktop, "", "", NativeMethods.ShowCommands.SW_SHOWNOACTIVATE);
+                NativeMethods.ShellExecute(System.IntPtr.Zero, "open", touchKeyboardPathForSecondDesktop, "", "", NativeMethods.ShowCommands.SW_SHOWNOACTIVATE);
             }
         }
 
@@ -31,15 +31,13 @@ namespace Core
                 return;
             }
             
-            System.IntPtr zero = (System.IntPtr)0;
-
             System.IntPtr wPARAM = (System.IntPtr)61536;
 
-            System.IntPtr intPtr = NativeMethods.FindWindow("OSKMainClass", null);
+            System.IntPtr keyboardWindow = NativeMethods.FindWindow("OSKMainClass", null);
             
-            if (intPtr != zero)
+            if (keyboardWindow != System.IntPtr.Zero)
             {
-                NativeMethods.SendMessage(intPtr, 274u, wPARAM, zero);
+                NativeMethods.SendMessage(keyboardWindow, 274u, wPARAM, System.IntPtr.Zero);
             }
         }
 
