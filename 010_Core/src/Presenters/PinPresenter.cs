@@ -343,9 +343,8 @@ namespace Core.Presenters
 
           if (cardDetails.cardSeries == CardSeries.N3)
           {
-            var result1 = false;
-            result1 = _certificatesContext.ActiveCertificate.CertificateProvider.ClearMiddlewareCache(pin);
-            if (result1)
+            var cacheCleared = _certificatesContext.ActiveCertificate.CertificateProvider.ClearMiddlewareCache(pin);
+            if (cacheCleared)
             {
               certificate =
                 _certificatesContext.ActiveCertificate.ReloadCertificate(LoadCertificateType.Spine);
