@@ -90,8 +90,7 @@ namespace Core
             get
             {
                 // No upper cap is applied here, unlike the locked-time limit.
-                var timeAllowed = ConfigReader.Instance.GetInt32(ConfigurationKeys.SecondsAllowedIdleBeforeLogoff);
-                return timeAllowed;
+                return ConfigReader.Instance.GetInt32(ConfigurationKeys.SecondsAllowedIdleBeforeLogoff);
             }
         }
 
@@ -135,13 +134,13 @@ namespace Core
             }
             Logger.Debug("Mobility Idle Timer is NOT running...  Need to check other idle timer...");
 
-            var inputDateTime = _windowsInput.GetLastUserInputTimeInSeconds();
+            var idleSeconds = _windowsInput.GetLastUserInputTimeInSeconds();
             // With IdleTimeAllowed at 300 and 320 seconds since the last input, the remaining
             // interval is -20 and the workstation locks; with 100 seconds it is 200 and nothing
             // happens.
-            var remainingInterval =  IdleTimeAllowed - inputDateTime;
+            var remainingInterval =  IdleTimeAllowed - idleSeconds;
 
-            Logger.Debug("Time Idle is: {0}.  Remaining time is: {1}.", inputDateTime, remainingInterval);
+            Logger.Debug("Time Idle is: {0}.  Remaining time is: {1}.", idleSeconds, remainingInterval);
 
             if (!(remainingInterval <= 0))
                 return;
