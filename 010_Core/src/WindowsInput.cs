@@ -17,12 +17,9 @@ namespace Core
             LASTINPUTINFO lastInputInfo = new LASTINPUTINFO();
             lastInputInfo.CbSize = (uint) System.Runtime.InteropServices.Marshal.SizeOf(lastInputInfo);
             lastInputInfo.DwTime = 0;
-            bool lastInputSucceed = NativeMethods.GetLastInputInfo(ref lastInputInfo);
+            NativeMethods.GetLastInputInfo(ref lastInputInfo);
 
-            var idleInterval =
-                (Environment.TickCount - (int) lastInputInfo.DwTime) / 1000;
-
-            return idleInterval;
+            return (Environment.TickCount - (int) lastInputInfo.DwTime) / 1000;
         }
         
         public void ResetWindowsIdleTimer()
