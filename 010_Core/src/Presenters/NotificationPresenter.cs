@@ -109,7 +109,7 @@ namespace Core.Presenters
       var name = _spineConnection.ValidationResponse.Cn;
       var type = ToolTipIcon.Info;
       string message;
-      var mode = SetUserInterfaceMode();
+      var mode = GetUserInterfaceMode();
       
       if (_spineConnection.CurrentUserRole != null)
       {
@@ -132,7 +132,7 @@ namespace Core.Presenters
       PresentNotification(type, UserInterfaceStrings.AppTitle, message);
     }
 
-    private string SetUserInterfaceMode()
+    private string GetUserInterfaceMode()
     {
       if (_mode.IsMobilityPersistenceEnabled)
       {
@@ -150,9 +150,9 @@ namespace Core.Presenters
       PresentNotification(ToolTipIcon.Error, UserInterfaceStrings.LoggedOutSentenceCase, reason);
     }
 
-    private void ShowNotification(string progress)
+    private void ShowNotification(string message)
     {
-      PresentNotification(ToolTipIcon.Info, UserInterfaceStrings.AppTitle, progress);
+      PresentNotification(ToolTipIcon.Info, UserInterfaceStrings.AppTitle, message);
     }
 
     private void PresentNotification(ToolTipIcon toolTipIcon, string title, string message)
