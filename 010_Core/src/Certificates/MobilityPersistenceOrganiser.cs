@@ -178,8 +178,8 @@ namespace Core.Certificates
         {
             get
             {
-                var timeToShowOneFactorReverification = ConfigReader.Instance.GetInt32(ConfigurationKeys.ReverificationTimeToShowTwoFactorReverification);
-                return timeToShowOneFactorReverification > 240 ? 240 : timeToShowOneFactorReverification;
+                var timeToShowTwoFactorReverification = ConfigReader.Instance.GetInt32(ConfigurationKeys.ReverificationTimeToShowTwoFactorReverification);
+                return timeToShowTwoFactorReverification > 240 ? 240 : timeToShowTwoFactorReverification;
             }
         }
 
