@@ -142,7 +142,7 @@ namespace Core
 
             Logger.Debug("Time Idle is: {0}.  Remaining time is: {1}.", idleSeconds, remainingInterval);
 
-            if (!(remainingInterval <= 0))
+            if (remainingInterval > 0)
                 return;
 
             _windowsSession.LockWorkstation();
@@ -185,7 +185,7 @@ namespace Core
             // event, not here.
             var remainingInterval = TimeAllowedLockedUntilLogoff - elapsedIntervalInSeconds;
 
-            if (!(remainingInterval <= 0))
+            if (remainingInterval > 0)
                 return;
 
 
