@@ -225,11 +225,11 @@ public class VerificationPresenter2 : IVerificationObserver2
         {
             _view.AddProgressStep(UserInterfaceStrings.PinFormSpineConnectionPinSet, 40);
 
-            X509Certificate2 certificate = certificateLoader.LoadCertificate(45);
+            X509Certificate2 certificate = certificateLoader.LoadCertificate(LoadCertificateType.Spine);
 
             if (certificate == null)
             {
-                throw new InvalidOperationException(string.Format(UserInterfaceStrings.VerificationIssueReadingCertificate, Array.Empty<Object>()));
+                throw new InvalidOperationException(string.Format(UserInterfaceStrings.VerificationIssueReadingCertificate));
             }
 
             // Reader name and PIN are set on the connection before the certificate is set, the
@@ -393,7 +393,7 @@ public class VerificationPresenter2 : IVerificationObserver2
 
     void OnNewCertificateUnavailable()
     {
-        _view.ErrorMessage = string.Format(UserInterfaceStrings.VerificationNoCardInserted, Array.Empty<Object>());
+        _view.ErrorMessage = string.Format(UserInterfaceStrings.VerificationNoCardInserted);
     }
 
     void OnDuplicateCertificate()
