@@ -26,7 +26,7 @@ namespace GARRADEX.NeoIdentityAgent
             _secondUiThread = secondUIThread;
             var hSysMenu = NativeMethods.GetSystemMenu(Handle, false);
             var nCnt = NativeMethods.GetMenuItemCount(hSysMenu);
-            NativeMethods.RemoveMenu(hSysMenu, nCnt - 1, 0x400);
+            NativeMethods.RemoveMenu(hSysMenu, nCnt - 1, NativeMethods.MF_BYPOSITION);
 
             components = new System.ComponentModel.Container();
             countDownTimer = new Timer(components) { Interval = 1000 };

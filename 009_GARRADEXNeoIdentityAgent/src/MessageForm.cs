@@ -19,7 +19,7 @@ namespace GARRADEX.NeoIdentityAgent
             InitializeComponent();
             var hSysMenu = NativeMethods.GetSystemMenu(Handle, false);
             var nCnt = NativeMethods.GetMenuItemCount(hSysMenu);
-            NativeMethods.RemoveMenu(hSysMenu, nCnt - 1, 0x400);
+            NativeMethods.RemoveMenu(hSysMenu, nCnt - 1, NativeMethods.MF_BYPOSITION);
 
             Text = UserInterfaceStrings.AppTitle;
 
