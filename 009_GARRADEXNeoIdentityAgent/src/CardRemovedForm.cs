@@ -61,7 +61,7 @@ namespace GARRADEX.NeoIdentityAgent
             }
         }
 
-        public string ViewName => "CardRemoved";
+        public string ViewName => ViewNames.CardRemovedView;
 
         public bool ShouldLockScreen
         {

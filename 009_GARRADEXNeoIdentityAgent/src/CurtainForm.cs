@@ -23,7 +23,7 @@ namespace GARRADEX.NeoIdentityAgent
 
         public void AttachPresenter(ICurtainObserver presenter) => this.presenter = presenter;
 
-        public string ViewName => "Curtain";
+        public string ViewName => ViewNames.CurtainView;
 
         public bool IsVisible
         {

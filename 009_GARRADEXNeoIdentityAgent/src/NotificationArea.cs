@@ -26,7 +26,7 @@ namespace GARRADEX.NeoIdentityAgent
             niState.Text = UserInterfaceStrings.TaskbarIconTooltip;
         }
 
-        public string ViewName => "NotificationArea";
+        public string ViewName => ViewNames.NotificationAreaView;
 
         public bool IsVisible
         {
