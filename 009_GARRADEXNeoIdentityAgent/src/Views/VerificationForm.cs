@@ -33,8 +33,7 @@ namespace GARRADEX.NeoIdentityAgent.Views
 
             // Removes the close button from this window
             // https://social.msdn.microsoft.com/Forums/vstudio/en-US/d81e73e8-f431-4687-867f-8d93e784a505/how-to-remove-close-button-in-c-form?forum=csharpgeneral
-            IntPtr hMenu;
-            hMenu = NativeMethods.GetSystemMenu(this.Handle, false);
+            IntPtr hMenu = NativeMethods.GetSystemMenu(this.Handle, false);
             int menuItemCount = NativeMethods.GetMenuItemCount(hMenu);
             
             NativeMethods.RemoveMenu(hMenu, menuItemCount - 1, NativeMethods.MF_BYPOSITION);
