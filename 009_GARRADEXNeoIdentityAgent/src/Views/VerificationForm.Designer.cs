@@ -39,7 +39,7 @@ namespace GARRADEX.NeoIdentityAgent.Views
             // 
             // txtPin
             // 
-            this.txtPin.TextChanged += new System.EventHandler(this.tbPinNumber_TextChanged);
+            this.txtPin.TextChanged += new System.EventHandler(this.txtPin_TextChanged);
             // 
             // progressBar
             // 

@@ -229,7 +229,7 @@ namespace GARRADEX.NeoIdentityAgent.Views
         /// </summary>
         /// <param name="sender">Sender of the event</param>
         /// <param name="e">Arguments for the event</param>
-        private void tbPinNumber_TextChanged(object sender, EventArgs e)
+        private void txtPin_TextChanged(object sender, EventArgs e)
         {
             if (this.txtPin.Text.Equals(string.Empty) == true) // Because this event happens on form load too...
             {
