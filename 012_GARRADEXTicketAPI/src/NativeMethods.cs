@@ -58,7 +58,7 @@ namespace GARRADEX.TicketAPI
                     return null;
                 }
 
-                return Marshal.PtrToStringAnsi((IntPtr)pStr);
+                return Marshal.PtrToStringAnsi(pStr);
             }
             finally
             {
@@ -82,7 +82,7 @@ namespace GARRADEX.TicketAPI
                     return null;
 
                 }
-                return Marshal.PtrToStringAnsi((IntPtr)pStr);
+                return Marshal.PtrToStringAnsi(pStr);
             }
             finally
             {
