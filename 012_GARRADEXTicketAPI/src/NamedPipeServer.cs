@@ -314,7 +314,7 @@ namespace GARRADEX.TicketAPI
                 // cast at the dispatch call restores the unsigned value.
                 var instance = (state.ReceiveBuffer[4] << 24) + (state.ReceiveBuffer[3] << 16) + (state.ReceiveBuffer[2] << 8) + state.ReceiveBuffer[1];
                 int arg = 0;
-                if (bytesRead > 5)
+                if (bytesRead > MinClientMessageLength)
                 {
                     // The argument is read the same way from bytes 5 to 8. A 7-byte request ending
                     // in 05 01 leaves bytes 7 and 8 at zero, so arg is 5 + 256 = 261.
