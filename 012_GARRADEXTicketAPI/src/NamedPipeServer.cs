@@ -260,7 +260,7 @@ namespace GARRADEX.TicketAPI
             }
 
             // When listening is stopped, the accepted connection gets no read and no reply.
-            if (this.isStopped == true)
+            if (this.isStopped)
             {
                 // Do not start handling connection if listening has been disabled.
                 return;
