@@ -341,7 +341,7 @@ namespace GARRADEX.TicketAPI
         /// <param name="arg">arg - command modifier to allow for one extra input</param>
         private void InvokeTicketServer(TicketApiCommand cmd, uint instance, NamedPipeState state, int arg)
         {
-            Logger.Debug(string.Format(CultureInfo.InvariantCulture, "InvokeTicketServer - {0}:{1}", instance, cmd.ToString()));
+            Logger.Debug(string.Format(CultureInfo.InvariantCulture, "InvokeTicketServer - {0}:{1}", instance, cmd));
             // A command value not listed here is refused like a malformed request: the read
             // callback's error reply answers it and closes the connection.
             switch (cmd)

@@ -140,7 +140,7 @@ namespace GARRADEX.TicketAPI
                 return new TicketResult { ResultCode = ResultCode.ErrorTicketNotAvailable };
             }
 
-            Logger.Debug(string.Format(CultureInfo.InvariantCulture, "Instance {0} - result {1}", instance, currentTicket.LastError.ToString()));
+            Logger.Debug(string.Format(CultureInfo.InvariantCulture, "Instance {0} - result {1}", instance, currentTicket.LastError));
 
             // A stored ticket can carry a failure in LastError; that code is passed on without any
             // ticket.
