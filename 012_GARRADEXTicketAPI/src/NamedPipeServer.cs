@@ -260,7 +260,7 @@ namespace GARRADEX.TicketAPI
             }
 
             // When listening is stopped, the accepted connection gets no read and no reply.
-            if (this.isStopped == true)
+            if (this.isStopped)
             {
                 // Do not start handling connection if listening has been disabled.
                 return;
@@ -314,7 +314,7 @@ namespace GARRADEX.TicketAPI
                 // cast at the dispatch call restores the unsigned value.
                 var instance = (state.ReceiveBuffer[4] << 24) + (state.ReceiveBuffer[3] << 16) + (state.ReceiveBuffer[2] << 8) + state.ReceiveBuffer[1];
                 int arg = 0;
-                if (bytesRead > 5)
+                if (bytesRead > MinClientMessageLength)
                 {
                     // The argument is read the same way from bytes 5 to 8. A 7-byte request ending
                     // in 05 01 leaves bytes 7 and 8 at zero, so arg is 5 + 256 = 261.
@@ -341,7 +341,7 @@ namespace GARRADEX.TicketAPI
         /// <param name="arg">arg - command modifier to allow for one extra input</param>
         private void InvokeTicketServer(TicketApiCommand cmd, uint instance, NamedPipeState state, int arg)
         {
-            Logger.Debug(string.Format(CultureInfo.InvariantCulture, "InvokeTicketServer - {0}:{1}", instance, cmd.ToString()));
+            Logger.Debug(string.Format(CultureInfo.InvariantCulture, "InvokeTicketServer - {0}:{1}", instance, cmd));
             // A command value not listed here is refused like a malformed request: the read
             // callback's error reply answers it and closes the connection.
             switch (cmd)
