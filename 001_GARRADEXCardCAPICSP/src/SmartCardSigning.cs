@@ -103,9 +103,9 @@ namespace GARRADEX.CardCAPICSP
 
             X509Store store = null;
 
-            IntPtr providerHandle = IntPtr.Zero;
-
             IntPtr storeHandle = IntPtr.Zero;
+
+            IntPtr providerHandle = IntPtr.Zero;
 
             Logger.Trace($"Attempting to open certificate store on smart card inserted into card reader: {readerName} ");
 
@@ -122,7 +122,7 @@ namespace GARRADEX.CardCAPICSP
                     stopwatch.Start();
                     // Acquire a context handle
                     if (!NativeCryptoMethods.CryptAcquireContext(
-                        ref storeHandle,
+                        ref providerHandle,
                         readerName,
                         "Microsoft Base Smart Card Crypto Provider",
                         NativeCryptoMethods.ProvType.PROV_RSA_FULL,
@@ -145,16 +145,16 @@ namespace GARRADEX.CardCAPICSP
 
                         Logger.Debug($"Signing: Acquire context took {stopwatch.ElapsedMilliseconds:#,000}ms, reader name: {readerName}");
 
-                        uint buffSize = (uint)Marshal.SizeOf(providerHandle);
+                        uint buffSize = (uint)Marshal.SizeOf(storeHandle);
 
                         stopwatch.Reset();
 
                         stopwatch.Start();
 
                         if (!NativeCryptoMethods.CryptGetProvParam(
-                            storeHandle,
+                            providerHandle,
                             NativeCryptoMethods.ProvParam.PP_USER_CERTSTORE,
-                            out providerHandle,
+                            out storeHandle,
                             ref buffSize,
                             0))
                         {
@@ -171,10 +171,10 @@ namespace GARRADEX.CardCAPICSP
 
                     stopwatch.Reset();
 
-                    if (providerHandle != IntPtr.Zero)
+                    if (storeHandle != IntPtr.Zero)
                     {
                         Logger.Info($"Successfully read certificates on smart card in reader: {readerName}");
-                        store = new X509Store(providerHandle);
+                        store = new X509Store(storeHandle);
                     }
                 }
                 catch (Exception exp)
@@ -184,16 +184,16 @@ namespace GARRADEX.CardCAPICSP
                 finally
                 {
                     // Destroy the context
-                    if (providerHandle != IntPtr.Zero)
+                    if (storeHandle != IntPtr.Zero)
                     {
-                        NativeCryptoMethods.CertCloseStore(providerHandle, 0);
-                        providerHandle = IntPtr.Zero;
+                        NativeCryptoMethods.CertCloseStore(storeHandle, 0);
+                        storeHandle = IntPtr.Zero;
                     }
 
                     NativeCryptoMethods.CryptReleaseContext(
-                        storeHandle,
+                        providerHandle,
                         0);
-                    storeHandle = IntPtr.Zero;
+                    providerHandle = IntPtr.Zero;
                 }
 
                 if (store != null)
