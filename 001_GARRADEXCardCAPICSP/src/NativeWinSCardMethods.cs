@@ -244,7 +244,7 @@ namespace GARRADEX.CardCAPICSP
         }
 
         // Retrieve the additional SCARD attributes in an array
-        public static SCardFunctionReturnCodes GetAttribArray(IntPtr hndCtx, UInt32 attribID, out byte[] attribBuf, out UInt32 attribBufSz)
+        public static SCardFunctionReturnCodes GetAttribArray(IntPtr hndCard, UInt32 attribID, out byte[] attribBuf, out UInt32 attribBufSz)
         {
             uint dSmartCardAutoAllocate = SCARD_AUTOALLOCATE;
             IntPtr localPtr = IntPtr.Zero;
@@ -254,7 +254,7 @@ namespace GARRADEX.CardCAPICSP
             attribBuf = null;
             attribBufSz = 0;
 
-            if (hndCtx == IntPtr.Zero)
+            if (hndCard == IntPtr.Zero)
             {
                 return SCardFunctionReturnCodes.SCARD_E_INVALID_VALUE;
             }
@@ -263,7 +263,7 @@ namespace GARRADEX.CardCAPICSP
             {
 
                 // Retrieve the attribute value
-                retVal = SCardGetAttrib(hndCtx, attribID, ref localPtr, ref dSmartCardAutoAllocate);
+                retVal = SCardGetAttrib(hndCard, attribID, ref localPtr, ref dSmartCardAutoAllocate);
                 if (retVal == SCardFunctionReturnCodes.SCARD_S_SUCCESS)
                 {
                     if (dSmartCardAutoAllocate > 0)
