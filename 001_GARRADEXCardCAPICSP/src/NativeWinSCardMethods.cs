@@ -76,7 +76,7 @@ namespace GARRADEX.CardCAPICSP
             bool retry = false;
             int retryCount = 0, MAX_RETRIES = 10;
             uint protocol = (uint)(SCARDPROTOCOL.SCARD_PROTOCOL_T0 | SCARDPROTOCOL.SCARD_PROTOCOL_T1 | SCARDPROTOCOL.SCARD_PROTOCOL_RAW); // Preferred protocols
-            IntPtr Protocol = IntPtr.Zero;
+            IntPtr activeProtocol = IntPtr.Zero;
             IntPtr cardHandle = IntPtr.Zero;
 
             ATR = null;
@@ -127,7 +127,7 @@ namespace GARRADEX.CardCAPICSP
                     }
 
                     //connect to the specified smartcard
-                    retVal = SCardConnect(_contextHandle, readerName, SCardShareMode.SCARD_SHARE_SHARED, protocol, out cardHandle, out Protocol);
+                    retVal = SCardConnect(_contextHandle, readerName, SCardShareMode.SCARD_SHARE_SHARED, protocol, out cardHandle, out activeProtocol);
 
                     switch (retVal)
                     {
