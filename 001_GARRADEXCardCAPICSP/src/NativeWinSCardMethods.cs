@@ -199,8 +199,6 @@ namespace GARRADEX.CardCAPICSP
 
         public static SCardFunctionReturnCodes ReleaseActiveSCardContext()
         {
-            int retVal = 0;
-
             // release the stale resource manager context 
             if (_contextHandle != IntPtr.Zero)
             {
@@ -209,7 +207,7 @@ namespace GARRADEX.CardCAPICSP
 
             _contextHandle = IntPtr.Zero;
 
-            return (SCardFunctionReturnCodes)retVal;
+            return SCardFunctionReturnCodes.SCARD_S_SUCCESS;
         }
 
         public static SCardFunctionReturnCodes GetSmartCardATRString(String readerName, out String ATR)
