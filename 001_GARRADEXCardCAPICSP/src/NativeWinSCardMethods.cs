@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using TaltaRen;
-using WindowsVersion = TaltaRen.HSWindowsVersion;
 
 namespace GARRADEX.CardCAPICSP
 {
@@ -344,7 +343,7 @@ namespace GARRADEX.CardCAPICSP
                 if (!ConfigReader.Instance.GetBool(ConfigurationKeys.DisableSmartCardReaderDeviceDescriptionChecks))
                 {
                     // Check if the supplied reader name is valid first and in case its MS UICC/hello special readers
-                    WindowsVersion winVer = new WindowsVersion();
+                    HSWindowsVersion winVer = new HSWindowsVersion();
                     if (!winVer.IsThisWindows8OrHigher())
                     {
                         supportedReader = true;
