@@ -22,19 +22,19 @@ namespace GARRADEX.CardCAPICSP
         // Variable used for selecting the Smartcard T0 extra bytes transmit parameters.
         public static SCARD_IO_REQUEST g_rgSCardT0Pci = new SCARD_IO_REQUEST()
         {
-            dwProtocol = (uint)SCARDPROTOCOL.SCARD_PROTOCOL_T0,
+            dwProtocol = (uint)SCardProtocol.SCARD_PROTOCOL_T0,
             cbPciLength = 8
         };
         // Variable used for selecting the Smartcard T1 extra bytes transmit parameters.
         public static SCARD_IO_REQUEST g_rgSCardT1Pci = new SCARD_IO_REQUEST()
         {
-            dwProtocol = (uint)SCARDPROTOCOL.SCARD_PROTOCOL_T1,
+            dwProtocol = (uint)SCardProtocol.SCARD_PROTOCOL_T1,
             cbPciLength = 8
         };
         // Variable used for selecting the Smartcard Raw extra bytes transmit parameters.
         public static SCARD_IO_REQUEST g_rgSCardRawPci = new SCARD_IO_REQUEST()
         {
-            dwProtocol = (uint)SCARDPROTOCOL.SCARD_PROTOCOL_RAW,
+            dwProtocol = (uint)SCardProtocol.SCARD_PROTOCOL_RAW,
             cbPciLength = 8
         };
         public static SCARD_IO_REQUEST SCARD_PCI_T0 = g_rgSCardT0Pci;
@@ -74,7 +74,7 @@ namespace GARRADEX.CardCAPICSP
             SCardFunctionReturnCodes retVal = SCardFunctionReturnCodes.SCARD_S_SUCCESS;
             bool retry = false;
             int retryCount = 0, MAX_RETRIES = 10;
-            uint protocol = (uint)(SCARDPROTOCOL.SCARD_PROTOCOL_T0 | SCARDPROTOCOL.SCARD_PROTOCOL_T1 | SCARDPROTOCOL.SCARD_PROTOCOL_RAW); // Preferred protocols
+            uint protocol = (uint)(SCardProtocol.SCARD_PROTOCOL_T0 | SCardProtocol.SCARD_PROTOCOL_T1 | SCardProtocol.SCARD_PROTOCOL_RAW); // Preferred protocols
             IntPtr activeProtocol = IntPtr.Zero;
             IntPtr cardHandle = IntPtr.Zero;
 

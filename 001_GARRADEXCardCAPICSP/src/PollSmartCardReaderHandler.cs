@@ -2,7 +2,6 @@ using NLog;
 using System;
 using System.Threading;
 using GARRADEX.CardCAPICSP.HardwareProfiling;
-using SCardProtocol = GARRADEX.CardCAPICSP.SCARDPROTOCOL;
 
 namespace GARRADEX.CardCAPICSP
 {

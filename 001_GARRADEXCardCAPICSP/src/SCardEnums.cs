@@ -25,7 +25,7 @@ namespace GARRADEX.CardCAPICSP
     }
 
     [Flags]
-    public enum SCARDPROTOCOL : uint
+    public enum SCardProtocol : uint
     {
         SCARD_PROTOCOL_UNDEFINED = 0,
         SCARD_PROTOCOL_T0 = 1,
