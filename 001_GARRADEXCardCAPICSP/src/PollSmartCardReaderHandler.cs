@@ -415,7 +415,7 @@ namespace GARRADEX.CardCAPICSP
 
                     if (SCardServiceWaitRequired) {
                         SCardServiceWaitRequired = false;
-                        SCardFuncRes = NativeWinSCardMethods.WaitForSmartCardService((uint)NativeWinSCardMethods.smartCardServiceUnavailableRetryCount * (uint)1000);
+                        SCardFuncRes = NativeWinSCardMethods.WaitForSmartCardService((uint)NativeWinSCardMethods.smartCardServiceUnavailableRetryCount * 1000);
                         if (SCardFuncRes != SCardFunctionReturnCodes.SCARD_S_SUCCESS) {
                             continue;
                         }
