@@ -460,7 +460,7 @@ namespace GARRADEX.CardCAPICSP
                                                                               ref mszReaders,
                                                                               ref dwReadersLen);
                             if (SCardFuncRes == SCardFunctionReturnCodes.SCARD_S_SUCCESS &&
-                                (dwStateAfter >= 2u && dwStateAfter <= 6u
+                                (dwStateAfter >= (uint)SCardReaderState.SCARD_PRESENT && dwStateAfter <= (uint)SCardReaderState.SCARD_SPECIFIC
                                 ))
                             {
                                 SCardFuncRes = pollingAPDU(hndCard, (uint)hndProtocol.ToInt32());
@@ -603,7 +603,7 @@ namespace GARRADEX.CardCAPICSP
             SCardFunctionReturnCodes retValue = SCardFunctionReturnCodes.SCARD_S_SUCCESS;
             const int maxLen = 255;
             uint respBytesRet = maxLen;
-            byte[] pbRecvBuffer = new byte[255];
+            byte[] pbRecvBuffer = new byte[maxLen];
             uint sendLen = 0;
 
             SCARD_IO_REQUEST pioSendPci;
