@@ -132,7 +132,6 @@ namespace GARRADEX.CardCAPICSP
             }
             else
             {
-              Convert.ToInt32(winRes);
               string errMessage = Utilities.__FUNCTION__ + " : Failed during SCardGetStatusChange - " + NativeWinSCardMethods.WinScardErrorString(winRes);
               Logger.Warn(errMessage);
 
