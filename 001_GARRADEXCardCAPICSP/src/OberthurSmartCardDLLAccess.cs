@@ -128,8 +128,6 @@ namespace GARRADEX.CardCAPICSP
 
             try
             {
-                IntPtr hModule = _hModule;
-
                 if (_libraryLoaded)
                 {
                     CommonReturnCode c = Utilities.freeLibrary(_hModule);
@@ -161,8 +159,6 @@ namespace GARRADEX.CardCAPICSP
         protected int mapOberthurMethods(IntPtr hModule)
         {
             int retVal = 0;
-
-            IntPtr ptr = IntPtr.Zero;
 
             try
             {
@@ -398,7 +394,6 @@ namespace GARRADEX.CardCAPICSP
         {
             int retVal;
 
-            IntPtr ptr = IntPtr.Zero;
             serialNo = IntPtr.Zero;
 
             try
@@ -408,9 +403,7 @@ namespace GARRADEX.CardCAPICSP
                     throw new Exception("sCardGetSerialNumberDelegate is NULL.");
                 }
 
-                ptr = _sCardGetSerialNumberDelegate(readerName, logFilePath);
-
-                serialNo = ptr;
+                serialNo = _sCardGetSerialNumberDelegate(readerName, logFilePath);
 
                 retVal = 0;
             }
