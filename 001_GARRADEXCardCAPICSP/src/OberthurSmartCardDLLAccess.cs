@@ -428,7 +428,7 @@ namespace GARRADEX.CardCAPICSP
                     throw new Exception("GetEnrollmentModeDelegate is NULL.");
                 }
 
-                retVal = (int)_GetEnrollmentModeDelegate(response, ref respSz, logFilePath);
+                retVal = _GetEnrollmentModeDelegate(response, ref respSz, logFilePath);
 
                 if (retVal != 0)
                 {
