@@ -358,29 +358,28 @@ namespace GARRADEX.CardCAPICSP
                     return res;
                 }
 
-                int result1 = 0;
-                result1 = OberthurSmartCardDLLAccessWrapper.CheckCardContentAndCacheClear(_cardReaderName, Utilities.ConvertToUnsecureString(_pin), "OTCacheClear.log");
-                if (result1 < 0)
+                int cacheClearResult = OberthurSmartCardDLLAccessWrapper.CheckCardContentAndCacheClear(_cardReaderName, Utilities.ConvertToUnsecureString(_pin), "OTCacheClear.log");
+                if (cacheClearResult < 0)
                 {
                     res = false;
-                    Logger.Error($"An error occurred whilst attempting to clear the Smart Card Cache. Result: ({result1})");
+                    Logger.Error($"An error occurred whilst attempting to clear the Smart Card Cache. Result: ({cacheClearResult})");
                 }
-                else if (result1 == 0)
+                else if (cacheClearResult == 0)
                 {
                     res = false;
                     Logger.Error("Clearing the Smart Card Cache failed to rectify the issue. Visit your R.A and report the failure.");
                 }
-                else if (result1 == 1)
+                else if (cacheClearResult == 1)
                 {
                     res = true;
                     Logger.Info("The Smart Card contains valid content, it should perform as expected in the target environment.");
                 }
-                else if (result1 == 2)
+                else if (cacheClearResult == 2)
                 {
                     res = true;
                     Logger.Info("The Smart Card Cache has been successfully reset.");
                 }
-                else if (result1 == 3)
+                else if (cacheClearResult == 3)
                 {
                     res = false;
                     Logger.Error("Failed to detect Oberthur middleware when attempting to execute Cache Clearance");
