@@ -25,7 +25,7 @@ namespace GARRADEX.CardCAPICSP
       
       try
       {
-        uint   gemTimeOut = 0;
+        uint   errorCode = 0;
 
         var gemKey    = ConfigReader.Instance.GetString(ConfigurationKeys.GemHealKey);
         var gemValue  = ConfigReader.Instance.GetString(ConfigurationKeys.GemHealValue);
@@ -101,7 +101,7 @@ namespace GARRADEX.CardCAPICSP
             return (result != 0);
         }
 
-        Logger.Warn("CardManagement: GemHeal failed with error code {0}.", gemTimeOut);
+        Logger.Warn("CardManagement: GemHeal failed with error code {0}.", errorCode);
         return false;
       }
       catch (Exception e)
@@ -140,7 +140,7 @@ namespace GARRADEX.CardCAPICSP
         string gclibDLLPath = "";
         string gemhealDLLPath = "";
         string outData;
-        int gemTimeOut = 0;
+        int repairResult = 0;
 
         regGclibSafenetValue = (string) Registry.GetValue(gemKey, gemValue, null);
         if (string.IsNullOrEmpty(regGclibSafenetValue))
@@ -187,7 +187,7 @@ namespace GARRADEX.CardCAPICSP
                 
                 proc.WaitForExit();
 
-                if (!Int32.TryParse(outData, out gemTimeOut))
+                if (!Int32.TryParse(outData, out repairResult))
                 {
                     Logger.Error($"CardManagement: Attempted conversion of  '{(outData == null ? "<null>" : outData)}' failed.");
                 }
@@ -202,7 +202,7 @@ namespace GARRADEX.CardCAPICSP
             Logger.Info($"CardManagement: GemHeal failed with error: gclib dll path not found.");
         }
         
-        if (gemTimeOut == 1)
+        if (repairResult == 1)
         {
           Logger.Info("Card Management: Repair Card, returning true (repair successful).");
           retVal = 1;
