@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using TaltaRen;
-using WindowsVersion = TaltaRen.HSWindowsVersion;
 
 namespace GARRADEX.CardCAPICSP
 {
@@ -23,19 +22,19 @@ namespace GARRADEX.CardCAPICSP
         // Variable used for selecting the Smartcard T0 extra bytes transmit parameters.
         public static SCARD_IO_REQUEST g_rgSCardT0Pci = new SCARD_IO_REQUEST()
         {
-            dwProtocol = (uint)SCARDPROTOCOL.SCARD_PROTOCOL_T0,
+            dwProtocol = (uint)SCardProtocol.SCARD_PROTOCOL_T0,
             cbPciLength = 8
         };
         // Variable used for selecting the Smartcard T1 extra bytes transmit parameters.
         public static SCARD_IO_REQUEST g_rgSCardT1Pci = new SCARD_IO_REQUEST()
         {
-            dwProtocol = (uint)SCARDPROTOCOL.SCARD_PROTOCOL_T1,
+            dwProtocol = (uint)SCardProtocol.SCARD_PROTOCOL_T1,
             cbPciLength = 8
         };
         // Variable used for selecting the Smartcard Raw extra bytes transmit parameters.
         public static SCARD_IO_REQUEST g_rgSCardRawPci = new SCARD_IO_REQUEST()
         {
-            dwProtocol = (uint)SCARDPROTOCOL.SCARD_PROTOCOL_RAW,
+            dwProtocol = (uint)SCardProtocol.SCARD_PROTOCOL_RAW,
             cbPciLength = 8
         };
         public static SCARD_IO_REQUEST SCARD_PCI_T0 = g_rgSCardT0Pci;
@@ -75,8 +74,8 @@ namespace GARRADEX.CardCAPICSP
             SCardFunctionReturnCodes retVal = SCardFunctionReturnCodes.SCARD_S_SUCCESS;
             bool retry = false;
             int retryCount = 0, MAX_RETRIES = 10;
-            uint protocol = (uint)(SCARDPROTOCOL.SCARD_PROTOCOL_T0 | SCARDPROTOCOL.SCARD_PROTOCOL_T1 | SCARDPROTOCOL.SCARD_PROTOCOL_RAW); // Preferred protocols
-            IntPtr Protocol = IntPtr.Zero;
+            uint protocol = (uint)(SCardProtocol.SCARD_PROTOCOL_T0 | SCardProtocol.SCARD_PROTOCOL_T1 | SCardProtocol.SCARD_PROTOCOL_RAW); // Preferred protocols
+            IntPtr activeProtocol = IntPtr.Zero;
             IntPtr cardHandle = IntPtr.Zero;
 
             ATR = null;
@@ -127,7 +126,7 @@ namespace GARRADEX.CardCAPICSP
                     }
 
                     //connect to the specified smartcard
-                    retVal = SCardConnect(_contextHandle, readerName, SCardShareMode.SCARD_SHARE_SHARED, protocol, out cardHandle, out Protocol);
+                    retVal = SCardConnect(_contextHandle, readerName, SCardShareMode.SCARD_SHARE_SHARED, protocol, out cardHandle, out activeProtocol);
 
                     switch (retVal)
                     {
@@ -199,8 +198,6 @@ namespace GARRADEX.CardCAPICSP
 
         public static SCardFunctionReturnCodes ReleaseActiveSCardContext()
         {
-            int retVal = 0;
-
             // release the stale resource manager context 
             if (_contextHandle != IntPtr.Zero)
             {
@@ -209,7 +206,7 @@ namespace GARRADEX.CardCAPICSP
 
             _contextHandle = IntPtr.Zero;
 
-            return (SCardFunctionReturnCodes)retVal;
+            return SCardFunctionReturnCodes.SCARD_S_SUCCESS;
         }
 
         public static SCardFunctionReturnCodes GetSmartCardATRString(String readerName, out String ATR)
@@ -244,7 +241,7 @@ namespace GARRADEX.CardCAPICSP
         }
 
         // Retrieve the additional SCARD attributes in an array
-        public static SCardFunctionReturnCodes GetAttribArray(IntPtr hndCtx, UInt32 attribID, out byte[] attribBuf, out UInt32 attribBufSz)
+        public static SCardFunctionReturnCodes GetAttribArray(IntPtr hndCard, UInt32 attribID, out byte[] attribBuf, out UInt32 attribBufSz)
         {
             uint dSmartCardAutoAllocate = SCARD_AUTOALLOCATE;
             IntPtr localPtr = IntPtr.Zero;
@@ -254,7 +251,7 @@ namespace GARRADEX.CardCAPICSP
             attribBuf = null;
             attribBufSz = 0;
 
-            if (hndCtx == IntPtr.Zero)
+            if (hndCard == IntPtr.Zero)
             {
                 return SCardFunctionReturnCodes.SCARD_E_INVALID_VALUE;
             }
@@ -263,7 +260,7 @@ namespace GARRADEX.CardCAPICSP
             {
 
                 // Retrieve the attribute value
-                retVal = SCardGetAttrib(hndCtx, attribID, ref localPtr, ref dSmartCardAutoAllocate);
+                retVal = SCardGetAttrib(hndCard, attribID, ref localPtr, ref dSmartCardAutoAllocate);
                 if (retVal == SCardFunctionReturnCodes.SCARD_S_SUCCESS)
                 {
                     if (dSmartCardAutoAllocate > 0)
@@ -346,7 +343,7 @@ namespace GARRADEX.CardCAPICSP
                 if (!ConfigReader.Instance.GetBool(ConfigurationKeys.DisableSmartCardReaderDeviceDescriptionChecks))
                 {
                     // Check if the supplied reader name is valid first and in case its MS UICC/hello special readers
-                    WindowsVersion winVer = new WindowsVersion();
+                    HSWindowsVersion winVer = new HSWindowsVersion();
                     if (!winVer.IsThisWindows8OrHigher())
                     {
                         supportedReader = true;
